@@ -150,7 +150,7 @@ namespace MeldeMex
                 lFontDefinition.applyToStyle(mStyle);
 				// Charts taller than a tenth of the screen get the Small font size, and shorter
 				// ones get the Largest.
-				mStyle.fontSize = GuiConstants.getFontSize(mRect.size.y > Screen.height * 0.1f ? GuiElementSize.Small : GuiElementSize.Largest);
+				mStyle.fontSize = GuiConstants.getFontSize(mRect.size.y > Screen.height * 0.1f ? GuiElementSize.Small : GuiElementSize.Huge);
                 mStyle.wordWrap = false;
                 mStyle.margin = new RectOffset(0, 0, 0, 0);
                 mStyle.padding = new RectOffset(0, 0, 0, 0);

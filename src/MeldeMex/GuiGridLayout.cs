@@ -30,12 +30,12 @@ namespace MeldeMex {
 			mInnerMargin = margin;
 		}
 		
-		public void setOuterMargin(float margin)
+		public override void setOuterMargin(float margin)
 		{
 			mOuterMargin = margin;
 		}
 		
-		public void setInnerMargin(float margin)
+		public override void setInnerMargin(float margin)
 		{
 			mInnerMargin = margin;
 		}

@@ -32,11 +32,11 @@ namespace MeldeMex {
 			// All five font slots share the built-in Arial font and differ only in style;
 			// setSkinFont can replace any of them later.
 			Font font = Resources.GetBuiltinResource(typeof(Font), "Arial.ttf") as Font;
-			mFonts[((uint)SkinFont.HudBalance)] = new FontDefinition(font, FontStyle.Bold);
-			mFonts[((uint)SkinFont.Body)] = new FontDefinition(font, FontStyle.Normal);
-			mFonts[((uint)SkinFont.StampHeadline)] = new FontDefinition(font, FontStyle.Bold);
-			mFonts[((uint)SkinFont.InspectorId)] = new FontDefinition(font, FontStyle.Italic);
-			mFonts[((uint)SkinFont.InspectorTitle)] = new FontDefinition(font, FontStyle.Bold);
+			mFonts[((uint)SkinFont.Small)] = new FontDefinition(font, FontStyle.Bold);
+			mFonts[((uint)SkinFont.Normal)] = new FontDefinition(font, FontStyle.Normal);
+			mFonts[((uint)SkinFont.Bold)] = new FontDefinition(font, FontStyle.Bold);
+			mFonts[((uint)SkinFont.Italic)] = new FontDefinition(font, FontStyle.Italic);
+			mFonts[((uint)SkinFont.Title)] = new FontDefinition(font, FontStyle.Bold);
 		}
 		
 		/// <summary>

@@ -509,7 +509,7 @@ public static class Util
         return null;
     }
 
-    public static bool parseEnum<T>(string str, ref T enumValue)
+    public static bool parseEnum<T>(this string str, ref T enumValue)
     {
         Type enumType = typeof(T);
         // IsDefined matches names exactly. On false, enumValue is left unchanged.

@@ -912,7 +912,7 @@ namespace MeldeMex
             if (System.IO.File.Exists(filepath))
             {
                 data = System.IO.File.ReadAllBytes(filepath);
-                result = FileOpResult.Success;
+                result = FileOpResult.Ok;
             }
 
             callback(result, data);
@@ -973,7 +973,7 @@ namespace MeldeMex
                 allFilesSaved = allFilesSaved && completed;
             }
 
-            var result = allFilesSaved ? FileOpResult.Success : FileOpResult.Error;
+            var result = allFilesSaved ? FileOpResult.Ok : FileOpResult.Error;
 
             if (callback != null)
             {

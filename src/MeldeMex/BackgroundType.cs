@@ -1,0 +1,9 @@
+namespace MeldeMex
+{
+	public enum BackgroundType
+	{
+		Simple,
+		Mosaic,
+		HorizontalMosaic
+	}
+}

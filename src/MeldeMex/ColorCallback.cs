@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace MeldeMex
+{
+	public delegate Color ColorCallback();
+}

@@ -1,0 +1,8 @@
+namespace MeldeMex
+{
+	public enum FileOpResult
+	{
+		Ok,
+		Error
+	}
+}

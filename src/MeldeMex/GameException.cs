@@ -1,0 +1,11 @@
+using System;
+
+namespace MeldeMex
+{
+	public class GameException : Exception
+	{
+		public GameException(string message) : base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace MeldeMex
+{
+	public enum LineRenderMode
+	{
+		Strip,
+		Lines,
+		Loop
+	}
+}

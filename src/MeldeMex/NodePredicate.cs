@@ -1,0 +1,4 @@
+namespace MeldeMex
+{
+	public delegate bool NodePredicate(NavigationNode node, object parameter);
+}

@@ -1,0 +1,9 @@
+namespace MeldeMex
+{
+	public enum ParticleState
+	{
+		Running,
+		Stopping,
+		WaitingToDestroy
+	}
+}

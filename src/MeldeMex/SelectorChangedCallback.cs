@@ -1,0 +1,4 @@
+namespace MeldeMex
+{
+	public delegate void SelectorChangedCallback(GuiSelector selector, object tag, int value);
+}

@@ -1,0 +1,9 @@
+namespace MeldeMex
+{
+	public enum SkinSound
+	{
+		Click,
+		Cancel,
+		Toggle
+	}
+}

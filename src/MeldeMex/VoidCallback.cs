@@ -1,0 +1,4 @@
+namespace MeldeMex
+{
+	public delegate void VoidCallback();
+}

@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine's Keyframe (the Unity engine is the host and is not rebuilt).
+namespace UnityEngine
+{
+	public struct Keyframe
+	{
+		public Keyframe(float time, float value) { this.time = time; this.value = value; }
+
+		public float time { get; set; }
+		public float value { get; set; }
+	}
+}

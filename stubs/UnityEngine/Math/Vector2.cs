@@ -1,0 +1,36 @@
+// Stand-in for UnityEngine's Vector2 (the Unity engine is the host and is not rebuilt).
+using System;
+
+namespace UnityEngine
+{
+	public struct Vector2
+	{
+		public float x, y;
+
+		public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+		public static Vector2 zero => new Vector2(0f, 0f);
+		public float sqrMagnitude => x * x + y * y;
+		public float magnitude => (float) Math.Sqrt(x * x + y * y);
+		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
+
+		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+		public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
+
+		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
+		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
+		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
+		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
+		// Unity compares vectors approximately: equal when closer than 1e-5.
+		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-5f * 1e-5f;
+		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
+		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
+		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
+
+		public override bool Equals(object o) => o is Vector2 v && x.Equals(v.x) && y.Equals(v.y);
+		public override int GetHashCode() => HashCode.Combine(x, y);
+		public override string ToString() => string.Format("({0:F1}, {1:F1})", x, y);
+	}
+}
