@@ -1,5 +1,6 @@
 using MeldeMex;
 using System;
+using DawnOfMan;
 
 [Serializable]
 public class AudioListGameEntities : AudioList<AudioListGameEntities>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using DawnOfMan;
 
 /// <summary>
 /// Forwards the camera's post-render callback to the GameManager; it must sit on a camera object

@@ -1,4 +1,5 @@
 using UnityEngine;
+using DawnOfMan;
 
 /// <summary>
 /// Base for camera behaviours; the defaults describe a non-interactive mode without speed controls

@@ -1,5 +1,6 @@
 using MeldeMex;
 using UnityEngine;
+using DawnOfMan;
 
 /// <summary>
 /// Orbit camera around one entity; hides the UI while active and returns to the interactive mode on

@@ -1,5 +1,6 @@
 using MeldeMex;
 using UnityEngine;
+using DawnOfMan;
 
 /// <summary>
 /// Strategy camera: input builds damped accelerations in fixedUpdate, update turns them into

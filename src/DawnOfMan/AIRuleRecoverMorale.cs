@@ -8,7 +8,7 @@ namespace DawnOfMan {
 		public override bool run(Being being) {
 			AlertLevel alertLevel = SettlementManager.CurrentInstance.getAlertLevel();
 			// Morale is only recovered while the settlement alert level is Safe.
-			if (alertLevel == AlertLevel.Safe) {
+			if (alertLevel == AlertLevel.NoAlert) {
 				Human human = (Human)being;
 				if (human.hasToRecoverMorale()) {
 					Structure structure = EntityManager.CurrentInstance.findStructureToRecoverMorale(human);

@@ -33,7 +33,7 @@ namespace DawnOfMan {
 						if (transpotedCount < entryAmount.getAmount()) {
 							ResourceType resourceType = entryAmount.getResourceType();
 							// Looking for transport to go for the materials, bring transport first
-							if (human.getAttachedEntity() == null && human.getAge() >= AgeType.Child) {
+							if (human.getAttachedEntity() == null && human.getAge() >= Age.Adult) {
 								Transport transport = entityManager.findFreeTransportWithResource(being, resourceType, Task.getMaxResourceFetchDistance(human));
 								if (transport != null) {
 									human.goTo(transport, this);
@@ -53,7 +53,7 @@ namespace DawnOfMan {
 							if (resourceFound) {
 								Transport transport = human.getCurrentTransport();
 								// When no transport, go one by one..
-								if (transport == null && human.getAge() >= AgeType.Child) {
+								if (transport == null && human.getAge() >= Age.Adult) {
 									transport = entityManager.findEmptyTransport(human, human.getPosition(), closestResource.getPosition(), 75);
 								}
 								int availableSpace = human.countEmptySlots(SlotType.Resource);

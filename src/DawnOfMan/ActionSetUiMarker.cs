@@ -16,7 +16,7 @@ namespace DawnOfMan
             /// <summary>
             /// Count is the default, so a ContextAction marker without one carries Count.
             /// </summary>
-            public ContextActionType ContextAction = ContextActionType.Count;
+            public ContextActionType ContextAction = ContextActionType.NumContexts;
             public string WorkAreaId = null;
             public GoalRef ExcludedGoal = default(GoalRef);
             public GoalRef RequiredGoal = default(GoalRef);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using MeldeMex;
-using PelnonexTerrain;
 using System;
 
 namespace DawnOfMan
@@ -237,7 +236,7 @@ namespace DawnOfMan
             EntityParameters entityParameters;
             if (entityType is BuildableType)
             {
-                entityParameters = new EntityParameters(position, Quaternion.Euler(0, rotation * Mathf.Rad2Deg, 0), -1);
+                entityParameters = new EntityParameters(position, Quaternion.Euler(0, rotation * Mathf.Rad2Deg, 0), -1, 1f, null);
             }
             else
             {

@@ -52,7 +52,7 @@ namespace DawnOfMan
 		public override void			onTarget(Being being)
 		{
 			// A null target means eating plants rather than a carcass.
-			being.setState(BeingStateEating.create(null));
+			being.setState(BeingStateEating.create());
 		}
 
 		private bool				canEatPlantsNow(Animal animal)

@@ -11,14 +11,14 @@ namespace DawnOfMan
         }
 
         /// <summary>
-        /// Applies to predators of Child age or older whose nutrition is low. The prey is
+        /// Applies to predators of Adult age or older whose nutrition is low. The prey is
         /// approached sneaking rather than sprinting.
         /// </summary>
         public override bool run(Being being)
         {
             Animal animal = (Animal)being;
 
-            if (animal.getAge() >= Age.Child)
+            if (animal.getAge() >= Age.Adult)
             {
                 if (animal.getAnimalType().isPredator())
                 {

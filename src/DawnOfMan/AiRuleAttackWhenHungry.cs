@@ -12,9 +12,9 @@ namespace DawnOfMan
 
         public override bool run(Being being)
         {
-            // Only a critically hungry animal of Child age or older with the AttackWhenHungry flag
+            // Only a critically hungry animal of Adult age or older with the AttackWhenHungry flag
             // picks a fight. This is a stricter level than the low nutrition used for hunting.
-            if (being.hasAnyFlag(EntityFlags.AttackWhenHungry) && being.getAge() >= Age.Child && being.getNutrition().isCritical())
+            if (being.hasAnyFlag(EntityFlags.AttackWhenHungry) && being.getAge() >= Age.Adult && being.getNutrition().isCritical())
             {
                 Animal animal = (Animal)being;
                 Being threat = EntityManager.CurrentInstance.findThreatForAnimal(animal);

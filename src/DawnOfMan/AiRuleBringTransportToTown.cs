@@ -20,7 +20,7 @@ namespace DawnOfMan
         /// </summary>
         public override bool run(Being being)
         {
-            if (being.getAge() >= Age.Child)
+            if (being.getAge() >= Age.Adult)
             {
                 Transport transport = being.getAttached<Transport>();
                 if (transport != null && !transport.hasAnyFlag(EntityFlags.VeryHeavy))

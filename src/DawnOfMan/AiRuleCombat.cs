@@ -29,7 +29,7 @@ namespace DawnOfMan
 
                 Resource tool = human.findWeapon();
 
-                if (tool != null && being.getAge() >= Age.Child)
+                if (tool != null && being.getAge() >= Age.Adult)
                 {
                     human.dropHeavyItemsAndTransport();
                     human.setToolProp(tool.getResourceType());

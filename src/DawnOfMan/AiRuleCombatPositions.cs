@@ -18,7 +18,7 @@ namespace DawnOfMan
         public override bool run(Being being)
         {
             AlertLevel alertLevel = SettlementManager.CurrentInstance.getAlertLevel();
-            if (alertLevel != AlertLevel.None)
+            if (alertLevel != AlertLevel.NoAlert)
             {
                 if (being.isActive())
                 {
@@ -98,7 +98,7 @@ namespace DawnOfMan
 
         private bool canFight(Being being)
         {
-            return being.getAge() >= Age.Child || being.hasTool(ResourceAttribute.Hunting, false) || (being.hasTool(ResourceAttribute.Fighting, false));
+            return being.getAge() >= Age.Adult || being.hasTool(ResourceAttribute.Hunting, false) || (being.hasTool(ResourceAttribute.Fighting, false));
         }
 
         override public void onTarget(Being being)

@@ -10,15 +10,15 @@ namespace DawnOfMan
         }
 
         /// <summary>
-        /// While any alert level is active, active defenders of Child age or older move to the
+        /// While any alert level is active, active defenders of Adult age or older move to the
         /// outside of the nearest gate.
         /// </summary>
         public override bool run(Being being)
         {
             AlertLevel alertLevel = SettlementManager.CurrentInstance.getAlertLevel();
-            if (alertLevel != AlertLevel.None)
+            if (alertLevel != AlertLevel.NoAlert)
             {
-                if (being.isActive() && being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Child)
+                if (being.isActive() && being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Adult)
                 {
                     return sendToGate(being);
                 }

@@ -14,7 +14,7 @@ namespace DawnOfMan
         {
             // Any being currently attacking this defender takes priority. Failing that, it picks a
             // raider within 20.
-            if (being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Child)
+            if (being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Adult)
             {
                 Being target = being.findBestAttacker();
                 if (target == null)

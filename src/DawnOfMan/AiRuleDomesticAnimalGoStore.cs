@@ -18,7 +18,7 @@ namespace DawnOfMan
         {
             if (being.getTeam() == 0)
             {
-                if (being.getAge() >= Age.Child)
+                if (being.getAge() >= Age.Adult)
                 {
                     if (being.hasAnyFlag(EntityFlags.Draught) && being.getAttachmentCount() == 1)
                     {

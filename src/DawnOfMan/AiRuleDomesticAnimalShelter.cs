@@ -21,7 +21,7 @@ namespace DawnOfMan
             {
                 if (animal.hasAnyFlag(EntityFlags.Domestic) && animal.getAnimalType().canEatPlants() && animal.getAttachmentCount() == 0)
                 {
-                    if (animal.hasToShelter() || SettlementManager.CurrentInstance.getAlertLevel() != AlertLevel.None)
+                    if (animal.hasToShelter() || SettlementManager.CurrentInstance.getAlertLevel() != AlertLevel.NoAlert)
                     {
                         if (!TaskManager.CurrentInstance.anyTasksTargeting<TaskSlaughter>(animal)) // Killing stuff for food shouldnt be interrupted
                         {
@@ -32,7 +32,7 @@ namespace DawnOfMan
                                 animal.detachAll();
                                 // Under alert the animal sprints with no time limit; otherwise it
                                 // walks there at normal pace.
-                                if (SettlementManager.CurrentInstance.getAlertLevel() != AlertLevel.None)
+                                if (SettlementManager.CurrentInstance.getAlertLevel() != AlertLevel.NoAlert)
                                 {
                                     animal.actionTo(store, 1, float.MaxValue, this, MoveFlags.Sprint);
                                 }

@@ -205,7 +205,7 @@ namespace DawnOfMan
 		{
 			// Children never gather extras, and a heavy resource gets none unless a transport is
 			// used.
-			if (human.getAge() == Age.Child)
+			if (human.getAge() == Age.Young)
 			{
 				return false;
 			}

@@ -77,7 +77,7 @@ namespace DawnOfMan
 				return false;
 			}
 			
-			if (human.getAge() == Age.Child)
+			if (human.getAge() == Age.Young)
 			{
 				return false;
 			}

@@ -26,7 +26,7 @@ namespace DawnOfMan
 
                 Resource tool = human.findWeapon();
 
-                if (tool != null && being.getAge() >= Age.Child)
+                if (tool != null && being.getAge() >= Age.Adult)
                 {
                     human.setToolProp(tool.getResourceType());
                     human.goAttack(victimResident, tool.getResourceType(), this);

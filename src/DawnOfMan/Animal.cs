@@ -564,7 +564,7 @@ namespace DawnOfMan
 				if (attacker is Resident)
 				{
 					// Prevent Slaughter notification after discovering animal domestication.
-					if (TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.MiddleNeolithic)
+					if (TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.Neolithic)
 					{
 						deathIcon = GlobalResources.getContextIcon(ContextActionType.Slaughter);
 						deathMessage = StringList.get("message_death_slaughtered", getName(), (attacker == null ? "" : attacker.getName()));

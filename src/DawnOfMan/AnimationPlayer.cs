@@ -246,9 +246,9 @@ namespace DawnOfMan
 			AnimationState animationState = mAnimation[clip.name];
 			if (animationState != null)
 			{
-				// With RandomomizeStart, start at a random point in the clip, so entities sharing
+				// With Randomize, start at a random point in the clip, so entities sharing
 				// a clip don't move in lockstep.
-				animationState.normalizedTime = ((mFlags & AnimationFlags.RandomomizeStart) == 0) ? 0 : Singleton<RandomGenerator>.Instance.range01();
+				animationState.normalizedTime = ((mFlags & AnimationFlags.Randomize) == 0) ? 0 : Singleton<RandomGenerator>.Instance.range01();
 				animationState.wrapMode = wrapMode;
 				animationState.speed = TransientSingleton<TimeManager>.CurrentInstance.getPartialTimeScale() * mEntity.getAnimationSpeedScale(animationType);
 				// Shorten the blend when playback runs fast. At speed 4, 0.2 s becomes 0.05 s.

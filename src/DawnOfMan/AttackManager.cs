@@ -221,7 +221,7 @@ namespace DawnOfMan
 			var isExtreme = combatState == CombatState.ExtremeTension;
 			
 			// From the Postclassic era on, only human attackers start tension.
-			if (isExtreme || KnowledgeManager.CurrentInstance.getEra() < Era.Postclassic)
+			if (isExtreme || KnowledgeManager.CurrentInstance.getEra() <= Era.Classical)
 			{
 				mState.TensionTimeLeft = TensionTime;
 				mState.CombatState = combatState;
@@ -236,14 +236,14 @@ namespace DawnOfMan
 		{
 			var musicPlayer = Singleton<MusicPlayer>.Instance;
 			musicPlayer.stop();
-			musicPlayer.play(extreme ? MusicType.Pulse2 : MusicType.Pulse1);
+			musicPlayer.play(extreme ? AudioListGameMusic.ExtremeTensionPlaylist : AudioListGameMusic.TensionPlaylist);
 		}
 		
 		private void playRegularMusic()
 		{
 			var musicPlayer = Singleton<MusicPlayer>.Instance;
 			musicPlayer.stop();
-			musicPlayer.play(MusicType.Game, AudioList<AudioListGameMusic>.Instance.SilenceTime, AudioList<AudioListGameMusic>.Instance.InitialSilenceTime);
+			musicPlayer.play(AudioListGameMusic.GamePlaylist, AudioList<AudioListGameMusic>.Instance.SilenceTime, AudioList<AudioListGameMusic>.Instance.InitialSilenceTime);
 		}
 
 		public void setRaidParameters(Era era, TimeValue hardcoreMinTimer, EntityTypeRef<PhysicalEntityType>[] entityTypes,

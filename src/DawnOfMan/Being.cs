@@ -1434,7 +1434,7 @@ namespace DawnOfMan
             return AnimationType.Moving;
         }
 
-        public virtual GameObject setActiveProp(PhysicalEntityType rightHandProp, PhysicalEntityType leftHandProp = null, PhysicalEntityType backProp = null)
+        public virtual GameObject setActiveProp(PhysicalEntityType rightHandProp = null, PhysicalEntityType leftHandProp = null, PhysicalEntityType backProp = null)
         {
             // To be implemented in derived classes
             return null;

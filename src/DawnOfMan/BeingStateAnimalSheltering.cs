@@ -102,7 +102,7 @@ namespace DawnOfMan
 
                 // Animals leave only when the alert level is green, so they stay inside during any
                 // other alert.
-                if (SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.Green)
+                if (SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.NoAlert)
                 {
                     if (animal.hasToExitShelter())
                     {

@@ -1,4 +1,3 @@
-using DawnOfMan.SaveLoad;
 using MeldeMex;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using MeldeMex;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 namespace DawnOfMan

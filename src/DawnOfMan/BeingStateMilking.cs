@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml.Serialization;
+using MeldeMex;
 
 namespace DawnOfMan
 {

@@ -127,7 +127,7 @@ namespace DawnOfMan
         }
 
         // Gets the construction model of the structure for the specified progress, if any.
-        public GameObject getConstructionModel(float progress, int variant, WallModel wallModel)
+        public GameObject getConstructionModel(float progress, int variant, WallModel wallModel = WallModel.Count)
         {
             return mVariants[variant].getConstructionModel(progress, wallModel);
         }

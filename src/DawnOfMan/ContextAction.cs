@@ -267,7 +267,7 @@ namespace DawnOfMan
 			if (hasAnyFlag(ContextActionFlags.RequiresYoungAnimal))
 			{
 				Animal		animal = associatedEntity as Animal;
-				if (animal == null || animal.getAge() != AgeState.Young)
+				if (animal == null || animal.getAge() != Age.Young)
 				{
 					errorMessage = StringList.get("disabled_reason_not_young");
 					return	false;
@@ -374,7 +374,7 @@ namespace DawnOfMan
 			// Children are refused when the action needs a tool attribute or is flagged
 			// RequiresAdult. The following if is the body of this condition.
 			if (mRequiredAttribute != ResourceAttribute.Count || hasAnyFlag(ContextActionFlags.RequiresAdult))
-			if (performer.getAge() == AgeState.Young)
+			if (performer.getAge() == Age.Young)
 			{
 				errorMessage = StringList.get("disabled_no_children_allowed", getName());
 				return	false;

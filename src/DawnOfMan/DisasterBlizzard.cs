@@ -1,4 +1,3 @@
-using Pelnonex.Util.Animation;
 using MeldeMex;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using Pelnonex.IO;
-using Pelnonex.Util;
 using MeldeMex;
 using System;
 using System.Collections.Generic;

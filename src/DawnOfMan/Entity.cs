@@ -182,7 +182,7 @@ namespace DawnOfMan
         public class SaveState
         {
             public int Id = 0;
-            public EntityTypeRef<EntityType> EntityType = null;
+            public EntityTypeRef<EntityType> EntityType = default(EntityTypeRef<EntityType>);
             public object DerivedState = null;
             public bool Destroyed = false;
             public Team Team = DawnOfMan.Team.Player;

@@ -22,7 +22,7 @@ namespace DawnOfMan
             add(values);
         }
 
-        public                              EntityAmounts(EntityAmount[] amounts)
+        public                              EntityAmounts(params EntityAmount[] amounts)
         {
             mState.Entries = new List<EntityAmount>(amounts);
         }
@@ -61,7 +61,7 @@ namespace DawnOfMan
         /// Acts only on the first matching entry. The entry is dropped only when it reaches exactly
         /// zero, so a result below zero stays in the list.
         /// </summary>
-        public                      void        remove(EntityType entityType, int amount)
+        public                      void        remove(EntityType entityType, int amount = 1)
         {
             int count = mState.Entries.Count;
             for( int i=0; i<count; ++i)
@@ -112,7 +112,7 @@ namespace DawnOfMan
         /// Returns the new total for that type. A repeated type is merged into the existing entry
         /// rather than added twice.
         /// </summary>
-        public                      int         add(EntityType entityType, int amount)
+        public                      int         add(EntityType entityType, int amount = 1)
         {
             int count = mState.Entries.Count;
             for( int i=0; i<count; ++i)

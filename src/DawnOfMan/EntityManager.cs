@@ -172,7 +172,7 @@ namespace DawnOfMan
             return createEntity<T>(entityType, parameters);
         }
 
-        public Entity createEntityOnFloor(Type type, EntityType entityType, EntityParameters parameters)
+        public PhysicalEntity createEntityOnFloor(Type type, EntityType entityType, EntityParameters parameters)
         {
             parameters.snapToFloor(entityType);
             return (PhysicalEntity)createEntity(type, entityType, parameters);
@@ -1893,7 +1893,7 @@ namespace DawnOfMan
         {
             Being threat = EntitySearch.findNearestPredicate<Resident>(getTypeEntities<Resident>(), animal.getPosition(), isHumanThreatToYoung, animal);
             if (threat == null)
-                threat = EntitySearch.findNearestPredicate<Animal>(getTeamEntities(Team.Nature).getPredators(), animal.getPosition(), isThreatToYoung, animal);
+                threat = EntitySearch.findNearestPredicate<Animal>(getTeamEntities(Team.Neutral).getPredators(), animal.getPosition(), isThreatToYoung, animal);
             return threat;
         }
 
@@ -2407,7 +2407,7 @@ namespace DawnOfMan
             AnimalType animalType = animal.getAnimalType();
             if (animal.getEnvironmentType() == EnvironmentType.Air)
                 return false;
-            return animal.getDangerLevel() <= DangerLevel.Unknown && animal.isAlive() && !animalType.hasAnyFlag(EntityFlags.Domestic);
+            return animal.getDangerLevel() <= DangerLevel.VeryLow && animal.isAlive() && !animalType.hasAnyFlag(EntityFlags.Domestic);
         }
         private bool isAlive(Human human, object parameter)
         {
@@ -2971,7 +2971,7 @@ namespace DawnOfMan
             if ((target.getPosition() - position).sqrMagnitude >= maxBeingDistanceSq)
                 return false;
 
-            if (target.getAge() == Age.Baby)
+            if (target.getAge() == Age.Young)
                 return false;
 
             score = Vector3.Distance(target.getPosition(), position);

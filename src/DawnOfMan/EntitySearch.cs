@@ -10,7 +10,7 @@ namespace DawnOfMan {
         /// <summary>
         /// Starts from no result and the largest float, so the first matching entity always wins.
         /// </summary>
-        public static T findNearestPredicate<T>(List<Entity> entities, Vector3 position, EntityPredicate<T> predicate, object parameter) where T : PhysicalEntity {
+        public static T findNearestPredicate<T>(List<Entity> entities, Vector3 position, EntityPredicate<T> predicate, object parameter = null) where T : PhysicalEntity {
             T nearestEntity = null;
             float minDistance = float.MaxValue;
             return (T)findNearestPredicate<T>(entities, position, predicate, parameter, nearestEntity, ref minDistance);
@@ -43,7 +43,7 @@ namespace DawnOfMan {
             return nearestEntity;
         }
 
-        public static T findNearestReachablePredicate<T>(List<Entity> entities, Being being, Vector3 position, EntityPredicate<T> predicate, object parameter) where T : PhysicalEntity {
+        public static T findNearestReachablePredicate<T>(List<Entity> entities, Being being, Vector3 position, EntityPredicate<T> predicate, object parameter = null) where T : PhysicalEntity {
             T nearestEntity = null;
             float minDistance = float.MaxValue;
             return (T)findNearestReachablePredicate<T>(entities, being, position, predicate, parameter, nearestEntity, ref minDistance);

@@ -116,7 +116,7 @@ namespace DawnOfMan
 			TerrainManager terrainManager = TerrainManager.CurrentInstance;
 
 			AnimalType animalType = animalPopulation.AnimalType.Value;
-			int aliveCount = entityManager.getAliveBeingCount(Team.Nature, animalType);
+			int aliveCount = entityManager.getAliveBeingCount(Team.Neutral, animalType);
 			float eraFactor = animalPopulation.getEraFactor(KnowledgeManager.CurrentInstance.getEra());
 
 			if (terrainManager.getSeasonDefinition().ReducedFauna)
@@ -414,7 +414,7 @@ namespace DawnOfMan
 			return amount;
 		}
 
-		public Animal spawnAnimal(AnimalType animalType, Age age, Gender gender, Animal leader, Vector3? presetPosition)
+		public Animal spawnAnimal(AnimalType animalType, Age age, Gender gender, Animal leader, Vector3? presetPosition = null)
 		{
 			RandomGenerator randomGenerator = RandomGenerator.Instance;
 

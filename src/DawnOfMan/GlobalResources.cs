@@ -10,12 +10,12 @@ namespace DawnOfMan
 	{
 		/// <summary>
 		/// Fills every cache from resource paths built from enum names, so each enum value needs a
-		/// matching resource file. Loops run up to each Num* member, which therefore must stay last
-		/// in its enum. Must run before any getter, which reads these arrays directly.
+		/// matching resource file. Loops run up to each Num* (or Count) member, which therefore
+		/// must stay last in its enum. Must run before any getter, which reads these arrays directly.
 		/// </summary>
 		public static void init()
 		{
-			for (int icon = 0; icon < (int)Icon.NumIcons; ++icon)
+			for (int icon = 0; icon < (int)Icon.Count; ++icon)
 			{
 				loadIcon((Icon)icon, "Main/Icons/icon_" + Util.camelCaseToLowerCase(((Icon)icon).ToString()));
 			}
@@ -25,7 +25,7 @@ namespace DawnOfMan
 				loadTaskMarkerIcon((TaskMarker)marker, "Main/TaskMarkers/marker_" + Util.camelCaseToLowerCase(((TaskMarker)marker).ToString()));
 			}
 
-			for (int subCategory = 0; subCategory < (int)SubCategory.NumSubCategories; ++subCategory)
+			for (int subCategory = 0; subCategory < (int)SubCategory.Count; ++subCategory)
 			{
 				loadSubCategoryIcon((SubCategory)subCategory, "Main/Icons/icon_sub_category_" + Util.camelCaseToLowerCase(((SubCategory)subCategory).ToString()));
 			}
@@ -40,7 +40,7 @@ namespace DawnOfMan
 				loadUiImage((UiImage)image, "Gui/Textures/" + Util.camelCaseToLowerCase(((UiImage)image).ToString()));
 			}
 
-			for (int sign = 0; sign < (int)WarningSign.NumWarningSigns; ++sign)
+			for (int sign = 0; sign < (int)WarningSign.Count; ++sign)
 			{
 				addWarningSign((WarningSign)sign, "Main/WarningSigns/warning_" + Util.camelCaseToLowerCase(((WarningSign)sign).ToString()));
 			}
@@ -264,8 +264,8 @@ namespace DawnOfMan
 		/// </summary>
 		private const int IconSize = 48;
 
-		private static Texture2D[] mOriginalIcons = new Texture2D[(int)Icon.NumIcons];
-		private static Texture2D[] mResizedIcons = new Texture2D[(int)Icon.NumIcons];
+		private static Texture2D[] mOriginalIcons = new Texture2D[(int)Icon.Count];
+		private static Texture2D[] mResizedIcons = new Texture2D[(int)Icon.Count];
 
 		private static Texture2D[] mOriginalTaskMarkers = new Texture2D[(int)TaskMarker.NumTaskMarkers];
 		private static Texture2D[] mResizedTaskMarkers = new Texture2D[(int)TaskMarker.NumTaskMarkers];
@@ -276,8 +276,8 @@ namespace DawnOfMan
 		private static Texture2D[] mOriginalContextIcons = new Texture2D[(int)ContextActionType.NumContexts];
 		private static Texture2D[] mResizedContextIcons = new Texture2D[(int)ContextActionType.NumContexts];
 
-		private static Texture2D[] mOriginalSubCategoryIcons = new Texture2D[(int)SubCategory.NumSubCategories];
-		private static Texture2D[] mResizedSubCategoryIcons = new Texture2D[(int)SubCategory.NumSubCategories];
+		private static Texture2D[] mOriginalSubCategoryIcons = new Texture2D[(int)SubCategory.Count];
+		private static Texture2D[] mResizedSubCategoryIcons = new Texture2D[(int)SubCategory.Count];
 
 		private static Texture2D[] mOriginalUiImages = new Texture2D[(int)UiImage.NumUiImages];
 		private static Texture2D[] mResizedUiImages = new Texture2D[(int)UiImage.NumUiImages];
@@ -289,7 +289,7 @@ namespace DawnOfMan
 
 		private static GameObject[] mModels = new GameObject[(int)GlobalModel.NumModels];
 
-		private static Texture2D[] mWarningSigns = new Texture2D[(int)WarningSign.NumWarningSigns];
+		private static Texture2D[] mWarningSigns = new Texture2D[(int)WarningSign.Count];
 
 		private static Material[] mMaterials = new Material[(int)GlobalMaterial.NumMaterials];
 

@@ -47,7 +47,7 @@ namespace DawnOfMan
 				{
 					// Empty placeholder keeps the next goal's text in the left column when no
 					// status is shown.
-					layout.add(new GuiSpacing(0));
+					layout.add(new GuiSpacing(0f));
 				}
 			}
 

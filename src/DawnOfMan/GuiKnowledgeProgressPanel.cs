@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PelnonexEngine;
 using MeldeMex;
 using UnityEngine;
 
@@ -173,7 +172,7 @@ namespace DawnOfMan
 				{
 					AnimalType animalType = physicalEntityType as AnimalType;
 					// Non-animal types always pass; animals must be landborn to be listed.
-					if (animalType == null || animalType.getEnvironmentType() == AnimalEnvironmentType.Landborn)
+					if (animalType == null || animalType.getEnvironmentType() == EnvironmentType.Land)
 					{
 						entityLayout.add(createEntityLayout(physicalEntityType, elementSize));
 					}

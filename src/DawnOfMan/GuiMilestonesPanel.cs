@@ -1,4 +1,3 @@
-using PelnonexEngine;
 using MeldeMex;
 using UnityEngine;
 

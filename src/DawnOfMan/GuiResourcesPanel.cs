@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using MeldeMex;
 using UnityEngine;
 
-using PelnonexEngine;
 
 namespace DawnOfMan
 {

@@ -96,7 +96,7 @@ namespace DawnOfMan {
 
       //Task.
       string taskTooltip = task.getName() + "\n" + StringList.get("tooltip_task");
-      GuiButton taskButton = new GuiButton(task.getIcon(), taskTooltip, GuiElementSize.Small);
+      GuiButton taskButton = new GuiButton(task.getIcon(), taskTooltip, GuiElementSize.Small, null);
       // Cancelling uses right-click only, so a left-click on the task icon does nothing.
       taskButton.setRightClickCallback(onCancelTask, task);
       result.add(new GuiModifier(taskButton, secondaryIconColor, ColorModifierType.ContentColor));

@@ -460,7 +460,7 @@ namespace DawnOfMan {
         public bool hasToRecoverStat(Stat stat) {
             if (stat.isCritical()) {
                 return true;
-            } else if ((SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.Safe) &&
+            } else if ((SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.NoAlert) &&
                 stat.isLow() && mHumanSaveState.Task.Value == null && this.getAttachedEntity() == null && !containsAny(EntityFlags.Heavy)) {
                 return true;
             }
@@ -475,7 +475,7 @@ namespace DawnOfMan {
             if (outfit != null) {
                // The model variant comes from the outfit type id in camel case with "Outfit"
                // removed.
-               return humanType.getModel(mBeingSaveState.Age, mBeingSaveState.Gender, outfit.getEntityType().getId().lowerCaseToCamelCase().Replace("Outfit", ""));
+               return humanType.getModel(mBeingSaveState.Age, mBeingSaveState.Gender, Util.lowerCaseToCamelCase(outfit.getEntityType().getId()).Replace("Outfit", ""));
             }
 
             SuperEra superEra = KnowledgeManager.CurrentInstance.getSuperEra();
@@ -503,7 +503,7 @@ namespace DawnOfMan {
             return setActiveProp(weapon, null);
         }
 
-        public override GameObject setActiveProp(PhysicalEntityType rightHandProp, PhysicalEntityType leftHandProp = null, PhysicalEntityType backProp = null) {
+        public override GameObject setActiveProp(PhysicalEntityType rightHandProp = null, PhysicalEntityType leftHandProp = null, PhysicalEntityType backProp = null) {
             if (!isActive()) {
                 throw new GameException("Can not set prop for inactive object: " + getName());
             }

@@ -286,7 +286,7 @@ namespace DawnOfMan
 		public SuperEra getSuperEra()
 		{
 			// Every era from Copper onward counts as the second super era.
-			return( mSaveState.Era < Era.Copper ? SuperEra.Paleolithic : SuperEra.AncientMinoan );
+			return( mSaveState.Era < Era.Copper ? SuperEra.Prehistory : SuperEra.MetalAge );
 		}
 
 		public int getHuntedAnimalCount( AnimalType animalType )

@@ -135,9 +135,9 @@ namespace DawnOfMan
             {
                 for (int i = 0; i < mSaveState.UiMarkers.Count; i++)
                 {
-                    // Assumes that every BuildingUlocked marker's entity type is a StructureType.
+                    // Assumes that every Build marker's entity type is a StructureType.
                     // The cast throws otherwise.
-                    if (mSaveState.UiMarkers[i].getType() == UiMarkerType.BuildingUlocked)
+                    if (mSaveState.UiMarkers[i].getType() == UiMarkerType.Build)
                     {
                         StructureType structureType = (StructureType)mSaveState.UiMarkers[i].getEntityType();
                         if (structureType.getCategory() == buildableCategory)

@@ -60,7 +60,7 @@ namespace DawnOfMan
         /// You can then perform various commands like follow, inspect...</param>
         /// <param name="flags">Usually None or Important. Important makes the message panel blink a lot,
         /// and also extends the message lifetime from MessageTime to MessageTimeImportant</param>
-        public void add(string text, Texture2D actionIcon, object target, MessageFlags flags = MessageFlags.None)
+        public void add(string text, Texture2D actionIcon, object target = null, MessageFlags flags = MessageFlags.None)
         {
             add(text, null, actionIcon, null, target, flags);
         }

@@ -51,7 +51,7 @@ namespace DawnOfMan {
         }
 
         public void deserialize(Deserializer deserializer,DeserializerState deserializerState) {
-            deserializer.deserialize(ref mEnabled,deserializerState);
+            deserializer.deserialize(mEnabled,deserializerState);
         }
 
         public void toggle() {

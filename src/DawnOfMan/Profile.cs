@@ -89,7 +89,7 @@ namespace DawnOfMan
 
 		private void onLoaded( FileOpResult result, byte[] data )
 		{
-			if( result == FileOpResult.OK )
+			if( result == FileOpResult.Ok )
 			{
 				// A failed load keeps the fresh default state and still marks the profile ready.
 				Deserializer.deserializeData( data, Filename, mState );

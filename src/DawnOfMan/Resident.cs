@@ -102,7 +102,7 @@ namespace DawnOfMan
             {
                 if(warning == WarningSign.Count)
                 {
-                    if(mBeingSaveState.Age > AgeCategory.Baby)
+                    if(mBeingSaveState.Age > Age.Young)
                     {
                         if(!containsAny(EntityFlags.Tool))
                         {

@@ -27,7 +27,7 @@ namespace DawnOfMan
 
         private class State
         {
-            public TimeValue DecayTime = null; // if this resource rots, this is how many seconds until that happens
+            public TimeValue DecayTime = default(TimeValue); // if this resource rots, this is how many seconds until that happens
             public Dictionary<string, string> Attributes = new Dictionary<string, string>();
             public float Range = 1.5f;
             public float MeleeRange = 1.5f;
@@ -36,7 +36,7 @@ namespace DawnOfMan
             public float FuelContent = 0;
             public ProjectileType ProjectileType = ProjectileType.None;
             public Era MinTradeEra = Era.Paleolithic;
-            public Era MaxTradeEra = Era.IronAge;
+            public Era MaxTradeEra = Era.Iron;
             public Color32 PrimalVisionColor = Constants.ColorCyan;
             public string DefaultLimit = "Inf";
             public SubCategory SubCategory = SubCategory.Other;

@@ -25,7 +25,7 @@ namespace DawnOfMan
                 {
                     id = "presence_tutorial";
                 }
-                else if (currentScenario.getCategory() == ScenarioCategory.OfficialContent)
+                else if (currentScenario.getCategory() == ScenarioCategory.Freeplay)
                 {
                     if (currentScenario.getId() == "continental_dawn")
                     {

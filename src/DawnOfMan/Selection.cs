@@ -500,7 +500,7 @@ namespace DawnOfMan
                             else
                             {
                                 // Only mature animals attack, and never their own kind.
-                                if (animal.getAge() >= Age.Mature && animal.getAnimalType() != targetEntity.getAnimalType())
+                                if (animal.getAge() >= Age.Adult && animal.getAnimalType() != targetEntity.getAnimalType())
                                 {
                                     animal.actionTo(targetEntity, animal.getMeleeAttackRange(targetEntity), 30f, animal.findAiRule<CommandAnimalAttack>(), moveFlags);
                                     anyValid = true;
@@ -742,7 +742,7 @@ namespace DawnOfMan
             {
                 return false;
             }
-            if (resident.getAge() == Age.Infant)
+            if (resident.getAge() == Age.Young)
             {
                 return false;
             }
@@ -787,7 +787,7 @@ namespace DawnOfMan
             {
                 return false;
             }
-            if (resident.getAge() == Age.Infant && targetResource.hasAnyFlag(EntityFlags.Heavy))
+            if (resident.getAge() == Age.Young && targetResource.hasAnyFlag(EntityFlags.Heavy))
             {
                 return false;
             }
@@ -805,7 +805,7 @@ namespace DawnOfMan
         private bool shouldGetTransport(Resident resident, PhysicalEntity target)
         {
             // children cannot ride, can ride already loaded handcart, cannot haul since less actions to assign...
-            if (resident.getAge() == Age.Infant)
+            if (resident.getAge() == Age.Young)
             {
                 return false;
             }
@@ -971,7 +971,7 @@ namespace DawnOfMan
             }
             else
             {
-                resident.goTo(point);
+                resident.goTo(point, 0.5f, null);
             }
             resident.resetWanderTime();
         }

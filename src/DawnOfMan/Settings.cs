@@ -237,7 +237,7 @@ namespace DawnOfMan
 			Serializer serializer = new Serializer();
 			serializer.serialize(mState);
 			serializer.close();
-			GameApi.Instance.getFileHelper().save("Settings", Filename, serializer.getData());
+			GameApi.Instance.getFileHelper().save("Settings", Filename, serializer.getData(), null);
 		}
 
 		public void load()

@@ -444,8 +444,8 @@ namespace DawnOfMan
                     Vector3 position = GameUtil.floorPosition(edgePosition + randomGenerator.rangeFlatVector(3.0f));
                     Quaternion rotation = Quaternion.Euler(0.0f, randomGenerator.range(0.0f, 360.0f), 0.0f);
                     // Age and gender use the inclusive enum ranges, which assumes the enums are
-                    // contiguous from Newborn to Elder and from 0 to Female.
-                    Age age = (Age)randomGenerator.range((int)Age.Newborn, (int)Age.Elder + 1);
+                    // contiguous from Young to Old and from 0 to Female.
+                    Age age = (Age)randomGenerator.range((int)Age.Young, (int)Age.Old + 1);
                     Gender gender = (Gender)randomGenerator.range(0, (int)Gender.Female + 1);
                     em.createEntity<Migrant>(humanType, new EntityParameters(position, rotation, age, gender, null));
                 }
@@ -475,7 +475,7 @@ namespace DawnOfMan
         }
 
         /// <summary>
-        /// Bronze to Iron traders pull a sledge. Classical to Industrial traders lead a random
+        /// Bronze to Iron traders pull a sledge. Classical traders lead a random
         /// draught animal hitched to a cart. Other eras come on foot. Half the time a second trader
         /// follows within 2 units, linked to the first.
         /// </summary>
@@ -498,7 +498,7 @@ namespace DawnOfMan
                 sledge.setLoadVisible(true);
                 trader.attach(sledge);
             }
-            else if (era >= Era.Classical && era <= Era.Industrial)
+            else if (era >= Era.Classical)
             {
                 EntityParameters ep = new EntityParameters(position, default(Quaternion), Team.Neutral);
                 Transport cart = em.createEntityOnFloor<Transport>(EntityTypeConstants.CurrentInstance.getCartType(), ep);
@@ -506,7 +506,7 @@ namespace DawnOfMan
                 // Throws if no animal type is tagged Draught.
                 AnimalType animalType = draughts[RandomGenerator.Instance.range(0, draughts.Count)];
                 EntityParameters ep2 = new EntityParameters(position, default(Quaternion), Team.Neutral);
-                ep2.setAge(RandomGenerator.Instance.randomBool() ? Age.Adult : Age.Elder);
+                ep2.setAge(RandomGenerator.Instance.randomBool() ? Age.Adult : Age.Old);
                 Animal draught = em.createEntityOnFloor<Animal>(animalType, ep2);
                 cart.setLoadVisible(true);
                 trader.attach(draught);

@@ -2358,7 +2358,7 @@ namespace DawnOfMan
         {
             GlobalParticles destructionParticles = getStructureType().getDestructionParticles();
 
-            if (destructionParticles != GlobalParticles.None)
+            if (destructionParticles != GlobalParticles.NumParticles)
             {
                 ParticleWrapper particleWrapper = TransientSingleton<ParticleManager>.CurrentInstance.create(GlobalResources.getParticles(destructionParticles), getPosition(), getRotation());
 
@@ -2510,7 +2510,7 @@ namespace DawnOfMan
                                     {
                                         if (!taskManager.anyTasksTargeting<TaskExtractWater>(this))
                                         {
-                                            taskManager.createTaskExtractWater(this);
+                                            taskManager.createTaskExtractWater(this, null);
                                         }
                                     }
                                 }

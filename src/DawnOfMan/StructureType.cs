@@ -96,8 +96,8 @@ namespace DawnOfMan
 
 		public GameObject getCraftingParticles()
 		{
-			// GlobalParticles.Count is the "none" value, so this returns null in that case.
-			if (mState.CraftingParticles != GlobalParticles.Count)
+			// GlobalParticles.NumParticles is the "none" value, so this returns null in that case.
+			if (mState.CraftingParticles != GlobalParticles.NumParticles)
 			{
 				return GlobalResources.getParticles(mState.CraftingParticles);
 			}
@@ -335,12 +335,12 @@ namespace DawnOfMan
 			/// int.MaxValue means the number of crafters is unlimited unless the data sets it.
 			/// </summary>
 			public int MaxCrafters = int.MaxValue;
-			public EntityTypeRef<StructureType> ReuseCookingParticles = null;
+			public EntityTypeRef<StructureType> ReuseCookingParticles = default(EntityTypeRef<StructureType>);
 			public Vector3 BoundingVolumeScale = Vector3.one;
 			public Vector2i CellSize = new Vector2i(0, 0);
 			public AnimationType CraftingAnimation = AnimationType.Crafting;
-			public GlobalParticles CraftingParticles = GlobalParticles.Count;
-			public EntityTypeRef<ResourceType> CraftingProp = null;
+			public GlobalParticles CraftingParticles = GlobalParticles.NumParticles;
+			public EntityTypeRef<ResourceType> CraftingProp = default(EntityTypeRef<ResourceType>);
 			public float MoraleRestore = 0;
 			public TimeValue MoraleRestoreCooldown = new TimeValue(1200, TimeUnit.Seconds);
 			public int Prestige = 0;

@@ -84,8 +84,8 @@ namespace DawnOfMan
 
 		public override ResourceAttribute getSecondaryAttribute()
 		{
-			// The Combat attribute applies only to direct hunts. A value of 0 means none.
-			return isDirect() ? ResourceAttribute.Combat : 0;
+			// The Fighting attribute applies only to direct hunts. Count means none.
+			return isDirect() ? ResourceAttribute.Fighting : ResourceAttribute.Count;
 		}
 
 		public override Texture2D getMarker()
@@ -173,7 +173,7 @@ namespace DawnOfMan
 		private void onHuntFailed()
 		{
 			// The failure message is logged only up to the woodworking era.
-			if (KnowledgeManager.CurrentInstance.getEra() <= Knowledge.WoodworkingKnowledge)
+			if (KnowledgeManager.CurrentInstance.getEra() <= Era.Paleolithic)
 			{
 				Animal animal = getAnimal();
 				if (animal != null)

@@ -202,7 +202,7 @@ namespace DawnOfMan
 
         private void assignTasks() {
 
-            if (SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.Normal) {
+            if (SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.NoAlert) {
 
                 TaskAvailability[] availableTools = new TaskAvailability[9];
 
@@ -296,7 +296,7 @@ namespace DawnOfMan
                     if (entity.isSwimming()) {
                         var node = EntityManager.CurrentInstance.getNavigationGraph().findNearestDryNode(entity.getPosition());
                         if (node != null) {
-                            entity.goTo(node.getPosition(), 1.0f);
+                            entity.goTo(node.getPosition(), 1.0f, null);
                         }
                     }
                     else {

@@ -166,7 +166,7 @@ namespace DawnOfMan
 		public void onTutorial() {
 			// The tutorial always starts at location 0 in Normal mode, with a localized settlement
 			// name.
-			setState(new TitleStateStartGame(new GameParameters(Scenario.TutorialPath, 0, StringList.get("tutorial_settlement_name"), GameModeType.Normal)));
+			setState(new TitleStateStartGame(new GameParameters(Scenario.TutorialPath, 0, StringList.get("tutorial_settlement_name"), GameModeType.Normal, null)));
 		}
 		
 		public void onSettings() {

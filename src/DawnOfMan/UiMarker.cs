@@ -5,7 +5,7 @@ namespace DawnOfMan
 {
     /// <summary>
     /// A goal-gated interface hint. Which identifying field is set depends on the constructor used.
-    /// ContextActionType defaults to Count, which matches no real action.
+    /// ContextActionType defaults to NumContexts, which matches no real action.
     /// </summary>
     public class UiMarker : SelfSerializable
     {
@@ -14,7 +14,7 @@ namespace DawnOfMan
             public UiMarkerType MarkerType;
             public EntityTypeRef<EntityType> EntityType;
             public string WorkAreaId;
-            public ContextActionType ContextActionType = ContextActionType.Count;
+            public ContextActionType ContextActionType = ContextActionType.NumContexts;
             public GoalRef RequiredGoal = new GoalRef();
             public GoalRef ExcludedGoal = new GoalRef();
             public DangerLevel MaxDangerLevel = DangerLevel.VeryHigh;

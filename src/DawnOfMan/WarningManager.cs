@@ -109,7 +109,7 @@ namespace DawnOfMan
 				break;
 			case 4:	// light outfit
 				if((SeasonManager.CurrentInstance.getTemperature() > 15.0f)	// warm season
-					&& (KnowledgeManager.CurrentInstance.getEra() >= TechEra.Neolithic))	// has light outfits in design
+					&& (KnowledgeManager.CurrentInstance.getEra() >= Era.Neolithic))	// has light outfits in design
 				{
 					EntityAmounts p = CraftQueue.calculatePredictedProduction();
 					int lightOutfits = EntityManager.CurrentInstance.getResourceCount(ResourceAttribute.Warmth, 1);
@@ -144,7 +144,7 @@ namespace DawnOfMan
 				}
 				break;
 			case 8:	// harvesting tools
-				if(KnowledgeManager.CurrentInstance.getEra() >= TechEra.Chalcolithic)	// can already harvest
+				if(KnowledgeManager.CurrentInstance.getEra() >= Era.Copper)	// can already harvest
 				{
 					List<Resource> tools = EntityManager.CurrentInstance.getAttributeResources(ResourceAttribute.Harvesting);
 					if(tools == null || tools.Count == 0)
@@ -180,7 +180,7 @@ namespace DawnOfMan
 			case 10:	// flint
 				// Flint is checked only up to the Chalcolithic era, so later eras never get this
 				// warning.
-				if(KnowledgeManager.CurrentInstance.getEra() <= TechEra.Chalcolithic)
+				if(KnowledgeManager.CurrentInstance.getEra() <= Era.Copper)
 				{
 					EntityType flintType = EntityTypeConstants.CurrentInstance.getFlintType();
 					if(em.getEntityCount(flintType) == 0)

@@ -25,7 +25,7 @@ namespace DawnOfMan
 			exhausted = false;
 			// Only Nature team animals are considered, so other teams' animals are never hunted
 			// here.
-			List<Entity> animals = TransientSingleton<EntityManager>.CurrentInstance.getTeamEntities(Team.Nature).getTypeEntities<Animal>();
+			List<Entity> animals = TransientSingleton<EntityManager>.CurrentInstance.getTeamEntities(Team.Neutral).getTypeEntities<Animal>();
 			mValidAnimals.Clear();
 			float radiusSquared = radius * radius;
 			if (animals != null)

@@ -121,7 +121,7 @@ namespace MeldeMex
         }
         
         /// <summary>Constructs the element using a font size, alignment, and the default font</summary>
-        public GuiLabel(Texture2D image, StringCallback stringCallback, StringCallback tooltipCallback, GuiElementSize elementSize, GuiFlags flags = GuiFlags.None)
+        public GuiLabel(Texture2D image, StringCallback stringCallback, StringCallback tooltipCallback, GuiElementSize elementSize = GuiElementSize.Medium, GuiFlags flags = GuiFlags.None)
         {
             mFlags			= flags;
             mAlignment		= TextAnchor.MiddleLeft;

@@ -143,7 +143,7 @@ public static class Util
         return filePath.Substring(0, filePath.LastIndexOf('/'));
     }
 
-    public static void setLayerRecursive(GameObject gameObject, int layer)
+    public static void setLayerRecursive(this GameObject gameObject, int layer)
     {
         gameObject.layer = layer;
         for (int i = 0; i < gameObject.transform.childCount; ++i)
@@ -436,7 +436,7 @@ public static class Util
     }
 
     // Very slow method, mainly for small gameobjects
-    public static GameObject[] getObjectsWithTextTag(GameObject gameObject, string objectId)
+    public static GameObject[] getObjectsWithTextTag(this GameObject gameObject, string objectId)
     {
         List<GameObject> objs = new List<GameObject>();
         addObjectsWithTextTag(gameObject, objectId, objs);
@@ -453,7 +453,7 @@ public static class Util
             addObjectsWithTextTag(gameObject.transform.GetChild(i).gameObject, objectId, objs);
     }
 
-    public static GameObject getObjectWithTextTag(GameObject gameObject, string objectId)
+    public static GameObject getObjectWithTextTag(this GameObject gameObject, string objectId)
     {
         int c = gameObject.transform.childCount;
         string oid = objectId;
@@ -497,7 +497,7 @@ public static class Util
         return null;
     }
 
-    public static Transform findBone(SkinnedMeshRenderer renderer, string name)
+    public static Transform findBone(this SkinnedMeshRenderer renderer, string name)
     {
         Transform[] bones = renderer.bones;
         int c = bones.Length;

@@ -1,0 +1,4 @@
+namespace DawnOfMan
+{
+	public delegate bool BankResourcePredicate(Bank bank);
+}

@@ -1,0 +1,9 @@
+namespace DawnOfMan
+{
+	public enum CombatState
+	{
+		None,
+		Tension,
+		ExtremeTension
+	}
+}

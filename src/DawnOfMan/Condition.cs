@@ -1,0 +1,12 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// A being's health condition.
+	/// </summary>
+	public enum Condition
+	{
+		None,
+		Disease,
+		Infection
+	}
+}

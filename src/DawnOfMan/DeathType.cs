@@ -1,0 +1,15 @@
+namespace DawnOfMan
+{
+	public enum DeathType
+	{
+		Generic,
+		Killed,
+		OldAge,
+		Starvation,
+		Dehydration,
+		Hypothermia,
+		Disease,
+		Infection,
+		Thunder
+	}
+}

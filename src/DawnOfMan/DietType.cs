@@ -1,0 +1,9 @@
+namespace DawnOfMan
+{
+	public enum DietType
+	{
+		Herbivore,
+		Carnivore,
+		Omnivore
+	}
+}

@@ -1,0 +1,4 @@
+namespace DawnOfMan
+{
+	public delegate bool EntityPredicate<T>(T entity, object parameter);
+}

@@ -1,0 +1,8 @@
+namespace DawnOfMan
+{
+	public enum EnvironmentType
+	{
+		Land,
+		Air
+	}
+}

@@ -1,0 +1,9 @@
+namespace DawnOfMan
+{
+	public enum EventReason
+	{
+		InitGame,
+		NewGame,
+		Update
+	}
+}

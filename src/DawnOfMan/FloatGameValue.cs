@@ -1,0 +1,8 @@
+namespace DawnOfMan
+{
+	public enum FloatGameValue
+	{
+		CameraDistanceMoved,
+		CameraAngleRotated
+	}
+}

@@ -1,0 +1,12 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// Count means "unset".
+	/// </summary>
+	public enum GameModeType
+	{
+		Normal,
+		Hardcore,
+		Count
+	}
+}

@@ -1,0 +1,11 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// Indexes GameStatsManager's two counters.
+	/// </summary>
+	public enum GameStat
+	{
+		HumanBirths,
+		MigrantsArrived
+	}
+}

@@ -1,0 +1,11 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// Images loaded by GlobalResources from Main/Images; NumGlobalImages stays last.
+	/// </summary>
+	public enum GlobalImage
+	{
+		GameLogo,
+		NumGlobalImages
+	}
+}

@@ -1,0 +1,12 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// Heightmap generator that TerrainManager picks.
+	/// </summary>
+	public enum HeightmapAlgorithm
+	{
+		DiamondSquare,
+		Perlin,
+		HexPerlin
+	}
+}

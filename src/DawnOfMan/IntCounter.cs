@@ -1,0 +1,7 @@
+namespace DawnOfMan
+{
+	public interface IntCounter
+	{
+		int getCount();
+	}
+}

@@ -1,0 +1,9 @@
+namespace DawnOfMan
+{
+	public enum MinableState
+	{
+		Available,
+		MineBuilt,
+		SurfaceExhausted
+	}
+}

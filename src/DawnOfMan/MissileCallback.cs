@@ -1,0 +1,4 @@
+namespace DawnOfMan
+{
+	public delegate void MissileCallback(Missile missile, bool hit);
+}

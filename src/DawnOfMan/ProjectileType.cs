@@ -1,0 +1,10 @@
+namespace DawnOfMan
+{
+	public enum ProjectileType
+	{
+		None,
+		Rock,
+		Arrow,
+		Spear
+	}
+}

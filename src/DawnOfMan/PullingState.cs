@@ -1,0 +1,8 @@
+namespace DawnOfMan
+{
+	public enum PullingState
+	{
+		Idle,
+		Moving
+	}
+}

@@ -1,0 +1,11 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// Reference point of ActionSetLocationMarker.
+	/// </summary>
+	public enum RefPosition
+	{
+		Settlement,
+		NearestMarker
+	}
+}

@@ -1,0 +1,14 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// Models of a resource type, indexing its model array; Count is the array size.
+	/// </summary>
+	public enum ResourceModel
+	{
+		Main,
+		Crafting,
+		Projectile,
+		Storage,
+		Count
+	}
+}

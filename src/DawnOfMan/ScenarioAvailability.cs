@@ -1,0 +1,8 @@
+namespace DawnOfMan
+{
+	public enum ScenarioAvailability
+	{
+		Now,
+		Soon
+	}
+}

@@ -1,0 +1,7 @@
+namespace DawnOfMan
+{
+	public enum TaskIndicator
+	{
+		None
+	}
+}

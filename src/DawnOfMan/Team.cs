@@ -1,0 +1,14 @@
+namespace DawnOfMan
+{
+	/// <summary>
+	/// Values 0..3 index EntityManager's team lists; Player is 0. Count means "no team given".
+	/// </summary>
+	public enum Team
+	{
+		Player,
+		Neutral,
+		Hostile,
+		None,
+		Count
+	}
+}

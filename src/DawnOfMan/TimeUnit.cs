@@ -1,0 +1,9 @@
+namespace DawnOfMan
+{
+	public enum TimeUnit
+	{
+		Seconds,
+		Minutes,
+		GameYear
+	}
+}

@@ -1,0 +1,9 @@
+namespace DawnOfMan
+{
+	public enum TreeModelType
+	{
+		Normal,
+		Harvested,
+		Diseased
+	}
+}
