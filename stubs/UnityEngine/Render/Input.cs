@@ -39,6 +39,7 @@ namespace UnityEngine
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
 		public static Resolution currentResolution => new Resolution { width = width, height = height };
+		public static Resolution[] resolutions => new[] { currentResolution };
 		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
 	}
 }
