@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace DawnOfMan
@@ -9,34 +8,28 @@ namespace DawnOfMan
 	/// </summary>
 	public class CleanupBehaviour : MonoBehaviour
 	{
-		private List<Material> mMaterials = new List<Material>();
-		private List<Mesh> mMeshes = new List<Mesh>();
+		private ObjectList<Material> mMaterials = new ObjectList<Material>();
+		private ObjectList<Mesh> mMeshes = new ObjectList<Mesh>();
 
 		public void addMaterial(Material material)
 		{
-			mMaterials.Add(material);
+			mMaterials.add(material);
 		}
 
 		public void addMaterials(Material[] materials)
 		{
-			mMaterials.AddRange(materials);
+			mMaterials.add(materials);
 		}
 
 		public void addMesh(Mesh mesh)
 		{
-			mMeshes.Add(mesh);
+			mMeshes.add(mesh);
 		}
 
 		private void OnDestroy()
 		{
-			for (int i = 0; i < mMaterials.Count; i++)
-			{
-				Object.Destroy(mMaterials[i]);
-			}
-			for (int i = 0; i < mMeshes.Count; i++)
-			{
-				Object.Destroy(mMeshes[i]);
-			}
+			mMaterials.destroy();
+			mMeshes.destroy();
 		}
 	}
 }

@@ -8,9 +8,10 @@ namespace DawnOfMan
 	/// </summary>
 	public static class GuiUtil
 	{
-		public static GuiButton createMenuButton(string text, VoidCallback callback, GuiFlags flags = GuiFlags.None)
+		public static GuiButton createMenuButton(string text, VoidCallback callback, GuiFlags flags = GuiFlags.None,
+			GuiElementSize size = GuiElementSize.Medium)
 		{
-			GuiButton button = new GuiButton(text, GuiElementSize.Medium, callback, 0.0f, flags);
+			GuiButton button = new GuiButton(text, size, callback, 0.0f, flags);
 			button.setEnterSound(AudioList<AudioListGlobal>.Instance.ButtonEnter);
 			button.setTextColor(GuiSettings.Instance.ButtonTextColor);
 			button.setTextHoverColor(GuiSettings.Instance.ButtonTextColorHover);
@@ -22,11 +23,8 @@ namespace DawnOfMan
 		/// </summary>
 		public static GuiElement createLargeMenuButton(string text, VoidCallback callback)
 		{
-			GuiButton button = new GuiButton(text, GuiElementSize.Large, callback, 0.0f, GuiFlags.CenterHorizontally);
-			button.setEnterSound(AudioList<AudioListGlobal>.Instance.ButtonEnter);
+			GuiButton button = createMenuButton(text, callback, GuiFlags.CenterHorizontally, GuiElementSize.Large);
 			button.setSkinFont(SkinFont.Normal);
-			button.setTextColor(GuiSettings.Instance.ButtonTextColor);
-			button.setTextHoverColor(GuiSettings.Instance.ButtonTextColorHover);
 			return button;
 		}
 

@@ -50,9 +50,9 @@ namespace DawnOfMan
 
 			int a = permutation[cellX] + cellZ;
 			int b = permutation[cellX + 1] + cellZ;
-			float bottom = lerp(gradient(permutation[a], x, z), gradient(permutation[b], x - 1, z), u);
-			float top = lerp(gradient(permutation[a + 1], x, z - 1), gradient(permutation[b + 1], x - 1, z - 1), u);
-			return lerp(bottom, top, v);
+			float bottom = Mathf.Lerp(gradient(permutation[a], x, z), gradient(permutation[b], x - 1, z), u);
+			float top = Mathf.Lerp(gradient(permutation[a + 1], x, z - 1), gradient(permutation[b + 1], x - 1, z - 1), u);
+			return Mathf.Lerp(bottom, top, v);
 		}
 
 		/// <summary>
@@ -76,11 +76,6 @@ namespace DawnOfMan
 		private static float fade(float t)
 		{
 			return t * t * t * (t * (t * 6 - 15) + 10);
-		}
-
-		private static float lerp(float a, float b, float t)
-		{
-			return a + (b - a) * t;
 		}
 
 		/// <summary>

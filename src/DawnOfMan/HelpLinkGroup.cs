@@ -12,22 +12,13 @@ namespace DawnOfMan
 		private List<string> mLinks = new List<string>();
 
 		/// <summary>
-		/// The heading is the string nameId; the number, where given, is passed to the string as
-		/// its format argument.
+		/// The heading is the string nameId; the arguments, where given, fill its format.
 		/// </summary>
-		public HelpLinkGroup(string nameId)
+		public HelpLinkGroup(string nameId, params object[] args)
 		{
 			if (nameId.Length > 0)
 			{
-				mName = StringList.get(nameId);
-			}
-		}
-
-		public HelpLinkGroup(string nameId, int number)
-		{
-			if (nameId.Length > 0)
-			{
-				mName = StringList.get(nameId, number);
+				mName = StringList.get(nameId, args);
 			}
 		}
 

@@ -17,10 +17,6 @@ namespace DawnOfMan
 
 		private Resolution[] mResolutions;
 
-		public TitleStateSettings()
-		{
-		}
-
 		public override void init()
 		{
 			Settings settings = Settings.Instance;

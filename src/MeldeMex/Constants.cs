@@ -8,12 +8,12 @@ namespace MeldeMex
 	public static class Constants
 	{
 		public const float TwoPi = Mathf.PI * 2.0f;
-		public const float DegreesToRadians = Mathf.PI / 180.0f;
+		public const float DegreesToRadians = Mathf.Deg2Rad;
 		public const float SqrtOfTwo = 1.41421356f;
-		public const float inv1080pHeight = 1.0f / 1080.0f;
+		public const float inv1080pHeight = GuiConstants.ReferenceHeightInv;
 
 		public static readonly Vector2 Vector2Zero = new Vector2(0.0f, 0.0f);
-		public static readonly Vector2i Vector2iZero = new Vector2i(0, 0);
+		public static readonly Vector2i Vector2iZero = Vector2i.Zero;
 
 		public static readonly Vector3 Vector3Zero = new Vector3(0.0f, 0.0f, 0.0f);
 		public static readonly Vector3 Vector3One = new Vector3(1.0f, 1.0f, 1.0f);
@@ -41,55 +41,52 @@ namespace MeldeMex
 		{
 			if (mBlackTexture == null)
 			{
-				mBlackTexture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-				mBlackTexture.SetPixel(0, 0, ColorBlack);
-				mBlackTexture.Apply();
+				mBlackTexture = Util.createFlatTexture(ColorBlack);
 			}
 
 			return mBlackTexture;
 		}
 
-		// The values below match the ones in the game's GameplayConstants (in seconds, or as a
-		// fraction of a full bank or morale bar).
+		// The game's GameplayConstants under the names its being states use.
 
 		public static class BeingStateExtractingWater
 		{
-			public const float ExtractingTime = 10.0f;
+			public const float ExtractingTime = DawnOfMan.GameplayConstants.WaterExtractionTime;
 		}
 
 		public static class BeingStateFishing
 		{
-			public const float FishingTime = 75.0f;
+			public const float FishingTime = DawnOfMan.GameplayConstants.FishingTime;
 		}
 
 		public static class BeingStateGathering
 		{
-			public const float GatheringTime = 30.0f;
+			public const float GatheringTime = DawnOfMan.GameplayConstants.GatheringTime;
 		}
 
 		public static class BeingStateHarvesting
 		{
-			public const float HarvestTime = 75.0f;
+			public const float HarvestTime = DawnOfMan.GameplayConstants.HarvestingTime;
 		}
 
 		public static class MilkingState
 		{
-			public const float MilkingTime = 50.0f;
+			public const float MilkingTime = DawnOfMan.GameplayConstants.MilkingTime;
 		}
 
 		public static class Fish
 		{
-			public const float ExtractionSpeed = 0.332f;
+			public const float ExtractionSpeed = DawnOfMan.GameplayConstants.FishingDecrease;
 		}
 
 		public static class Mud
 		{
-			public const float ExtractionSpeed = 0.332f;
+			public const float ExtractionSpeed = DawnOfMan.GameplayConstants.MudDecrease;
 		}
 
 		public static class Morale
 		{
-			public const float HarvestStateMoraleLoss = 0.1f;
+			public const float HarvestStateMoraleLoss = DawnOfMan.GameplayConstants.MoraleHarvestingDecay;
 		}
 	}
 }

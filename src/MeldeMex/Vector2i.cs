@@ -38,10 +38,8 @@ namespace MeldeMex
 		/// </summary>
 		public static Vector2i Rotate(Vector2i v, float angle)
 		{
-			float radians = angle * Mathf.Deg2Rad;
-			float cos = Mathf.Cos(radians);
-			float sin = Mathf.Sin(radians);
-			return new Vector2i(Mathf.RoundToInt(v.x * cos - v.y * sin), Mathf.RoundToInt(v.x * sin + v.y * cos));
+			Vector2 rotated = MathUtil.rotate(v.toFloat(), angle * Mathf.Deg2Rad);
+			return new Vector2i(Mathf.RoundToInt(rotated.x), Mathf.RoundToInt(rotated.y));
 		}
 
 		public static Vector2i operator +(Vector2i a, Vector2i b)
