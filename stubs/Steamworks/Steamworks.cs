@@ -4,7 +4,7 @@ namespace Steamworks
 	public enum EResult { k_EResultOK = 1 }
 
 	public struct AppId_t { public uint m_AppId; }
-	public struct PublishedFileId_t { public ulong m_PublishedFileId; }
+	public struct PublishedFileId_t { }
 	public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; }
 	public struct UserAchievementStored_t { public ulong m_nGameID; public string m_rgchAchievementName; }
 	public struct RemoteStoragePublishedFileSubscribed_t { }
@@ -14,9 +14,7 @@ namespace Steamworks
 	public sealed class Callback<T>
 	{
 		public delegate void DispatchDelegate(T param);
-		readonly DispatchDelegate mFunc;
-		Callback(DispatchDelegate func) { mFunc = func; }
-		public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
+		public static Callback<T> Create(DispatchDelegate func) => new Callback<T>();
 	}
 
 	public static class SteamAPI

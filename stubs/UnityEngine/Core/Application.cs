@@ -11,9 +11,6 @@ namespace UnityEngine
 		public static bool isEditor => false;
 		public static int targetFrameRate { get; set; } = -1;
 		public static SystemLanguage systemLanguage => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "es" ? SystemLanguage.Spanish : SystemLanguage.English;
-
-		// Set by Quit; the host ends its loop when it sees it.
-		public static bool quitRequested { get; private set; }
-		public static void Quit() { quitRequested = true; }
+		public static void Quit() { }
 	}
 }

@@ -3,14 +3,14 @@ namespace UnityEngine
 {
 	public sealed class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
+		public Vector3 center { get; }
 		public Vector3 size { get; set; } = Vector3.one;
 
 		internal override bool raycast(Ray ray, float maxDistance, out RaycastHit hit)
 		{
 			Transform t = transform;
 			Vector3 half = size * 0.5f;
-			if (raycastBox(t.InverseTransformPoint(ray.origin), t.InverseTransformVector(ray.direction), center - half, center + half, out float distance, out _, out int axis)
+			if (Bounds.raycastBox(t.InverseTransformPoint(ray.origin), t.InverseTransformVector(ray.direction), center - half, center + half, out float distance, out _, out int axis)
 				&& distance >= 0f && distance <= maxDistance)
 			{
 				float sign = axis > 0 ? 1f : -1f;

@@ -24,7 +24,6 @@ namespace UnityEngine
 		GameObject(bool empty) { }
 
 		public Transform transform => mTransform;
-		public bool activeSelf => mActiveSelf;
 		public bool activeInHierarchy => mActiveSelf && (mTransform.parent == null || mTransform.parent.gameObject.activeInHierarchy);
 		public void SetActive(bool value) { mActiveSelf = value; }
 

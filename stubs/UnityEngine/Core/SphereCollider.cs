@@ -3,8 +3,8 @@ namespace UnityEngine
 {
 	public sealed class SphereCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
+		public Vector3 center { get; }
+		public float radius { get; } = 0.5f;
 
 		internal override bool raycast(Ray ray, float maxDistance, out RaycastHit hit)
 		{

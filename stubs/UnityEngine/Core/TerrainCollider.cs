@@ -10,7 +10,7 @@ namespace UnityEngine
 			hit = new RaycastHit();
 			TerrainData data = terrainData;
 			Vector3 size = data.size, o = ray.origin - transform.position, d = ray.direction;
-			if (!raycastBox(o, d, Vector3.zero, size, out float enter, out float exit, out _))
+			if (!Bounds.raycastBox(o, d, Vector3.zero, size, out float enter, out float exit, out _))
 				return false;
 			exit = System.Math.Min(exit, maxDistance);
 			enter = System.Math.Max(enter, 0f);

@@ -28,7 +28,6 @@ namespace UnityEngine
 
 		public int alphamapResolution
 		{
-			get { return mAlphamapResolution; }
 			set { mAlphamapResolution = value; mAlphamaps = null; }
 		}
 

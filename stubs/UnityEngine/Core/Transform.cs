@@ -29,7 +29,7 @@ namespace UnityEngine
 		public Quaternion rotation
 		{
 			get { return mParent == null ? mLocalRotation : mParent.rotation * mLocalRotation; }
-			set { mLocalRotation = mParent == null ? value : inverse(mParent.rotation) * value; }
+			set { mLocalRotation = mParent == null ? value : Quaternion.inverse(mParent.rotation) * value; }
 		}
 
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
@@ -39,7 +39,7 @@ namespace UnityEngine
 			Vector3.Dot(up, TransformVector(new Vector3(0f, 1f, 0f))), Vector3.Dot(forward, TransformVector(new Vector3(0f, 0f, 1f))));
 
 		public Vector3 forward { get { return rotation * new Vector3(0f, 0f, 1f); } set { rotation = Quaternion.LookRotation(value); } }
-		public Vector3 up { get { return rotation * new Vector3(0f, 1f, 0f); } set { rotation = fromToRotation(new Vector3(0f, 1f, 0f), value); } }
+		public Vector3 up { get { return rotation * new Vector3(0f, 1f, 0f); } set { rotation = Quaternion.fromToRotation(new Vector3(0f, 1f, 0f), value); } }
 		public Vector3 right => rotation * new Vector3(1f, 0f, 0f);
 
 		public Transform parent { get { return mParent; } set { SetParent(value); } }
@@ -113,14 +113,14 @@ namespace UnityEngine
 		{
 			if (mParent != null)
 				point = mParent.InverseTransformPoint(point);
-			return divide(inverse(mLocalRotation) * (point - mLocalPosition), mLocalScale);
+			return divide(Quaternion.inverse(mLocalRotation) * (point - mLocalPosition), mLocalScale);
 		}
 
 		public Vector3 InverseTransformVector(Vector3 vector)
 		{
 			if (mParent != null)
 				vector = mParent.InverseTransformVector(vector);
-			return divide(inverse(mLocalRotation) * vector, mLocalScale);
+			return divide(Quaternion.inverse(mLocalRotation) * vector, mLocalScale);
 		}
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -144,25 +144,6 @@ namespace UnityEngine
 			return current;
 		}
 
-		static Quaternion inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 		static Vector3 divide(Vector3 a, Vector3 b) => new Vector3(a.x / b.x, a.y / b.y, a.z / b.z);
-
-		static Quaternion fromToRotation(Vector3 from, Vector3 to)
-		{
-			from = from.normalized;
-			to = to.normalized;
-			float dot = Vector3.Dot(from, to);
-			if (dot < -0.999999f)
-			{
-				Vector3 axis = Vector3.Cross(new Vector3(1f, 0f, 0f), from);
-				if (axis.sqrMagnitude < 1e-6f)
-					axis = Vector3.Cross(new Vector3(0f, 1f, 0f), from);
-				axis = axis.normalized;
-				return new Quaternion(axis.x, axis.y, axis.z, 0f);
-			}
-			Vector3 c = Vector3.Cross(from, to);
-			float s = (float)Math.Sqrt((1f + dot) * 2f);
-			return new Quaternion(c.x / s, c.y / s, c.z / s, s * 0.5f);
-		}
 	}
 }

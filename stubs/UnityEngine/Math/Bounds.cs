@@ -23,26 +23,60 @@ namespace UnityEngine
 
 		public bool IntersectRay(Ray ray) => IntersectRay(ray, out float distance);
 
-		// Slab test; the distance is where the ray enters (negative when it starts inside).
+		// The distance is where the ray enters (negative when it starts inside).
 		public bool IntersectRay(Ray ray, out float distance)
 		{
-			Vector3 o = ray.origin - center, d = ray.direction, e = extents;
-			float near = float.NegativeInfinity, far = float.PositiveInfinity;
+			if (raycastBox(ray.origin - center, ray.direction, -extents, extents, out distance, out float far, out _) && far >= 0f)
+				return true;
 			distance = 0f;
-			if (!slab(o.x, d.x, e.x, ref near, ref far) || !slab(o.y, d.y, e.y, ref near, ref far) || !slab(o.z, d.z, e.z, ref near, ref far) || far < 0f)
-				return false;
-			distance = near;
-			return true;
+			return false;
 		}
 
-		static bool slab(float o, float d, float e, ref float near, ref float far)
+		// Slab test of a ray (origin o, direction d) against the box min..max: entry and exit parameters, and the
+		// entry face as a signed axis (±1..3). Colliders pass a local-space ray, whose parameter is the world distance.
+		internal static bool raycastBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float enter, out float exit, out int axis)
 		{
-			if (d == 0f)
-				return o >= -e && o <= e;
-			float t1 = (-e - o) / d, t2 = (e - o) / d;
-			near = System.Math.Max(near, System.Math.Min(t1, t2));
-			far = System.Math.Min(far, System.Math.Max(t1, t2));
-			return near <= far;
+			enter = float.NegativeInfinity;
+			exit = float.PositiveInfinity;
+			axis = 0;
+			for (int i = 0; i < 3; i++)
+			{
+				float origin = i == 0 ? o.x : i == 1 ? o.y : o.z, direction = i == 0 ? d.x : i == 1 ? d.y : d.z;
+				float low = i == 0 ? min.x : i == 1 ? min.y : min.z, high = i == 0 ? max.x : i == 1 ? max.y : max.z;
+				if (direction == 0f)
+				{
+					if (origin < low || origin > high)
+						return false;
+					continue;
+				}
+				float t0 = (low - origin) / direction, t1 = (high - origin) / direction;
+				int side = direction > 0f ? -(i + 1) : i + 1;
+				if (t0 > t1)
+				{
+					float t = t0;
+					t0 = t1;
+					t1 = t;
+				}
+				if (t0 > enter)
+				{
+					enter = t0;
+					axis = side;
+				}
+				exit = System.Math.Min(exit, t1);
+			}
+			return enter <= exit;
+		}
+
+		// The smallest box around the points (at least one).
+		internal static Bounds enclose(Vector3[] points)
+		{
+			Vector3 min = points[0], max = points[0];
+			foreach (Vector3 p in points)
+			{
+				min = new Vector3(System.Math.Min(min.x, p.x), System.Math.Min(min.y, p.y), System.Math.Min(min.z, p.z));
+				max = new Vector3(System.Math.Max(max.x, p.x), System.Math.Max(max.y, p.y), System.Math.Max(max.z, p.z));
+			}
+			return new Bounds((min + max) * 0.5f, max - min);
 		}
 	}
 }

@@ -56,9 +56,30 @@ namespace UnityEngine
 			Vector3 r = Vector3.Cross(upwards, f).normalized;
 			// Forward along the up vector: the shortest rotation from z to forward, as Unity does.
 			if (r == Vector3.zero)
-				return normalize(new Quaternion(-f.y, f.x, 0f, 1f + f.z));
+				return fromToRotation(new Vector3(0f, 0f, 1f), f);
 			return fromBasis(r, Vector3.Cross(f, r), f);
 		}
+
+		// The shortest rotation taking one direction to another (about some axis normal to from when they are opposite).
+		internal static Quaternion fromToRotation(Vector3 from, Vector3 to)
+		{
+			from = from.normalized;
+			to = to.normalized;
+			float dot = Vector3.Dot(from, to);
+			if (dot < -0.999999f)
+			{
+				Vector3 axis = Vector3.Cross(new Vector3(1f, 0f, 0f), from);
+				if (axis.sqrMagnitude < 1e-6f)
+					axis = Vector3.Cross(new Vector3(0f, 1f, 0f), from);
+				axis = axis.normalized;
+				return new Quaternion(axis.x, axis.y, axis.z, 0f);
+			}
+			Vector3 c = Vector3.Cross(from, to);
+			float s = (float)Math.Sqrt((1f + dot) * 2f);
+			return new Quaternion(c.x / s, c.y / s, c.z / s, s * 0.5f);
+		}
+
+		internal static Quaternion inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
 		// Rotation whose matrix has the columns a, b, c (orthonormal).
 		internal static Quaternion fromBasis(Vector3 a, Vector3 b, Vector3 c)

@@ -4,13 +4,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-	public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
+	public enum WrapMode { Once = 1, Loop = 2, ClampForever = 8 }
+	public enum AnimationCullingType { BasedOnRenderers = 1 }
 
 	public class AnimationClip : Object
 	{
-		public float length { get; set; }
-		public bool legacy { get; set; } = true;
+		public float length { get; }
+		public bool legacy { get; } = true;
 	}
 
 	public class AnimationState
@@ -20,9 +20,8 @@ namespace UnityEngine
 		public float length => clip.length;
 		public float speed { get; set; } = 1f;
 		public float time { get; set; }
-		public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
+		public float normalizedTime { set => time = value * length; }
 		public WrapMode wrapMode { get; set; }
-		public bool enabled { get; set; }
 		internal AnimationState copy() => (AnimationState)MemberwiseClone();
 	}
 
@@ -49,18 +48,9 @@ namespace UnityEngine
 			return copy;
 		}
 
-		// The named state becomes the one playing; the others stop and rewind. A missing state answers false, as in Unity.
-		public bool Play(string animation)
-		{
-			AnimationState state = this[animation];
-			if (state == null)
-				return false;
-			foreach (AnimationState s in mStates)
-				if (s != state) { s.enabled = false; s.time = 0f; }
-			state.enabled = true;
-			return true;
-		}
-		public void CrossFade(string animation, float fadeLength) { Play(animation); }
-		public void Stop() { foreach (AnimationState s in mStates) { s.enabled = false; s.time = 0f; } }
+		// A missing state answers false, as in Unity.
+		public bool Play(string animation) => this[animation] != null;
+		public void CrossFade(string animation, float fadeLength) { }
+		public void Stop() { }
 	}
 }

@@ -9,18 +9,17 @@ namespace UnityEngine
 
 	public class AudioClip : Object
 	{
-		public float length { get; set; }
-		public int frequency { get; set; } = 44100;
-		public AudioClipLoadType loadType { get; set; }
-		public bool preloadAudioData { get; set; } = true;
-		public bool loadInBackground { get; set; }
+		public float length { get; }
+		public int frequency { get; } = 44100;
+		public AudioClipLoadType loadType { get; }
+		public bool preloadAudioData { get; } = true;
+		public bool loadInBackground { get; }
 	}
 
 	public class AudioSource : Behaviour
 	{
 		bool mPlaying, mPaused;
 		float mStartTime, mPauseTime;
-		AnimationCurve mCustomRolloff;
 
 		public AudioClip clip { get; set; }
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
@@ -41,7 +40,7 @@ namespace UnityEngine
 		public void Stop() { mPlaying = false; mPaused = false; }
 		public void Pause() { if (mPlaying && !mPaused) { mPaused = true; mPauseTime = Time.realtimeSinceStartup; } }
 		public void UnPause() { if (mPaused) { mPaused = false; mStartTime += Time.realtimeSinceStartup - mPauseTime; } }
-		public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { mCustomRolloff = curve; }
+		public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
 	}
 }
 

@@ -5,16 +5,13 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		float mAspect;
-
 		// The latest camera made is the main one, unless the host says otherwise.
 		public Camera() { main = this; }
 		public static Camera main { get; set; }
 
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float aspect { get => mAspect > 0f ? mAspect : (float)Screen.width / Screen.height; set => mAspect = value; }
+		public float fieldOfView { get; } = 60f;
+		public float nearClipPlane { get; } = 0.3f;
+		public float aspect => (float)Screen.width / Screen.height;
 		public bool allowHDR { get; set; }
 		public bool useOcclusionCulling { get; set; } = true;
 		public Color backgroundColor { get; set; }
@@ -32,8 +29,7 @@ namespace UnityEngine
 		// z is the depth in world units in front of the camera.
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
-			Quaternion r = transform.rotation;
-			Vector3 local = new Quaternion(-r.x, -r.y, -r.z, r.w) * (position - transform.position);
+			Vector3 local = Quaternion.inverse(transform.rotation) * (position - transform.position);
 			return new Vector3((local.x / (local.z * tanHalfFov * aspect) + 1f) * 0.5f * Screen.width, (local.y / (local.z * tanHalfFov) + 1f) * 0.5f * Screen.height, local.z);
 		}
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's Event (IMGUI): the host sets Event.current before each OnGUI pass.
 namespace UnityEngine
 {
-	public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
+	public enum EventType { MouseDown = 0, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
 
 	public class Event
 	{

@@ -3,9 +3,9 @@ using System;
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+	public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, LowerCenter = 7, LowerRight = 8 }
 	public enum TextClipping { Overflow = 0, Clip = 1 }
-	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1 }
 
 	public class RectOffset
 	{
@@ -49,10 +49,10 @@ namespace UnityEngine
 			wordWrap = other.wordWrap; richText = other.richText; clipping = other.clipping; contentOffset = other.contentOffset;
 		}
 
-		public GUIStyleState normal { get; set; } = new GUIStyleState();
-		public GUIStyleState hover { get; set; } = new GUIStyleState();
-		public GUIStyleState active { get; set; } = new GUIStyleState();
-		public GUIStyleState focused { get; set; } = new GUIStyleState();
+		public GUIStyleState normal { get; } = new GUIStyleState();
+		public GUIStyleState hover { get; } = new GUIStyleState();
+		public GUIStyleState active { get; } = new GUIStyleState();
+		public GUIStyleState focused { get; } = new GUIStyleState();
 		public RectOffset border { get; set; } = new RectOffset();
 		public RectOffset padding { get; set; } = new RectOffset();
 		public RectOffset margin { get; set; } = new RectOffset();
@@ -85,18 +85,18 @@ namespace UnityEngine
 
 	public class GUISkin : ScriptableObject
 	{
-		public GUIStyle label { get; set; } = new GUIStyle();
-		public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
-		public GUIStyle textField { get; set; } = new GUIStyle();
+		public GUIStyle label { get; } = new GUIStyle();
+		public GUIStyle button { get; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
+		public GUIStyle textField { get; } = new GUIStyle();
 	}
 
 	public static class GUI
 	{
-		public static GUISkin skin { get; set; } = new GUISkin();
+		public static GUISkin skin { get; } = new GUISkin();
 		public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
 		public static Color contentColor { get; set; } = new Color(1f, 1f, 1f, 1f);
 		public static bool enabled { get; set; } = true;
-		public static string tooltip { get; set; } = "";
+		public static string tooltip { get; } = "";
 
 		public static void DrawTexture(Rect position, Texture image) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }

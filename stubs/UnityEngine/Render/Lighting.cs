@@ -1,8 +1,8 @@
 // Stand-ins for UnityEngine's Light, RenderSettings and their enums (UnityEngine.Rendering too): values held, nothing lit.
 namespace UnityEngine
 {
-	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+	public enum LightType { Directional = 1, Point = 2 }
+	public enum LightShadows { Soft = 2 }
 	public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
 
 	public class Light : Behaviour
@@ -27,6 +27,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3 }
+	public enum AmbientMode { Flat = 3 }
 	public enum ShadowCastingMode { Off = 0, On = 1 }
 }

@@ -1,4 +1,4 @@
-// Stand-ins for UnityEngine's Shader, Material and MaterialPropertyBlock: property bags keyed by Shader.PropertyToID.
+// Stand-ins for UnityEngine's Shader, Material and MaterialPropertyBlock: a material is a property bag keyed by Shader.PropertyToID.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, int> mIds = new Dictionary<string, int>();
 		static readonly Dictionary<string, Shader> mShaders = new Dictionary<string, Shader>();
-		static readonly Dictionary<int, object> mGlobals = new Dictionary<int, object>();
 
 		public static int PropertyToID(string name)
 		{
@@ -23,10 +22,10 @@ namespace UnityEngine
 			return shader;
 		}
 
-		public static void SetGlobalFloat(int nameID, float value) { mGlobals[nameID] = value; }
-		public static void SetGlobalColor(int nameID, Color value) { mGlobals[nameID] = value; }
-		public static void SetGlobalVector(int nameID, Vector4 value) { mGlobals[nameID] = value; }
-		public static void SetGlobalTexture(int nameID, Texture value) { mGlobals[nameID] = value; }
+		public static void SetGlobalFloat(int nameID, float value) { }
+		public static void SetGlobalColor(int nameID, Color value) { }
+		public static void SetGlobalVector(int nameID, Vector4 value) { }
+		public static void SetGlobalTexture(int nameID, Texture value) { }
 	}
 
 	public class Material : Object
@@ -38,7 +37,7 @@ namespace UnityEngine
 		public Material(Material source) { name = source.name; shader = source.shader; mProperties = new Dictionary<int, object>(source.mProperties); }
 
 		public Shader shader { get; set; }
-		public Color color { get => GetColor(mColorId); set => SetColor(mColorId, value); }
+		public Color color { set => SetColor(mColorId, value); }
 		public Texture mainTexture { get => GetTexture(mMainTexId); set => SetTexture(mMainTexId, value); }
 
 		public bool HasProperty(int nameID) => mProperties.ContainsKey(nameID);
@@ -60,10 +59,8 @@ namespace UnityEngine
 
 	public class MaterialPropertyBlock
 	{
-		readonly Dictionary<int, object> mProperties = new Dictionary<int, object>();
-
-		public void SetFloat(int nameID, float value) { mProperties[nameID] = value; }
-		public void SetColor(int nameID, Color value) { mProperties[nameID] = value; }
-		public void SetTexture(int nameID, Texture value) { mProperties[nameID] = value; }
+		public void SetFloat(int nameID, float value) { }
+		public void SetColor(int nameID, Color value) { }
+		public void SetTexture(int nameID, Texture value) { }
 	}
 }

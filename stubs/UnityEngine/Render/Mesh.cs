@@ -1,5 +1,4 @@
 // Stand-ins for UnityEngine's Mesh and MeshFilter: vertex, normal and per-submesh triangle arrays with their bounds.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,11 +11,7 @@ namespace UnityEngine
 		public Bounds bounds { get; set; }
 		public Vector3[] vertices { get => (Vector3[])mVertices.Clone(); set => mVertices = (Vector3[])value.Clone(); }
 		public Vector3[] normals { get => (Vector3[])mNormals.Clone(); set => mNormals = (Vector3[])value.Clone(); }
-		public int[] triangles
-		{
-			get { List<int> all = new List<int>(); foreach (int[] t in mSubMeshes) all.AddRange(t); return all.ToArray(); }
-			set { mSubMeshes = new[] { (int[])value.Clone() }; RecalculateBounds(); }
-		}
+		public int[] triangles { set { mSubMeshes = new[] { (int[])value.Clone() }; RecalculateBounds(); } }
 		public int subMeshCount
 		{
 			get => mSubMeshes.Length;
@@ -34,17 +29,7 @@ namespace UnityEngine
 		}
 		public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh); }
 
-		public void RecalculateBounds()
-		{
-			if (mVertices.Length == 0) { bounds = new Bounds(); return; }
-			Vector3 min = mVertices[0], max = mVertices[0];
-			foreach (Vector3 v in mVertices)
-			{
-				min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-				max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-			}
-			bounds = new Bounds((min + max) * 0.5f, max - min);
-		}
+		public void RecalculateBounds() { bounds = mVertices.Length == 0 ? new Bounds() : Bounds.enclose(mVertices); }
 
 		internal Mesh copy() => new Mesh { name = name, bounds = bounds, mVertices = mVertices, mNormals = mNormals, mSubMeshes = mSubMeshes };
 	}
@@ -54,7 +39,7 @@ namespace UnityEngine
 		Mesh mMesh;
 		bool mOwnMesh;
 
-		public Mesh sharedMesh { get => mMesh; set { mMesh = value; mOwnMesh = false; } }
+		public Mesh sharedMesh => mMesh;
 		// As in Unity, reading mesh gives this filter its own copy of a shared mesh.
 		public Mesh mesh
 		{

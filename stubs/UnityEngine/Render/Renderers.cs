@@ -1,4 +1,4 @@
-// Stand-ins for UnityEngine's renderers (Renderer and its kinds) and BillboardAsset: they hold what they are given and draw nothing.
+// Stand-ins for UnityEngine's renderers (Renderer and its kinds) and BillboardAsset: they hold their materials and settings and draw nothing.
 using System;
 
 namespace UnityEngine
@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		Material[] mMaterials = new Material[0];
 		bool mOwnMaterials;
-		MaterialPropertyBlock mPropertyBlock;
 
 		public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
 
@@ -32,7 +31,7 @@ namespace UnityEngine
 			return materials;
 		}
 
-		public void SetPropertyBlock(MaterialPropertyBlock properties) { mPropertyBlock = properties; }
+		public void SetPropertyBlock(MaterialPropertyBlock properties) { }
 
 		// A clone shares the materials but owns none of them, as in Unity.
 		internal override Object memberwiseCopy()
@@ -53,15 +52,10 @@ namespace UnityEngine
 				if (mesh == null)
 					return new Bounds(transform.position, Vector3.zero);
 				Bounds local = mesh.bounds;
-				Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
+				Vector3[] corners = new Vector3[8];
 				for (int i = 0; i < 8; i++)
-				{
-					Vector3 corner = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-					Vector3 p = transform.TransformPoint(corner);
-					min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
-					max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
-				}
-				return new Bounds((min + max) * 0.5f, max - min);
+					corners[i] = transform.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+				return Bounds.enclose(corners);
 			}
 		}
 	}
@@ -71,8 +65,8 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh { get; set; }
-		public Transform[] bones { get; set; } = new Transform[0];
-		public Transform rootBone { get; set; }
+		public Transform[] bones { get; } = new Transform[0];
+		public Transform rootBone { get; }
 		internal override Mesh boundsMesh => sharedMesh;
 	}
 
@@ -88,18 +82,10 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		Vector3[] mPositions = new Vector3[0];
-
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
-		public int positionCount { get => mPositions.Length; set => Array.Resize(ref mPositions, value); }
-		public void SetPosition(int index, Vector3 position) { mPositions[index] = position; }
-		internal override Object memberwiseCopy()
-		{
-			LineRenderer copy = (LineRenderer)base.memberwiseCopy();
-			copy.mPositions = (Vector3[])mPositions.Clone();
-			return copy;
-		}
+		public int positionCount { set { } }
+		public void SetPosition(int index, Vector3 position) { }
 	}
 
 	public class TrailRenderer : Renderer
