@@ -11,6 +11,8 @@ namespace UnityEngine
 		public static bool isEditor => false;
 		public static int targetFrameRate { get; set; } = -1;
 		public static SystemLanguage systemLanguage => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "es" ? SystemLanguage.Spanish : SystemLanguage.English;
-		public static void Quit() { }
+		// The host ends the program at the end of the frame in which the game asked to quit.
+		public static bool quitRequested { get; private set; }
+		public static void Quit() { quitRequested = true; }
 	}
 }

@@ -21,6 +21,7 @@ namespace UnityEngine
 			if (this is Transform)
 				return;
 			mGameObject?.detach(this);
+			(this as MonoBehaviour)?.SendMessage("OnDestroy");
 			base.destroyNow();
 		}
 	}

@@ -41,12 +41,17 @@ namespace UnityEngine
 				Physics.mColliders.Add(collider);
 		}
 
-		public T AddComponent<T>() where T : Component
+		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+		public Component AddComponent(Type componentType)
 		{
-			T component = (T)Activator.CreateInstance(typeof(T), true);
+			Component component = (Component)Activator.CreateInstance(componentType, true);
 			attach(component);
 			return component;
 		}
+
+		// A loaded prefab or model is an asset: it is not in the scene, only its copies are.
+		internal void makeAsset() { Transform.mRoots.Remove(mTransform); }
 
 		public T GetComponent<T>()
 		{
@@ -179,6 +184,7 @@ namespace UnityEngine
 			mDestroyed = true;
 			foreach (Component component in mComponents)
 			{
+				(component as MonoBehaviour)?.SendMessage("OnDestroy");
 				component.mDestroyed = true;
 				if (component is Collider collider)
 					Physics.mColliders.Remove(collider);

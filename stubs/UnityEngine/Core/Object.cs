@@ -38,6 +38,18 @@ namespace UnityEngine
 
 		internal virtual void destroyNow() { mDestroyed = true; }
 
+		// The components of that type on the scene's active objects.
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			List<T> found = new List<T>();
+			foreach (Transform root in new List<Transform>(Transform.mRoots))
+			{
+				foreach (Component component in root.gameObject.GetComponentsInChildren(typeof(T), false))
+					found.Add((T)(Object)component);
+			}
+			return found.ToArray();
+		}
+
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			if (original is GameObject gameObject)

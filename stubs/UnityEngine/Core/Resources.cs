@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine's Resources: loads text assets from the Resources folder beside the build output.
+// Stand-in for UnityEngine's Resources: loads the Resources folder beside the build output. Text files
+// are TextAssets, .prefab files are prefabs (see Prefab.cs), and the art that the game has no files
+// for is a blank placeholder, made for each path that Resources/placeholders.txt names.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,29 +10,92 @@ namespace UnityEngine
 	public static class Resources
 	{
 		static readonly string[] mTextExtensions = { ".xml", ".txt", ".bytes" };
-		static readonly Dictionary<string, TextAsset> mTextAssets = new Dictionary<string, TextAsset>();
+		const string PrefabExtension = ".prefab";
+		const string PlaceholderList = "placeholders.txt";
+
+		// One asset per path, as in Unity: loading a path twice gives the same object.
+		static readonly Dictionary<string, Object> mAssets = new Dictionary<string, Object>();
+		static Dictionary<string, string> mPlaceholders;
+
+		static string root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		// The path has no extension and may contain dots ("Scenarios/a.scn" is the file a.scn.xml).
-		// Only TextAssets exist for now: anything else, prefabs included, answers null.
-		public static T Load<T>(string path) where T : Object => Load(path) as T;
+		// An asset of another type than the one asked for answers null, as in Unity.
+		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+		public static Object Load(string path) => Load(path, typeof(Object));
 
-		public static Object Load(string path)
+		public static Object Load(string path, Type type)
 		{
-			if (!mTextAssets.TryGetValue(path, out TextAsset asset))
+			if (!mAssets.TryGetValue(path, out Object asset))
 			{
-				foreach (string extension in mTextExtensions)
-				{
-					string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + extension);
-					if (File.Exists(file))
-					{
-						asset = new TextAsset(File.ReadAllBytes(file));
-						asset.name = Path.GetFileName(path);
-						break;
-					}
-				}
-				mTextAssets[path] = asset;
+				asset = find(path);
+				mAssets[path] = asset;
 			}
+			return asset != null && type.IsInstanceOfType(asset) ? asset : null;
+		}
+
+		static Object find(string path)
+		{
+			string file = Path.Combine(root, path);
+			foreach (string extension in mTextExtensions)
+			{
+				if (File.Exists(file + extension))
+					return named(new TextAsset(File.ReadAllBytes(file + extension)), path);
+			}
+			if (File.Exists(file + PrefabExtension))
+				return Prefab.read(file + PrefabExtension);
+			return placeholders().TryGetValue(path, out string kind) ? named(createPlaceholder(kind), path) : null;
+		}
+
+		static Object named(Object asset, string path)
+		{
+			asset.name = Path.GetFileName(path);
 			return asset;
+		}
+
+		// Each line is "kind path"; # starts a comment.
+		static Dictionary<string, string> placeholders()
+		{
+			if (mPlaceholders == null)
+			{
+				mPlaceholders = new Dictionary<string, string>();
+				string file = Path.Combine(root, PlaceholderList);
+				foreach (string line in File.Exists(file) ? File.ReadAllLines(file) : new string[0])
+				{
+					string[] parts = line.Split('#')[0].Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+					if (parts.Length == 2)
+						mPlaceholders[parts[1].Trim()] = parts[0];
+				}
+			}
+			return mPlaceholders;
+		}
+
+		// Blank art: a 64x64 texture, a material, a model with what the game asks of one (a renderer
+		// with a blank material, a mesh filter with an empty mesh and an animation), particles, clips and sounds.
+		static Object createPlaceholder(string kind)
+		{
+			switch (kind)
+			{
+				case "texture": return new Texture2D(64, 64, TextureFormat.RGBA32, false);
+				case "cubemap": return new Cubemap(64, TextureFormat.RGBA32, false);
+				case "material": return new Material(Shader.Find("Standard"));
+				case "clip": return new AnimationClip();
+				case "sound": return new AudioClip();
+				case "snapshot": return new Audio.AudioMixerSnapshot();
+				case "model":
+					GameObject model = new GameObject();
+					model.makeAsset();
+					model.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+					model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+					model.AddComponent<Animation>();
+					return model;
+				case "particles":
+					GameObject particles = new GameObject();
+					particles.makeAsset();
+					particles.AddComponent<ParticleSystem>();
+					return particles;
+				default: throw new InvalidDataException("Unknown placeholder kind '" + kind + "' in " + PlaceholderList);
+			}
 		}
 
 		// A named holder of the requested type (the built-in font).

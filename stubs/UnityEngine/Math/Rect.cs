@@ -14,5 +14,10 @@ namespace UnityEngine
 		// The far edges are outside, as in Unity.
 		public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
 		public bool Contains(Vector3 p) => Contains(new Vector2(p.x, p.y));
+		public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
+		public static bool operator !=(Rect a, Rect b) => !(a == b);
+		public override bool Equals(object other) => other is Rect rect && this == rect;
+		public override int GetHashCode() => (x, y, width, height).GetHashCode();
+		public bool Overlaps(Rect other) => other.x < x + width && other.x + other.width > x && other.y < y + height && other.y + other.height > y;
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-ins for UnityEngine's QualitySettings, SystemInfo, Graphics, GL and ScreenCapture: settings held, drawing and capture do nothing.
+// Stand-ins for UnityEngine's QualitySettings, SystemInfo, Graphics, GL and ScreenCapture: settings held, drawing does nothing.
 namespace UnityEngine
 {
 	public static class QualitySettings
@@ -38,8 +38,13 @@ namespace UnityEngine
 		public static void Vertex3(float x, float y, float z) { }
 	}
 
+	// Nothing is drawn, so the screen captured is a blank image of its size (times superSize).
 	public static class ScreenCapture
 	{
-		public static void CaptureScreenshot(string filename, int superSize) { }
+		public static void CaptureScreenshot(string filename, int superSize)
+		{
+			Texture2D screen = new Texture2D(Screen.width * superSize, Screen.height * superSize, TextureFormat.RGB24, false);
+			System.IO.File.WriteAllBytes(filename, screen.EncodeToPNG());
+		}
 	}
 }

@@ -8,8 +8,12 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> mHeld = new HashSet<KeyCode>(), mDown = new HashSet<KeyCode>(), mUp = new HashSet<KeyCode>();
 		static readonly Dictionary<string, float> mAxes = new Dictionary<string, float>();
 
+		// Bottom-left origin, as in Unity.
 		public static Vector3 mousePosition { get; set; }
+		// Keys and mouse buttons alike, as in Unity.
 		public static bool anyKey => mHeld.Count > 0;
+		// The characters typed this frame.
+		public static string inputString { get; set; } = "";
 		public static bool GetKey(KeyCode key) => mHeld.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => mDown.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => mUp.Contains(key);
@@ -18,14 +22,15 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 		public static float GetAxis(string axisName) => mAxes.TryGetValue(axisName, out float value) ? value : 0f;
 
-		// Host side: press or release a key (mouse buttons are KeyCode.Mouse0..Mouse6), set an axis, end the frame.
+		// Host side: press or release a key (mouse buttons are KeyCode.Mouse0..Mouse6), set an axis for this frame
+		// (the project's input settings name the mouse wheel "Zoom"), end the frame.
 		public static void SetKey(KeyCode key, bool down)
 		{
 			if (down ? mHeld.Add(key) : mHeld.Remove(key))
 				(down ? mDown : mUp).Add(key);
 		}
 		public static void SetAxis(string axisName, float value) { mAxes[axisName] = value; }
-		public static void NextFrame() { mDown.Clear(); mUp.Clear(); }
+		public static void NextFrame() { mDown.Clear(); mUp.Clear(); mAxes.Clear(); inputString = ""; }
 	}
 
 	public struct Resolution

@@ -39,7 +39,7 @@ namespace UnityEngine
 		Mesh mMesh;
 		bool mOwnMesh;
 
-		public Mesh sharedMesh => mMesh;
+		public Mesh sharedMesh { get => mMesh; set { mMesh = value; mOwnMesh = false; } }
 		// As in Unity, reading mesh gives this filter its own copy of a shared mesh.
 		public Mesh mesh
 		{

@@ -70,12 +70,51 @@ namespace UnityEngine
 			return Color.Lerp(bottom, top, fy);
 		}
 
-		// Nothing is drawn here, so there is no screen to read, and no image codec: the encoders answer empty arrays.
+		// Nothing is drawn here, so the screen that ReadPixels reads is blank.
 		public void Apply() { }
 		public void ReadPixels(Rect source, int destX, int destY) { }
-		public byte[] EncodeToPNG() => new byte[0];
-		public byte[] EncodeToJPG(int quality) => new byte[0];
-		public bool LoadImage(byte[] data) => data != null && data.Length > 0;
+
+		// PNG through the BigGustave package; rows go top down in the file, bottom up here.
+		public byte[] EncodeToPNG()
+		{
+			BigGustave.PngBuilder builder = BigGustave.PngBuilder.Create(width, height, true);
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					Color32 c = mPixels[y * width + x];
+					builder.SetPixel(new BigGustave.Pixel(c.r, c.g, c.b, c.a, false), x, height - 1 - y);
+				}
+			}
+			return builder.Save();
+		}
+
+		public byte[] EncodeToJPG(int quality) => Jpeg.encode(GetPixels32(), width, height, quality);
+
+		// Reads a JPEG or PNG into this texture at the image's size; anything else is refused, as Unity refuses what it can't read.
+		public bool LoadImage(byte[] data)
+		{
+			Color32[] jpeg = Jpeg.decode(data, out int jpegWidth, out int jpegHeight);
+			if (jpeg != null)
+			{
+				Resize(jpegWidth, jpegHeight);
+				SetPixels32(jpeg);
+				return true;
+			}
+			BigGustave.Png png;
+			try { png = BigGustave.Png.Open(data); }
+			catch (Exception) { return false; }
+			Resize(png.Width, png.Height);
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					BigGustave.Pixel p = png.GetPixel(x, height - 1 - y);
+					mPixels[y * width + x] = new Color32(p.R, p.G, p.B, p.A);
+				}
+			}
+			return true;
+		}
 	}
 
 	public class Cubemap : Texture
