@@ -3,8 +3,8 @@ namespace UnityEngine
 {
 	public sealed class CapsuleCollider : Collider
 	{
-		public Vector3 center { get; }
-		public float radius { get; } = 0.5f;
-		public float height { get; } = 2f;
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+		public float height { get; set; } = 2f;
 	}
 }

@@ -51,7 +51,12 @@ namespace UnityEngine
 		}
 
 		// A loaded prefab or model is an asset: it is not in the scene, only its copies are.
-		internal void makeAsset() { Transform.mRoots.Remove(mTransform); }
+		internal void makeAsset()
+		{
+			Transform.mRoots.Remove(mTransform);
+			foreach (Collider collider in GetComponentsInChildren<Collider>(true))
+				Physics.mColliders.Remove(collider);
+		}
 
 		public T GetComponent<T>()
 		{
@@ -62,6 +67,8 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
+
+		public Component GetComponent(Type type) => mComponents.Find(type.IsInstanceOfType);
 
 		public T[] GetComponents<T>()
 		{

@@ -4,10 +4,11 @@
 //     <TitleSceneSettings FogDensity="0.01"><Models><item><Prefab>Main/Title/PrefabAnimal</Prefab></item></Models></TitleSceneSettings>
 //     <GameObject name="Child">...</GameObject>
 //   </GameObject>
-// Other elements are components, by class name; their attributes and child elements set the fields (or
-// properties) of the same name. A value is text: numbers, enum names, vectors and colours as
-// comma-separated numbers, and assets as Resources paths. Arrays and lists hold <item> elements, and
-// other classes nest. As Unity's serializer does, arrays and [Serializable] objects that the file
+// A GameObject may be inactive (active="false"). Other elements are components, by class name; their
+// attributes and child elements set the fields (or properties) of the same name. A value is text:
+// numbers, enum names, vectors and colours as comma-separated numbers, assets as Resources paths, and a
+// component (a bone's Transform, say) as the path of its object under the prefab's root ("Root/Spine").
+// Arrays and lists hold <item> elements, and other classes nest. As Unity's serializer does, arrays and [Serializable] objects that the file
 // leaves out are empty, never null.
 using System;
 using System.Collections;
@@ -23,13 +24,28 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 7;
 
+		// The prefab being read: references to its own objects are resolved once all of it is there.
+		[ThreadStatic] static GameObject mRoot;
+		[ThreadStatic] static List<Action> mReferences;
+
 		internal static GameObject read(string file)
 		{
 			XmlDocument document = new XmlDocument();
 			document.Load(file);
-			GameObject prefab = readObject(document.DocumentElement, null);
+			mReferences = new List<Action>();
+			GameObject prefab = mRoot = readObject(document.DocumentElement, null);
+			foreach (Action resolve in mReferences)
+				resolve();
 			prefab.makeAsset();
 			return prefab;
+		}
+
+		static Component findComponent(string path, Type type)
+		{
+			Transform found = path.Length == 0 ? mRoot.transform : mRoot.transform.Find(path);
+			if (found == null)
+				throw new XmlException(mRoot.name + " has no object " + path);
+			return type == typeof(Transform) ? found : (Component)found.gameObject.GetComponent(type);
 		}
 
 		static GameObject readObject(XmlElement element, Transform parent)
@@ -39,6 +55,8 @@ namespace UnityEngine
 				gameObject.layer = int.Parse(element.GetAttribute("layer"), CultureInfo.InvariantCulture);
 			if (parent != null)
 				gameObject.transform.SetParent(parent, false);
+			if (element.GetAttribute("active") == "false")
+				gameObject.SetActive(false);
 			foreach (XmlNode node in element.ChildNodes)
 			{
 				if (!(node is XmlElement child))
@@ -83,15 +101,22 @@ namespace UnityEngine
 		static void set(object target, Type type, string name, Func<Type, object> value)
 		{
 			FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			if (field != null)
-			{
-				field.SetValue(target, value(field.FieldType));
-				return;
-			}
-			PropertyInfo property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			if (property == null || !property.CanWrite)
+			PropertyInfo property = field == null ? type.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+			if (field == null && (property == null || !property.CanWrite))
 				throw new XmlException(type.Name + " has no field " + name);
-			property.SetValue(target, value(property.PropertyType));
+			Type valueType = field != null ? field.FieldType : property.PropertyType;
+			Action assign = () =>
+			{
+				if (field != null)
+					field.SetValue(target, value(valueType));
+				else
+					property.SetValue(target, value(valueType));
+			};
+			// References to the prefab's own components wait until all of it has been read.
+			if (typeof(Component).IsAssignableFrom(valueType.IsArray ? valueType.GetElementType() : valueType))
+				mReferences.Add(assign);
+			else
+				assign();
 		}
 
 		static object read(XmlElement element, Type type, int depth)
@@ -134,6 +159,8 @@ namespace UnityEngine
 		{
 			if (type == typeof(string))
 				return text;
+			if (typeof(Component).IsAssignableFrom(type))
+				return findComponent(text, type);
 			if (typeof(Object).IsAssignableFrom(type))
 				return text.Length == 0 ? null : Resources.Load(text, type);
 			if (type.IsEnum)

@@ -70,7 +70,7 @@ namespace UnityEngine
 			return mPlaceholders;
 		}
 
-		// Blank art: a 64x64 texture, a material, a model with what the game asks of one (a renderer
+		// Blank art: a 64x64 texture, a material, an empty mesh, a model with what the game asks of one (a renderer
 		// with a blank material, a mesh filter with an empty mesh and an animation), particles, clips and sounds.
 		static Object createPlaceholder(string kind)
 		{
@@ -79,8 +79,10 @@ namespace UnityEngine
 				case "texture": return new Texture2D(64, 64, TextureFormat.RGBA32, false);
 				case "cubemap": return new Cubemap(64, TextureFormat.RGBA32, false);
 				case "material": return new Material(Shader.Find("Standard"));
-				case "clip": return new AnimationClip();
-				case "sound": return new AudioClip();
+				case "mesh": return new Mesh();
+				// Clips and sounds last a second, so that what is timed by them takes time.
+				case "clip": return new AnimationClip { length = 1f };
+				case "sound": return new AudioClip { length = 1f };
 				case "snapshot": return new Audio.AudioMixerSnapshot();
 				case "model":
 					GameObject model = new GameObject();

@@ -9,7 +9,7 @@ namespace UnityEngine
 
 	public class AnimationClip : Object
 	{
-		public float length { get; }
+		public float length { get; internal set; }
 		public bool legacy { get; } = true;
 	}
 

@@ -9,7 +9,7 @@ namespace UnityEngine
 
 	public class AudioClip : Object
 	{
-		public float length { get; }
+		public float length { get; internal set; }
 		public int frequency { get; } = 44100;
 		public AudioClipLoadType loadType { get; }
 		public bool preloadAudioData { get; } = true;

@@ -65,8 +65,8 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh { get; set; }
-		public Transform[] bones { get; } = new Transform[0];
-		public Transform rootBone { get; }
+		public Transform[] bones { get; set; } = new Transform[0];
+		public Transform rootBone { get; set; }
 		internal override Mesh boundsMesh => sharedMesh;
 	}
 
