@@ -222,6 +222,21 @@ namespace Host
 				case "wait":
 					frames(args.Length > 0 ? int.Parse(args[0]) : 1);
 					break;
+				case "until":
+					// As a player waits for something to show (the loading's end, a message).
+					string awaited = argument;
+					int limit = 30000;
+					int space = argument.LastIndexOf(' ');
+					if (space > 0 && int.TryParse(argument.Substring(space + 1), out int given))
+					{
+						awaited = argument.Substring(0, space);
+						limit = given;
+					}
+					for (int i = 0; i < limit && !Ended && find(awaited) == null; i++)
+						runFrame();
+					if (find(awaited) == null)
+						mOutput.WriteLine("not drawn: " + awaited);
+					break;
 				case "show":
 					show();
 					break;
@@ -229,7 +244,7 @@ namespace Host
 					end();
 					break;
 				default:
-					mOutput.WriteLine("? " + command + " (click, rclick, drag, move, wheel, down, up, key, type, wait, show, quit)");
+					mOutput.WriteLine("? " + command + " (click, rclick, drag, move, wheel, down, up, key, type, wait, until, show, quit)");
 					break;
 			}
 		}

@@ -81,12 +81,12 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		// Unity's order: this object first, then the children depth first; inactive ones only when asked.
+		// Unity's order: this object first (always searched, active or not), then the children depth
+		// first; inactive children only when asked.
 		List<Component> query(Type type, bool includeInactive, bool firstOnly)
 		{
 			List<Component> result = new List<Component>();
-			if (includeInactive || activeInHierarchy)
-				collect(type, includeInactive, result, firstOnly);
+			collect(type, includeInactive, result, firstOnly);
 			return result;
 		}
 

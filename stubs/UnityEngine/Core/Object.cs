@@ -44,6 +44,8 @@ namespace UnityEngine
 			List<T> found = new List<T>();
 			foreach (Transform root in new List<Transform>(Transform.mRoots))
 			{
+				if (!root.gameObject.activeInHierarchy)
+					continue;
 				foreach (Component component in root.gameObject.GetComponentsInChildren(typeof(T), false))
 					found.Add((T)(Object)component);
 			}

@@ -84,6 +84,7 @@ namespace UnityEngine
 				case "clip": return new AnimationClip { length = 1f };
 				case "sound": return new AudioClip { length = 1f };
 				case "snapshot": return new Audio.AudioMixerSnapshot();
+				case "billboard": return new BillboardAsset { material = new Material(Shader.Find("Standard")) };
 				case "model":
 					GameObject model = new GameObject();
 					model.makeAsset();

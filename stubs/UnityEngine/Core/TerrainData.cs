@@ -47,11 +47,12 @@ namespace UnityEngine
 			return result;
 		}
 
+		// Heights are fractions of size.y, clamped to 0..1 as Unity stores them.
 		public void SetHeights(int xBase, int yBase, float[,] heights)
 		{
 			for (int y = 0; y < heights.GetLength(0); y++)
 				for (int x = 0; x < heights.GetLength(1); x++)
-					mHeights[yBase + y, xBase + x] = heights[y, x];
+					mHeights[yBase + y, xBase + x] = Mathf.Clamp01(heights[y, x]);
 		}
 
 		public float[,,] GetAlphamaps(int x, int y, int width, int height)
@@ -76,6 +77,8 @@ namespace UnityEngine
 						mAlphamaps[y + j, x + i, k] = map[j, i, k];
 		}
 
+		// Detail layers are clipped to the terrain, as Unity's detail patches are: cells outside read 0
+		// and writes to them are dropped.
 		public int[,] GetDetailLayer(int xBase, int yBase, int width, int height, int layer)
 		{
 			int[,] result = new int[height, width];
@@ -83,7 +86,8 @@ namespace UnityEngine
 			{
 				for (int y = 0; y < height; y++)
 					for (int x = 0; x < width; x++)
-						result[y, x] = details[yBase + y, xBase + x];
+						if (insideDetail(xBase + x, yBase + y))
+							result[y, x] = details[yBase + y, xBase + x];
 			}
 			return result;
 		}
@@ -94,8 +98,11 @@ namespace UnityEngine
 				mDetailLayers[layer] = stored = new int[mDetailResolution, mDetailResolution];
 			for (int y = 0; y < details.GetLength(0); y++)
 				for (int x = 0; x < details.GetLength(1); x++)
-					stored[yBase + y, xBase + x] = details[y, x];
+					if (insideDetail(xBase + x, yBase + y))
+						stored[yBase + y, xBase + x] = details[y, x];
 		}
+
+		bool insideDetail(int x, int y) => x >= 0 && y >= 0 && x < mDetailResolution && y < mDetailResolution;
 
 		public int treeInstanceCount => mTreeInstances.Count;
 		public TreeInstance GetTreeInstance(int index) => mTreeInstances[index];
