@@ -70,8 +70,8 @@ namespace UnityEngine
 			return mPlaceholders;
 		}
 
-		// Blank art: a 64x64 texture, a material, an empty mesh, a model with what the game asks of one (a renderer
-		// with a blank material, a mesh filter with an empty mesh and an animation), particles, clips and sounds.
+		// Blank art: a 64x64 texture, a material, a mesh, a model with what the game asks of one (a renderer
+		// with a blank material, a mesh filter and an animation), particles, clips and sounds.
 		static Object createPlaceholder(string kind)
 		{
 			switch (kind)
@@ -79,7 +79,7 @@ namespace UnityEngine
 				case "texture": return new Texture2D(64, 64, TextureFormat.RGBA32, false);
 				case "cubemap": return new Cubemap(64, TextureFormat.RGBA32, false);
 				case "material": return new Material(Shader.Find("Standard"));
-				case "mesh": return new Mesh();
+				case "mesh": return box();
 				// Clips and sounds last a second, so that what is timed by them takes time.
 				case "clip": return new AnimationClip { length = 1f };
 				case "sound": return new AudioClip { length = 1f };
@@ -88,7 +88,7 @@ namespace UnityEngine
 				case "model":
 					GameObject model = new GameObject();
 					model.makeAsset();
-					model.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+					model.AddComponent<MeshFilter>().sharedMesh = box();
 					model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
 					model.AddComponent<Animation>();
 					return model;
@@ -99,6 +99,19 @@ namespace UnityEngine
 					return particles;
 				default: throw new InvalidDataException("Unknown placeholder kind '" + kind + "' in " + PlaceholderList);
 			}
+		}
+
+		// A placeholder mesh is a one-metre box standing on its origin: the game sizes what it walks to,
+		// clicks and places by its models' bounds.
+		static Mesh box()
+		{
+			Mesh mesh = new Mesh();
+			Vector3[] corners = new Vector3[8];
+			for (int i = 0; i < 8; i++)
+				corners[i] = new Vector3((i & 1) - 0.5f, (i >> 1) & 1, ((i >> 2) & 1) - 0.5f);
+			mesh.vertices = corners;
+			mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+			return mesh;
 		}
 
 		// A named holder of the requested type (the built-in font).

@@ -109,6 +109,8 @@ namespace UnityEngine
 		static readonly Dictionary<string, Rect> mNamedControls = new Dictionary<string, Rect>();
 		static Rect? mHotControl, mKeyboardControl;
 		static string mNextControlName, mFocusName;
+		// A field given the keyboard by name has all its text selected, as in Unity: typing replaces it.
+		static bool mSelectAll;
 
 		public static GUISkin skin { get; } = new GUISkin();
 		public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
@@ -223,7 +225,7 @@ namespace UnityEngine
 			{
 				mNamedControls[mNextControlName] = screenRect;
 				if (mNextControlName == mFocusName)
-					mKeyboardControl = screenRect;
+					giveKeyboard(screenRect);
 				mNextControlName = null;
 			}
 			if (!enabled)
@@ -232,19 +234,24 @@ namespace UnityEngine
 			{
 				mKeyboardControl = screenRect;
 				mFocusName = null;
+				mSelectAll = false;
 				current.Use();
 			}
 			else if (current.type == EventType.KeyDown && mKeyboardControl == screenRect)
 			{
+				if (mSelectAll && (current.keyCode == KeyCode.Backspace || (current.character != '\0' && !char.IsControl(current.character))))
+					text = "";
 				if (current.keyCode == KeyCode.Backspace)
 				{
-					if (text.Length > 0)
+					if (text.Length > 0 && !mSelectAll)
 						text = text.Substring(0, text.Length - 1);
+					mSelectAll = false;
 					current.Use();
 				}
 				else if (current.character != '\0' && !char.IsControl(current.character))
 				{
 					text += current.character;
+					mSelectAll = false;
 					current.Use();
 				}
 			}
@@ -280,7 +287,16 @@ namespace UnityEngine
 		{
 			mFocusName = name;
 			if (name != null && mNamedControls.TryGetValue(name, out Rect rect))
+				giveKeyboard(rect);
+		}
+
+		static void giveKeyboard(Rect rect)
+		{
+			if (mKeyboardControl != rect)
+			{
 				mKeyboardControl = rect;
+				mSelectAll = true;
+			}
 		}
 	}
 }
