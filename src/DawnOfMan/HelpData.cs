@@ -19,12 +19,15 @@ namespace DawnOfMan
 		}
 
 		/// <summary>
-		/// Null when no topic has the id.
+		/// Null when no topic has the id, as for a type without an id (a detail on the ground).
 		/// </summary>
 		public HelpTopic findTopic(string id)
 		{
-			HelpTopic topic;
-			mTopics.TryGetValue(id, out topic);
+			HelpTopic topic = null;
+			if (id != null)
+			{
+				mTopics.TryGetValue(id, out topic);
+			}
 			return topic;
 		}
 

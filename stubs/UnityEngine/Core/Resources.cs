@@ -102,14 +102,18 @@ namespace UnityEngine
 		}
 
 		// A placeholder mesh is a one-metre box standing on its origin: the game sizes what it walks to,
-		// clicks and places by its models' bounds.
+		// clicks and places by its models' bounds. Like an imported model's, it has normals (out from its middle).
 		static Mesh box()
 		{
 			Mesh mesh = new Mesh();
-			Vector3[] corners = new Vector3[8];
+			Vector3[] corners = new Vector3[8], normals = new Vector3[8];
 			for (int i = 0; i < 8; i++)
+			{
 				corners[i] = new Vector3((i & 1) - 0.5f, (i >> 1) & 1, ((i >> 2) & 1) - 0.5f);
+				normals[i] = (corners[i] - new Vector3(0f, 0.5f, 0f)).normalized;
+			}
 			mesh.vertices = corners;
+			mesh.normals = normals;
 			mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
 			return mesh;
 		}
