@@ -1,0 +1,192 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The player's jobs in the world, played through the program from the title menu. The free play's
+	// river location is always the same terrain and the camera starts over the settlement, so these
+	// screen points are fixed: 960,540 a heap of sticks on the ground; 960,700 free ground ahead of
+	// the settlers (what is placed there is clicked at 931,718); 1100,600 free ground (a work area
+	// placed there has its post at 1093,560); 1350..1750 the river's shallow water; 400,200 nothing
+	// within reach.
+	public class WorldTests
+	{
+		static readonly string[] StartGame = { "wait 3", "click New game", "click No", "click The Valley", "click River Bend", "click Start",
+			"until Press any key to continue", "key Space", "wait 20" };
+
+		static readonly string[] PlaceTent = { "click Build", "click icon_buildable_category_residence", "click icon_tent", "move 960 700", "wait 3", "click 960 700", "wait 5" };
+
+		static readonly string[] PlaceGatherArea = { "click icon_work_area", "click icon_work_area_gather_sticks", "move 1100 600", "wait 3", "click 1100 600", "wait 20" };
+
+		// The settlers build what was placed: a minute of game time at the highest speed.
+		static readonly string[] LetThemBuild = { "key Alpha4", "wait 3000", "key Alpha1", "wait 5" };
+
+		// Shows the screen, and ends what it printed with a line of its own (a wait for nothing).
+		static readonly string[] Show = { "show", "until ---- 1" };
+
+		// What each Show printed, in order.
+		static string[] play(params string[][] parts)
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string output = host.run(StartGame.Concat(parts.SelectMany(part => part)).ToArray());
+				return output.Split("not drawn: ----\n");
+			}
+		}
+
+		static string[] steps(params string[] commands) => commands;
+
+		static int count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
+
+		[Fact]
+		public void TheCameraMovesWithTheKeysAndCirclesAFocusedStructure()
+		{
+			string[] screens = play(PlaceGatherArea, steps("click 1093 560", "wait 5"), Show, steps("click 400 200", "wait 20",
+				// Forward for half a second: the work area's post is no longer under the point.
+				"down W", "wait 25", "up W", "wait 50", "click 1093 560", "wait 5"), Show,
+				// Back: the tent placed ahead, and the camera button of its panel.
+				steps("down S", "wait 25", "up S", "wait 50"), PlaceTent, steps("click 931 718", "wait 5"), Show,
+				steps("click icon_camera", "wait 80"), Show, steps("key Escape", "wait 80"), Show);
+
+			Assert.True(HostProcess.shows(screens[0], "label", "Gather sticks"), screens[0]);
+			Assert.False(HostProcess.shows(screens[1], "label", "Gather sticks"), screens[1]);
+			Assert.True(HostProcess.shows(screens[2], "label", "Tent"), screens[2]);
+			// Circling the tent the interface is hidden; Escape gives the free camera and the menu back.
+			Assert.False(HostProcess.shows(screens[3], "button", "Build") || HostProcess.shows(screens[3], "label", "Tent"), screens[3]);
+			Assert.True(HostProcess.shows(screens[4], "button", "Build"), screens[4]);
+		}
+
+		[Fact]
+		public void AClickSelectsOneThingADoubleClickItsKindNearbyAndABoxTheSettlers()
+		{
+			string[] screens = play(steps("click 960 540", "wait 5"), Show, steps("wait 20", "click 400 200", "wait 5"), Show,
+				steps("wait 20", "drag 250 480 850 1000", "wait 5"), Show, steps("wait 20", "click 960 540", "click 960 540", "wait 5"), Show);
+
+			// One heap of sticks on the ground, inspected, with its order.
+			Assert.True(HostProcess.shows(screens[0], "label", "Sticks"), screens[0]);
+			Assert.True(HostProcess.shows(screens[0], "button", "Gather"));
+			// A click on nothing clears the selection: the main menu is back.
+			Assert.True(HostProcess.shows(screens[1], "button", "Build"), screens[1]);
+			Assert.DoesNotContain("Gather", screens[1]);
+			// The box holds settlers and sticks: only the settlers are taken, each with a button.
+			Assert.True(count(screens[2], "icon_primitive_human_") >= 4, screens[2]);
+			Assert.DoesNotContain("icon_sticks\" tooltip \"Sticks\\nClick", screens[2]);
+			Assert.True(count(screens[3], "\"Sticks\\nClick to select only this one.") > 1, screens[3]);
+		}
+
+		[Fact]
+		public void ARightClickOnAShelterSendsTheSelectedSettlersInside()
+		{
+			string[] screens = play(PlaceTent, LetThemBuild,
+				// With nothing selected a right click orders nobody.
+				steps("rclick 931 718", "wait 5"), Show,
+				steps("drag 100 150 1800 900", "wait 20", "rclick 931 718", "wait 600", "click 400 200", "wait 20", "click 931 718", "wait 5"), Show);
+
+			Assert.True(HostProcess.shows(screens[0], "button", "Build"), screens[0]);
+			Assert.True(HostProcess.shows(screens[1], "label", "Tent"), screens[1]);
+			Assert.Matches("label \\[[^]]*\\] \"\" tooltip \"Entity:\\d+\"", screens[1]);
+		}
+
+		[Fact]
+		public void TheSelectionsActionsRaiseThePriorityAndDismantle()
+		{
+			string[] screens = play(PlaceTent, steps("click 931 718", "wait 5"), Show, steps("click icon_context_action_priority_up", "wait 5"), Show,
+				LetThemBuild, steps("click 931 718", "wait 5", "click icon_context_action_recycle", "wait 5"), Show,
+				LetThemBuild, steps("click 931 718", "wait 5"), Show);
+
+			Assert.True(HostProcess.shows(screens[0], "button", "Raise priority"), screens[0]);
+			Assert.True(HostProcess.shows(screens[1], "button", "Lower priority"), screens[1]);
+			// Dismantling can be called off until it is done; then the tent is gone.
+			Assert.Contains("tooltip \"Cancel: Dismantle", screens[2]);
+			Assert.False(HostProcess.shows(screens[3], "label", "Tent"), screens[3]);
+		}
+
+		[Fact]
+		public void ABuildingPlacedWhereItCanStandIsBuiltByTheSettlers()
+		{
+			string[] screens = play(
+				// In the river a tent cannot stand.
+				steps("click Build", "click icon_buildable_category_residence", "click icon_tent", "move 1615 650", "wait 3", "click 1615 650", "wait 2"), Show,
+				PlaceTent, steps("click 931 718", "wait 5"), Show, LetThemBuild, steps("click 931 718", "wait 5"), Show);
+
+			Assert.True(HostProcess.shows(screens[0], "label", "It cannot be placed there"), screens[0]);
+			Assert.True(HostProcess.shows(screens[1], "button", "Cancel construction"), screens[1]);
+			Assert.True(HostProcess.shows(screens[2], "label", "4"), screens[2]);
+			Assert.Contains("Room for 4 people", screens[2]);
+		}
+
+		[Fact]
+		public void AWallIsDraggedOutAndABridgeSpansTheRiver()
+		{
+			string[] bridge = { "click Build", "click icon_buildable_category_transport", "click icon_bridge" };
+			string[] screens = play(bridge, steps("drag 800 700 1100 700", "wait 2"), Show, steps("click icon_cancel", "wait 2"),
+				bridge, steps("drag 1350 700 1750 650", "wait 2"), Show, steps("click icon_ok", "wait 5", "click 1615 650", "wait 5"), Show,
+				steps("click 400 200", "wait 20", "click Build", "click icon_buildable_category_defensive", "click icon_palisade", "drag 800 700 1100 700",
+					"click icon_ok", "wait 5", "click 805 722", "wait 5"), Show);
+
+			// On land both ends have no water: the bridge cannot be placed.
+			Assert.True(HostProcess.shows(screens[0], "button", "Place", false), screens[0]);
+			Assert.True(HostProcess.shows(screens[1], "button", "Place"), screens[1]);
+			Assert.True(HostProcess.shows(screens[2], "label", "Bridge"), screens[2]);
+			Assert.True(HostProcess.shows(screens[2], "button", "Cancel construction"));
+			// The wall's pieces, selected together.
+			Assert.True(count(screens[3], "\"Palisade\\nClick to select only this one.") > 3, screens[3]);
+		}
+
+		[Fact]
+		public void AWorkAreaIsPlacedEditedAndRemoved()
+		{
+			string[] screens = play(steps("click icon_work_area", "wait 2"), Show, PlaceGatherArea, steps("click 1093 560", "wait 5"), Show,
+				steps("click icon_context_action_edit_work_area", "wait 5"), Show, steps("move 1100 600", "wait 3", "click 1100 600", "wait 20",
+				"click 1093 560", "wait 5", "key Delete", "wait 5", "click 1093 560", "wait 5"), Show);
+
+			// Felling trees needs composite tools.
+			Assert.True(HostProcess.shows(screens[0], "button", "Action:Cut down trees:composite_tools", false), screens[0]);
+			Assert.True(HostProcess.shows(screens[1], "label", "Gather sticks"), screens[1]);
+			Assert.True(HostProcess.shows(screens[1], "label", "1"));
+			// Editing takes the area up again to be placed anew.
+			Assert.Contains("to change the size of the area.", screens[2]);
+			Assert.False(HostProcess.shows(screens[3], "label", "Gather sticks"), screens[3]);
+		}
+
+		[Fact]
+		public void AWorkshopCraftsWhatItHasTheMaterialsFor()
+		{
+			string[] screens = play(steps("click Build", "click icon_buildable_category_production", "click icon_outfitter", "move 960 700", "wait 3", "click 960 700"),
+				LetThemBuild, steps("click 931 718", "wait 5", "click icon_skins_outfit", "click icon_linen_outfit", "wait 5"), Show,
+				steps("key Alpha4", "wait 12000", "key Alpha1", "wait 5"), Show);
+
+			Assert.True(HostProcess.shows(screens[0], "button", "Skins Outfit", false), screens[0]);
+			Assert.True(HostProcess.shows(screens[0], "button", "Linen Outfit", false));
+			// Two raw skins made a seventh skins outfit; there is no linen, so the linen outfit waits.
+			Assert.Matches("label \\[[^]]*\\] \" 7\" tooltip \"Skins Outfit\"", screens[1]);
+			Assert.Matches("label \\[[^]]*\\] \" 2\" tooltip \"Skin\"", screens[1]);
+			Assert.True(HostProcess.shows(screens[1], "button", "Linen Outfit", false), screens[1]);
+		}
+
+		[Fact]
+		public void TheSpeedKeysAndButtonsSetTheSpeedAndSpacePauses()
+		{
+			string[] screens = play(steps("key Alpha2"), Show, steps("key Space"), Show, steps("key Space"), Show,
+				steps("click icon_speed", "click icon_timescale4", "move 960 300"), Show);
+
+			Assert.True(HostProcess.shows(screens[0], "label", "Speed x2"), screens[0]);
+			Assert.True(HostProcess.shows(screens[1], "label", "Pause"), screens[1]);
+			// The chosen speed comes back.
+			Assert.True(HostProcess.shows(screens[2], "label", "Speed x2"), screens[2]);
+			Assert.True(HostProcess.shows(screens[3], "label", "Speed x4"), screens[3]);
+		}
+
+		[Fact]
+		public void PrimalVisionStopsTimeUntilItIsLeft()
+		{
+			// The season's bar grows with game time.
+			string[] screens = play(steps("key Alpha4", "wait 200"), Show, steps("key Tab", "wait 1000"), Show, steps("key Tab", "wait 1000"), Show);
+
+			string[] bars = screens.Take(3).Select(screen => Regex.Match(screen, "image \\[1748,16 (\\d+)x8\\]").Groups[1].Value).ToArray();
+			Assert.Equal(bars[0], bars[1]);
+			Assert.True(int.Parse(bars[2]) > int.Parse(bars[1]), string.Join(" ", bars));
+		}
+	}
+}
