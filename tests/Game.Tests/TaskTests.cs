@@ -78,4 +78,24 @@ public class TaskTests
 		hunter.setTask(task);
 		Assert.False(canAssign(task, new Adult(), tools(TaskAvailability.Available)));
 	}
+
+	// Tasks are assigned in the manager's order: the lower priority group first, and a raised task
+	// (the selection's "Raise priority") with the high-priority group, ahead of every other kind.
+	[Fact]
+	public void TheManagerKeepsTasksInPriorityOrderAndARaisedTaskGoesFirst()
+	{
+		var manager = new TaskManager();
+		var build = new TaskBuild();
+		var animals = new TaskKeepAnimals();
+		var raised = new TaskRecycle();
+		raised.setHighPriority(true);
+
+		manager.addTask(build);
+		manager.addTask(animals);
+		manager.addTask(raised);
+
+		Assert.Same(raised, manager.getTask(0));
+		Assert.Same(animals, manager.getTask(1));
+		Assert.Same(build, manager.getTask(2));
+	}
 }
