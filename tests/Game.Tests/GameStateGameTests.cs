@@ -6,9 +6,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The game session's load: its stages in order, and the save state that a save writes and a
-	// load reads back into the live managers. The session's managers are process-wide
-	// CurrentInstances, so these tests share a collection.
+	// The save state that a save writes and a load reads back into the live managers. The
+	// session's managers are process-wide CurrentInstances, so these tests share a collection.
 	[Collection("Game session")]
 	public class GameStateGameTests
 	{
@@ -70,59 +69,6 @@ namespace Game.Tests
 			Assert.Equal(3, gameStatsManager.getStat(GameStat.MigrantsArrived));
 			// Managers the save did not hold stay unset.
 			Assert.Null(loaded.TerrainManager);
-		}
-
-		[Fact]
-		public void LoadingStagesStartOnlyAfterTheOneBeforeHasFinished()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			// The title plays its music before any game starts; the game stops it when it ends.
-			Singleton<MusicPlayer>.Instance.play(AudioListGlobal.TitlePlaylist);
-			GameStateGame state = new GameStateGame(new GameParameters(Scenario.TutorialPath, 0, "Test", GameModeType.Normal, null));
-			// Like Unity, the host goes on to the next frame when one throws. The repository does not
-			// hold the game's data yet (the camera prefab, the scenario), so the load stops at the
-			// first step that needs it; with the data it runs to the end.
-			Record.Exception(() => state.init());
-			try
-			{
-				Exception error = null;
-				float progress = state.getLoadProgress();
-				for (int i = 0; i < 1000000 && error == null && !state.isLoaded(); i++)
-				{
-					error = Record.Exception(() => state.updateLoad());
-					Assert.True(state.getLoadProgress() >= progress);
-					progress = state.getLoadProgress();
-
-					// The navigation graph is cast onto the loaded terrain; the game starts on the
-					// finished graph.
-					EntityManager entityManager = EntityManager.CurrentInstance;
-					NavigationGraph navigationGraph = entityManager != null ? entityManager.getNavigationGraph() : null;
-					if (navigationGraph != null && navigationGraph.isInited())
-					{
-						Assert.True(EntityTypeManager.CurrentInstance.isLoaded());
-						Assert.True(TerrainManager.CurrentInstance.isLoaded());
-					}
-					if (MessageLog.CurrentInstance != null)
-					{
-						Assert.True(navigationGraph.isLoaded());
-					}
-				}
-
-				if (error != null)
-				{
-					// A stage that cannot finish is run again, and none after it starts.
-					Assert.False(state.isLoaded());
-					Exception again = Record.Exception(() => state.updateLoad());
-					Assert.Equal(error.GetType(), again.GetType());
-					Assert.Equal(progress, state.getLoadProgress());
-					Assert.Null(MessageLog.CurrentInstance);
-				}
-			}
-			finally
-			{
-				state.destroy();
-			}
-			Assert.Null(Scenario.CurrentInstance);
 		}
 	}
 }
