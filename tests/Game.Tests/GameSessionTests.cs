@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DawnOfMan;
+using Host;
+using MeldeMex;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The game's own rules for ending a game and saving it, in a tutorial played by the host's
+	// frame loop in this process, where the game's managers can be reached.
+	[Collection("Game session")]
+	public class GameSessionTests
+	{
+		private static readonly StringWriter mOutput = new StringWriter();
+		private static readonly Lazy<Player> mProgram = new Lazy<Player>(() => new Player(mOutput));
+
+		private static Player play()
+		{
+			GameFlowTests.toTheTitle();
+			Player player = mProgram.Value;
+			foreach (string command in new[] { "wait 1", "click Tutorial", "until Press any key to continue", "key Space", "click OK", "wait 2" })
+				player.execute(command);
+			Assert.NotNull(MessageLog.CurrentInstance);
+			mOutput.GetStringBuilder().Clear();
+			return player;
+		}
+
+		private static string show(Player player)
+		{
+			mOutput.GetStringBuilder().Clear();
+			player.execute("show");
+			return mOutput.ToString();
+		}
+
+		[Fact]
+		public void WithNoAdultLeftTheGameIsOverAndGoesBackToTheTitle()
+		{
+			Player player = play();
+			List<Human> humans = EntityManager.CurrentInstance.getTeamEntities(Team.Player).getHumans();
+			foreach (Human human in humans.ToArray())
+				human.triggerDeath(DeathType.Starvation);
+
+			// The settlement's rules are checked on its tick, every 64 frames.
+			player.execute("wait 70");
+			Assert.True(HostProcess.shows(show(player), "label", "Game over"));
+			Assert.True(TimeManager.CurrentInstance.isRealPaused());
+
+			player.execute("click OK");
+			player.execute("wait 2");
+			Assert.Equal("GameStateTitle", Singleton<GameManager>.Instance.getCurrentGameStateId());
+		}
+
+		[Fact]
+		public void AScenariosEndRecordsItAsCompletedAndGoesBackToTheTitle()
+		{
+			Player player = play();
+			Assert.False(Singleton<Profile>.Instance.isTutorialCompleted());
+
+			new ActionQuitGame().run(Scenario.CurrentInstance);
+			player.execute("wait 2");
+
+			Assert.Equal("GameStateTitle", Singleton<GameManager>.Instance.getCurrentGameStateId());
+			Assert.True(Singleton<Profile>.Instance.isTutorialCompleted());
+		}
+
+		[Fact]
+		public void TheAutosaveComesAfterFifteenMinutesThatNoMenuHasPaused()
+		{
+			Player player = play();
+			string autosave = Path.Combine(GameUtil.getSavesFolder(), "auto1.sav");
+			if (File.Exists(autosave))
+				File.Delete(autosave);
+
+			// A menu pauses in real time: its minutes don't count.
+			TimeManager.CurrentInstance.realPause();
+			Singleton<SavegameManager>.Instance.tick(15 * 60 + 1);
+			player.execute("wait 5");
+			Assert.False(File.Exists(autosave));
+
+			TimeManager.CurrentInstance.unpause();
+			Singleton<SavegameManager>.Instance.tick(15 * 60 - 1);
+			player.execute("wait 5");
+			Assert.False(File.Exists(autosave));
+			Singleton<SavegameManager>.Instance.tick(2);
+			player.execute("wait 5");
+			Assert.True(File.Exists(autosave));
+		}
+	}
+}
