@@ -164,11 +164,17 @@ namespace Host
 			{
 				mOutput.WriteLine("? " + line);
 			}
+			catch (IndexOutOfRangeException)
+			{
+				mOutput.WriteLine("? " + line);
+			}
 		}
 
 		private void run(string command, string argument)
 		{
 			string[] args = argument.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			if (args.Length == 0 && command != "wait" && command != "show" && command != "quit")
+				throw new ArgumentException(command);
 			switch (command)
 			{
 				case "click":
