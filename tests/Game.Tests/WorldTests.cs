@@ -7,7 +7,7 @@ namespace Game.Tests
 	// The player's jobs in the world, played through the program from the title menu. The free play's
 	// river location is always the same terrain and the camera starts over the settlement, so these
 	// screen points are fixed: 960,540 a heap of sticks on the ground; 960,700 free ground ahead of
-	// the settlers (what is placed there is clicked at 931,718); 1100,600 free ground (a work area
+	// the settlers (what is placed there is clicked at 931,718, its top at 931,704); 1100,600 free ground (a work area
 	// placed there has its post at 1093,560); 1350..1750 the river's shallow water; 400,200 nothing
 	// within reach.
 	public class WorldTests
@@ -80,8 +80,10 @@ namespace Game.Tests
 		{
 			string[] screens = play(PlaceTent, LetThemBuild,
 				// With nothing selected a right click orders nobody.
-				steps("rclick 931 718", "wait 5"), Show,
-				steps("drag 100 150 1800 900", "wait 20", "rclick 931 718", "wait 600", "click 400 200", "wait 20", "click 931 718", "wait 5"), Show);
+				steps("rclick 931 704", "wait 5"), Show,
+				// The tent is selected again while they are on their way, and shows them once inside. Its
+				// top is clicked: the settlers who built it stand around its foot.
+				steps("drag 100 150 1800 900", "wait 20", "rclick 931 704", "wait 5", "click 400 200", "wait 20", "click 931 704", "wait 600"), Show);
 
 			Assert.True(HostProcess.shows(screens[0], "button", "Build"), screens[0]);
 			Assert.True(HostProcess.shows(screens[1], "label", "Tent"), screens[1]);
@@ -91,9 +93,9 @@ namespace Game.Tests
 		[Fact]
 		public void TheSelectionsActionsRaiseThePriorityAndDismantle()
 		{
+			// The tent stays selected while it is built and dismantled.
 			string[] screens = play(PlaceTent, steps("click 931 718", "wait 5"), Show, steps("click icon_context_action_priority_up", "wait 5"), Show,
-				LetThemBuild, steps("click 931 718", "wait 5", "click icon_context_action_recycle", "wait 5"), Show,
-				LetThemBuild, steps("click 931 718", "wait 5"), Show);
+				LetThemBuild, steps("click icon_context_action_recycle", "wait 5"), Show, LetThemBuild, Show);
 
 			Assert.True(HostProcess.shows(screens[0], "button", "Raise priority"), screens[0]);
 			Assert.True(HostProcess.shows(screens[1], "button", "Lower priority"), screens[1]);
@@ -108,7 +110,7 @@ namespace Game.Tests
 			string[] screens = play(
 				// In the river a tent cannot stand.
 				steps("click Build", "click icon_buildable_category_residence", "click icon_tent", "move 1615 650", "wait 3", "click 1615 650", "wait 2"), Show,
-				PlaceTent, steps("click 931 718", "wait 5"), Show, LetThemBuild, steps("click 931 718", "wait 5"), Show);
+				PlaceTent, steps("click 931 718", "wait 5"), Show, LetThemBuild, Show);
 
 			Assert.True(HostProcess.shows(screens[0], "label", "It cannot be placed there"), screens[0]);
 			Assert.True(HostProcess.shows(screens[1], "button", "Cancel construction"), screens[1]);
@@ -154,7 +156,7 @@ namespace Game.Tests
 		public void AWorkshopCraftsWhatItHasTheMaterialsFor()
 		{
 			string[] screens = play(steps("click Build", "click icon_buildable_category_production", "click icon_outfitter", "move 960 700", "wait 3", "click 960 700"),
-				LetThemBuild, steps("click 931 718", "wait 5", "click icon_skins_outfit", "click icon_linen_outfit", "wait 5"), Show,
+				steps("wait 5", "click 931 718"), LetThemBuild, steps("click icon_skins_outfit", "click icon_linen_outfit", "wait 5"), Show,
 				steps("key Alpha4", "wait 12000", "key Alpha1", "wait 5"), Show);
 
 			Assert.True(HostProcess.shows(screens[0], "button", "Skins Outfit", false), screens[0]);
