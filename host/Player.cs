@@ -231,7 +231,7 @@ namespace Host
 				case "until":
 					// As a player waits for something to show (the loading's end, a message).
 					string awaited = argument;
-					int limit = 30000;
+					int limit = 1000000;
 					int space = argument.LastIndexOf(' ');
 					if (space > 0 && int.TryParse(argument.Substring(space + 1), out int given))
 					{
