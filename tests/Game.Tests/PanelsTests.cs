@@ -1,0 +1,219 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The player's jobs in the game's panels, played through the program as a player starts it.
+	public class PanelsTests
+	{
+		private static readonly string[] NewGame = { "wait 3", "click New game", "click No", "click The Valley", "click River Bend",
+			"click Start", "until Press any key to continue", "key Space", "wait 5" };
+
+		private static string[] play(string[] start, params string[] commands)
+		{
+			string[] all = new string[start.Length + commands.Length];
+			start.CopyTo(all, 0);
+			commands.CopyTo(all, start.Length);
+			return all;
+		}
+
+		// A new game quicksaved as the game writes it, with some of its values changed as given
+		// (what a long play would have brought), then continued from the title.
+		private static string[] continueSavedGame(HostProcess host, params string[] replacements)
+		{
+			host.run(play(NewGame, "key F9", "wait 30"));
+			string path = Path.Combine(host.FilesFolder, "Saves", "quick1.sav");
+			string save;
+			using (GZipStream stream = new GZipStream(File.OpenRead(path), CompressionMode.Decompress))
+			using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
+				save = reader.ReadToEnd();
+			for (int i = 0; i < replacements.Length; i += 2)
+			{
+				Assert.Contains(replacements[i], save);
+				save = save.Replace(replacements[i], replacements[i + 1]);
+			}
+			// The game reads a save that is not compressed as it is.
+			File.WriteAllText(path, save);
+			return new[] { "wait 3", "click Continue", "until Press any key to continue", "key Space", "wait 5" };
+		}
+
+		private static string after(string output, string marker)
+		{
+			int index = output.LastIndexOf(marker);
+			Assert.True(index >= 0, marker + "\n" + output);
+			return output.Substring(index);
+		}
+
+		[Fact]
+		public void ResearchSpendsKnowledgeAndUnlocksWhatTheTechGives()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// Without knowledge a tech is no button: clicking it does nothing.
+				string output = host.run(play(NewGame, "key F7", "wait 1", "click icon_composite_tools", "wait 2", "show"));
+				Assert.True(HostProcess.shows(output, "label", "EntityTypeRequirements:composite_tools"), output);
+				Assert.DoesNotContain("Technology researched", output);
+
+				string[] start = continueSavedGame(host, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>");
+				output = host.run(play(start, "key F7", "wait 1", "click icon_composite_tools", "wait 2", "show",
+					"key Escape", "click Work areas", "wait 1", "show"));
+				Assert.Matches("label \\[[^]]*\\] \"15\" tooltip \"Knowledge points\"", output);
+				Assert.True(HostProcess.shows(output, "label", "EntityTypeUnlocked:composite_tools"), output);
+				Assert.Contains("\"Technology researched: Composite Tools\"", output);
+				// Composite tools give axes: trees can be cut down.
+				Assert.True(HostProcess.shows(after(output, "icon_work_area_gather_sticks"), "button", "Cut down trees"), output);
+			}
+		}
+
+		[Fact]
+		public void AnEraTechReachesAMilestoneThatTheProfileAndTheAchievementsKeep()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string[] start = continueSavedGame(host, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>");
+				string output = host.run(play(start, "key F7", "wait 1", "click icon_cereal_domestication", "wait 300", "show",
+					"key F10", "wait 1", "click Quit", "click Yes", "wait 10", "click Achievements", "wait 1", "show"));
+
+				// 20 - 15 for the era tech, + 2 for the milestone it reaches.
+				Assert.Matches("label \\[[^]]*\\] \"7\" tooltip \"Knowledge points\"", output);
+				string profile = File.ReadAllText(Path.Combine(host.FilesFolder, "Profile", "profile.sav"));
+				Assert.Contains("<id value=\"neolithic_age\"/>", profile);
+				string achievements = after(output, "\"Achievements\"");
+				Assert.True(HostProcess.shows(achievements, "image", "icon_achievement_neolithic"), output);
+				Assert.True(HostProcess.shows(achievements, "image", "icon_achievement_first_milestone"));
+
+				// Without a platform client the achievements the profile implies come back at the next
+				// start; the era's does not.
+				output = host.run("wait 3", "click Achievements", "wait 1", "show");
+				Assert.True(HostProcess.shows(output, "image", "icon_achievement_first_milestone"), output);
+				Assert.True(HostProcess.shows(output, "image", "icon_achievement_neolithic_locked"));
+			}
+		}
+
+		[Fact]
+		public void ALimitIsChangedAndBelowZeroWrapsToUnlimited()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// Fish starts at 10; the left arrow steps down through 5, 4, 3, 2, 1 and 0.
+				string[] steps = { "key F4", "wait 1", "click 720 256", "wait 1", "show" };
+				string[] down = { "click 720 256", "click 720 256", "click 720 256", "click 720 256", "click 720 256", "wait 1", "show",
+					"click 720 256", "wait 1", "show" };
+				string output = host.run(play(play(NewGame, steps), down));
+				Assert.Contains("tooltip \"Fish: limit 5\"", output);
+				string zero = after(output, "tooltip \"Fish: limit 0\"");
+				Assert.Matches("label \\[[^]]*\\] \"Unlimited\" tooltip \"Fish: no limit\"", after(zero, "\"Limits\""));
+			}
+		}
+
+		[Fact]
+		public void RaidersAreMetOnAlertAndKilled()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// The raid timer the valley sets, run down.
+				string[] start = continueSavedGame(host, "<next_attack value=\"3.4028235E+38\"/>", "<next_attack value=\"5\"/>");
+				string output = host.run(play(start, "key F6", "wait 1", "click icon_alert_level_alert", "wait 1", "show",
+					"key Escape", "key Alpha4", "until Raiders are attacking! 20000", "wait 10000", "show"));
+				Assert.True(HostProcess.shows(output, "image", "alert_overlay"), output);
+				// The first raider killed brings two knowledge points.
+				Assert.Matches("button \\[[^]]*\\] \"icon_techs\" tooltip \"Knowledge: [2-9]", output);
+			}
+		}
+
+		[Fact]
+		public void TheSettlementPanelsShowTheSettlement()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string output = host.run(play(NewGame, "key F2", "wait 1", "show", "key F3", "wait 1", "show",
+					"key F5", "wait 1", "click icon_humans", "wait 1", "show"));
+				Assert.Matches("label \\[[^]]*\\] \" 8\" tooltip \"Population\"", after(output, "\"Statistics\""));
+				Assert.Contains("\"Food and drink\"", after(output, "\"Resources\""));
+				Assert.Contains("\"Charts\"", after(output, "\"Charts\""));
+			}
+		}
+
+		[Fact]
+		public void ATaskIsCancelledAndItsPlaceFocused()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string output = host.run(play(NewGame, "click Work areas", "click Gather sticks", "drag 900 500 1100 700", "wait 300",
+					"key Space", "key Alpha7", "wait 1", "show", "rclick 577 319", "wait 1", "show", "click icon_sticks", "wait 1", "show"));
+				// Between "Active tasks" and "Pending tasks": before the right click, then after it.
+				string[] active = output.Split("Active tasks");
+				Assert.Equal(3, active.Length);
+				Assert.Contains("Right click to cancel", active[1].Substring(0, active[1].IndexOf("Pending tasks")));
+				Assert.DoesNotContain("Right click to cancel", active[2].Substring(0, active[2].IndexOf("Pending tasks")));
+				// Focusing a task's place closes the panel.
+				Assert.DoesNotContain("\"Tasks\"", after(output, "Pending tasks"));
+			}
+		}
+
+		[Fact]
+		public void HelpOpensOnF1AndFollowsItsLinks()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string output = host.run(play(NewGame, "key F1", "wait 1", "show", "click Resource limits", "wait 1", "show",
+					"click Work areas", "wait 1", "show"));
+				string main = output.Substring(0, output.IndexOf("Resource limits\"") + 20);
+				Assert.DoesNotContain("\"help_", main);
+				Assert.Contains("Limits set how much", output);
+				Assert.Contains("A work area marks", after(output, "\"Work areas\""));
+			}
+		}
+
+		[Fact]
+		public void AQuickPanelIsCustomised()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string output = host.run(play(NewGame, "click 1882 14", "wait 1", "click Defense", "wait 1", "show"));
+				Assert.True(HostProcess.shows(output, "button", "Close all gates"), output);
+				Assert.DoesNotContain("\"Knowledge: 0\"", output);
+			}
+		}
+
+		[Fact]
+		public void AWarningMessageOpensItsHelpAndIsDismissed()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string output = host.run(play(NewGame, "until There is no flint 5000", "wait 100", "click There is no flint", "wait 2", "show",
+					"click close_window", "rclick There is no flint", "wait 100", "show"));
+				Assert.Matches("label \\[[^]]*\\] \"Flint\"", output);
+				Assert.DoesNotContain("\"There is no flint\"", after(output, "close_window"));
+			}
+		}
+
+		[Fact]
+		public void ATraderVisitsWhenThePeriodRunsOut()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string[] start = continueSavedGame(host, "<time_to_trader value=\"4800\"/>", "<time_to_trader value=\"1\"/>");
+				string output = host.run(play(start, "key Alpha4", "until A trader has arrived 30000", "show"));
+				Assert.True(HostProcess.shows(output, "image", "icon_trade"), output);
+			}
+		}
+
+		[Fact]
+		public void TheTutorialLocksTheInterfaceAndMarksEachStep()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string output = host.run("wait 3", "click Tutorial", "until Press any key to continue", "key Space", "wait 5", "click OK",
+					"wait 200", "click OK", "wait 2", "show", "click Work areas", "click Gather sticks", "drag 900 500 1100 700", "wait 100", "show");
+				Assert.True(HostProcess.shows(output, "button", "Build", false), output);
+				Assert.True(HostProcess.shows(output, "image", "ui_marker"));
+				// The work area is the condition of the next step.
+				Assert.Contains("\"Shelter\"", output);
+			}
+		}
+	}
+}
