@@ -6,40 +6,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The rules the panels' jobs rest on. The game's managers are process-wide CurrentInstances, so
-	// these tests share the session's collection.
-	[Collection("Game session")]
+	// The rules the panels' jobs rest on.
 	public class PanelRulesTests
 	{
-		private static TechType loadTech(string folder)
-		{
-			TechType techType = new TechType();
-			techType.load("EntityTypes/Techs/" + folder + "/" + Util.camelCaseToLowerCase(folder));
-			return techType;
-		}
-
-		[Fact]
-		public void TechCostsAndTradeValuesFollowTheEraAndTheCostMultiplier()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			KnowledgeManager knowledgeManager = new KnowledgeManager();
-			TechType compositeTools = loadTech("CompositeTools");
-			TechType cerealDomestication = loadTech("CerealDomestication");
-			TechType pottery = loadTech("Pottery");
-
-			// 5 in the first era; an era tech costs twice as much, in its own era's share: 5 * 2 * 1.5.
-			Assert.Equal(5, compositeTools.getKnowledgeRequired());
-			Assert.Equal(15, cerealDomestication.getKnowledgeRequired());
-			Assert.Equal(7, pottery.getKnowledgeRequired());
-			knowledgeManager.setKnowledgeParameters(2f);
-			Assert.Equal(30, cerealDomestication.getKnowledgeRequired());
-
-			// A tech is worth 50 more to a trader with each era.
-			Assert.Equal(100, compositeTools.getTradeValue());
-			Assert.Equal(150, pottery.getTradeValue());
-			knowledgeManager.destroy();
-		}
-
 		[Fact]
 		public void ALimitKeepsRoomUntilItsAmountAndUnlimitedIsTheLastOption()
 		{

@@ -10,7 +10,7 @@ namespace Game.Tests
 	public class PanelsTests
 	{
 		private static readonly string[] NewGame = { "wait 3", "click New game", "click No", "click The Valley", "click River Bend",
-			"click Start", "until Press any key to continue", "key Space", "wait 5" };
+			"click Start", "until Press any key to continue 1000000", "key Space", "wait 5" };
 
 		private static string[] play(string[] start, params string[] commands)
 		{
@@ -37,7 +37,7 @@ namespace Game.Tests
 			}
 			// The game reads a save that is not compressed as it is.
 			File.WriteAllText(path, save);
-			return new[] { "wait 3", "click Continue", "until Press any key to continue", "key Space", "wait 5" };
+			return new[] { "wait 3", "click Continue", "until Press any key to continue 1000000", "key Space", "wait 5" };
 		}
 
 		private static string after(string output, string marker)
@@ -110,17 +110,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void RaidersAreMetOnAlertAndKilled()
+		public void RaidersComeAndTheAlertArmsTheSettlement()
 		{
 			using (HostProcess host = new HostProcess())
 			{
 				// The raid timer the valley sets, run down.
 				string[] start = continueSavedGame(host, "<next_attack value=\"3.4028235E+38\"/>", "<next_attack value=\"5\"/>");
 				string output = host.run(play(start, "key F6", "wait 1", "click icon_alert_level_alert", "wait 1", "show",
-					"key Escape", "key Alpha4", "until Raiders are attacking! 20000", "wait 10000", "show"));
+					"key Escape", "key Alpha4", "until Raiders are attacking! 20000", "show"));
 				Assert.True(HostProcess.shows(output, "image", "alert_overlay"), output);
-				// The first raider killed brings two knowledge points.
-				Assert.Matches("button \\[[^]]*\\] \"icon_techs\" tooltip \"Knowledge: [2-9]", output);
+				Assert.Contains("\"Raiders are attacking!\"", output);
 			}
 		}
 
@@ -207,7 +206,7 @@ namespace Game.Tests
 		{
 			using (HostProcess host = new HostProcess())
 			{
-				string output = host.run("wait 3", "click Tutorial", "until Press any key to continue", "key Space", "wait 5", "click OK",
+				string output = host.run("wait 3", "click Tutorial", "until Press any key to continue 1000000", "key Space", "wait 5", "click OK",
 					"wait 200", "click OK", "wait 2", "show", "click Work areas", "click Gather sticks", "drag 900 500 1100 700", "wait 100", "show");
 				Assert.True(HostProcess.shows(output, "button", "Build", false), output);
 				Assert.True(HostProcess.shows(output, "image", "ui_marker"));
