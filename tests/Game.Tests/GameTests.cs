@@ -12,6 +12,7 @@ namespace Game.Tests
 	// played through the program as a player starts it.
 	public class GameTests
 	{
+		// The quick panels count what they show on the game's tick, every 64 frames: a show waits that long.
 		internal static readonly string[] NewGame = { "wait 3", "click New game", "click No", "click The Valley", "click Start", "until Press any key to continue", "key Space" };
 
 		internal static string[] play(params string[] commands) => NewGame.Concat(commands).ToArray();
@@ -26,7 +27,7 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				string output = host.run("wait 3", "click New game", "click No", "click The Valley", "click Start", "wait 1", "show",
-					"until Press any key to continue", "show", "key Space", "wait 5", "show");
+					"until Press any key to continue", "show", "key Space", "wait 70", "show");
 
 				string loading = output.Substring(0, output.IndexOf("Press any key"));
 				Assert.True(HostProcess.shows(loading, "image", "loading_screen_default"), output);
@@ -98,9 +99,9 @@ namespace Game.Tests
 		{
 			using (HostProcess host = new HostProcess())
 			{
-				string saved = host.run(play("key Alpha4", "wait 3000", "key Space", "key Alpha6", "show", "key Alpha6", "key F9", "wait 10", "show"));
-				string continued = host.run("wait 3", "click Continue", "until Press any key to continue", "key Space", "key Space", "key Alpha6", "show", "key Alpha6", "show");
-				string loaded = host.run("wait 3", "click Load game", "wait 2", "click quick1", "until Press any key to continue", "key Space", "key Space", "key Alpha6", "show", "key Alpha6", "show");
+				string saved = host.run(play("key Alpha4", "wait 3000", "key Space", "wait 70", "key Alpha6", "show", "key Alpha6", "key F9", "wait 10", "show"));
+				string continued = host.run("wait 3", "click Continue", "until Press any key to continue", "key Space", "key Space", "wait 70", "key Alpha6", "show", "key Alpha6", "show");
+				string loaded = host.run("wait 3", "click Load game", "wait 2", "click quick1", "until Press any key to continue", "key Space", "key Space", "wait 70", "key Alpha6", "show", "key Alpha6", "show");
 
 				string[] settlers = people(saved);
 				Assert.Equal(8, settlers.Length);
@@ -118,7 +119,7 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				string output = host.run(play("key F10", "click Quit", "click Yes", "wait 5", "show", "click New game", "click No", "click The Valley", "click Start",
-					"until Press any key to continue", "key Space", "wait 5", "show"));
+					"until Press any key to continue", "key Space", "wait 70", "show"));
 
 				Assert.True(HostProcess.shows(output, "button", "Continue", false));
 				string second = output.Substring(output.LastIndexOf("Continue"));

@@ -8,12 +8,20 @@ using Xunit;
 namespace Game.Tests
 {
 	// The rules under the title's jobs: what the settings file keeps, and the save list.
-	public class SettingsAndSavesTests
+	public class SettingsAndSavesTests : IDisposable
 	{
 		public SettingsAndSavesTests()
 		{
 			// The platform, with its file helper, comes with the game manager.
 			_ = Singleton<GameManager>.Instance;
+		}
+
+		// The tests' home is shared: a game started in this process later reads no settings of theirs.
+		public void Dispose()
+		{
+			string settings = Path.Combine(Util.getFilesFolder(), "Settings", "settings.sav");
+			if (File.Exists(settings))
+				File.Delete(settings);
 		}
 
 		private static Settings loadSettings()
