@@ -1,4 +1,7 @@
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -36,6 +39,47 @@ namespace Game.Tests
 		}
 
 		static string[] steps(params string[] commands) => commands;
+
+		// A new game quicksaved paused after its first frames, as the game writes it: the settlers
+		// still stand where they were placed (an adult without tools clicked at 366,914, one with a
+		// spear at 583,623 and another at 499,737).
+		static string quicksave(HostProcess host)
+		{
+			host.run(StartGame.Take(8).Concat(steps("wait 5", "key Space", "key F9", "wait 30")).ToArray());
+			return latestSave(host);
+		}
+
+		static string latestSave(HostProcess host)
+		{
+			string path = Directory.GetFiles(Path.Combine(host.FilesFolder, "Saves"), "*.sav").OrderBy(File.GetLastWriteTimeUtc).Last();
+			byte[] data = File.ReadAllBytes(path);
+			if (data[0] != 0x1f)
+				return Encoding.UTF8.GetString(data);
+			using (GZipStream stream = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+			using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
+				return reader.ReadToEnd();
+		}
+
+		// The save with what a longer play would have brought (each pattern found once, or as
+		// often as given), continued from the title: the game reads a save that is not compressed
+		// as it is. The save is left as the only one, so that Continue takes it.
+		static string[] continueEdited(HostProcess host, string save, params string[] edits)
+		{
+			for (int i = 0; i < edits.Length; i += 2)
+			{
+				Assert.Matches(new Regex(edits[i], RegexOptions.Singleline), save);
+				save = new Regex(edits[i], RegexOptions.Singleline).Replace(save, edits[i + 1], 1);
+			}
+			string folder = Path.Combine(host.FilesFolder, "Saves");
+			foreach (string file in Directory.GetFiles(folder, "*.sav"))
+				File.Delete(file);
+			File.WriteAllText(Path.Combine(folder, "quick1.sav"), save);
+			return new[] { "wait 3", "click Continue", "until Press any key to continue", "key Space", "wait 5" };
+		}
+
+		// A deer led to free ground ahead of the settlers (clicked at 1200,780), facing along the axes.
+		const string Deer = "(<entity_type value=\"deer\"/>\\s*<derived_state>\\s*<transform position=\")[^\"]*\" rotation=\"[^\"]*";
+		const string DeerAhead = "${1}384.0623,23.914316,290.7847\" rotation=\"0,0,0,1";
 
 		static int count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
 
@@ -189,6 +233,104 @@ namespace Game.Tests
 			string[] bars = screens.Take(3).Select(screen => Regex.Match(screen, "image \\[1748,16 (\\d+)x8\\]").Groups[1].Value).ToArray();
 			Assert.Equal(bars[0], bars[1]);
 			Assert.True(int.Parse(bars[2]) > int.Parse(bars[1]), string.Join(" ", bars));
+		}
+
+		// A sledge on free ground (clicked at 1100,590) and a log lying ahead (at 960,688), as the
+		// game writes them.
+		const string SledgeAndLog = "<transport type=\"DawnOfMan.Transport\"><id value=\"500\"/><entity_type value=\"sledge\"/><derived_state><transform position=\"382.3,24.87378,303\" rotation=\"0,0,0,1\"/><stats><stat stat_type=\"Condition\" value=\"1\"/></stats><slot_storage><slots><slot></slot><slot></slot><slot></slot><slot></slot></slots></slot_storage><container value=\"none\"/><active value=\"True\"/><status_flags value=\"None\"/><derived_state><build_progress value=\"1\"/><recycle_progress value=\"0\"/><next_prop_update value=\"0\"/><variant value=\"0\"/><wall_model value=\"Count\"/><builder_count value=\"0\"/><derived_state><load_visible value=\"False\"/><producer_structure value=\"0\"/></derived_state></derived_state><high_priority value=\"False\"/></derived_state><destroyed value=\"False\"/><team value=\"Player\"/></transport>"
+			+ "<resource type=\"DawnOfMan.Resource\"><id value=\"501\"/><entity_type value=\"log\"/><derived_state><transform position=\"376,25.283752,294.6\" rotation=\"0,0,0,1\"/><stats><stat stat_type=\"Condition\" value=\"1\"/></stats><container value=\"none\"/><active value=\"True\"/><status_flags value=\"None\"/><derived_state><cooked value=\"False\"/><indestructible value=\"False\"/><locked value=\"False\"/><unstored_time value=\"0\"/></derived_state><high_priority value=\"False\"/></derived_state><destroyed value=\"False\"/><team value=\"Player\"/></resource>";
+
+		[Fact]
+		public void ARightClickSendsASettlerToPickUpALogAndAnotherToPullASledge()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string save = quicksave(host);
+				string output = host.run(continueEdited(host, save, "</entities>", SledgeAndLog + "</entities>").Concat(steps("key Space", "wait 20",
+					// Fishing in the river needs a fishing rod, which nobody has.
+					"click 366 914", "wait 20", "rclick 1615 650", "wait 2", "show", "wait 20", "rclick 960 688", "wait 2", "show",
+					"wait 20", "click 499 737", "wait 20", "rclick 1100 590", "wait 2", "show", "key Space", "key Alpha4", "wait 600", "key F9", "wait 30")).ToArray());
+
+				string[] screens = output.Split("label [650,1038 1246x24] ");
+				Assert.Contains("\"Fish: no tools available\"", screens[1]);
+				Assert.StartsWith("\"Going to get Log\"", screens[2]);
+				Assert.StartsWith("\"Going to Sledge\"", screens[3]);
+				// The sledge was pulled away.
+				Assert.DoesNotContain("<transform position=\"382.3,24.87378,303\"", latestSave(host));
+			}
+		}
+
+		[Fact]
+		public void ArmedSettlersAttackAnAnimalThatAttacksTheSettlementAndAControllableAnimalObeys()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string save = quicksave(host);
+				string output = host.run(continueEdited(host, save, Deer + "(\"(?:(?!</animal>).)*?<status_flags value=\")None", DeerAhead + "$2AttackingSettlement")
+					.Concat(steps("key Space", "wait 20", "click 583 623", "wait 20", "rclick 1200 780", "wait 2", "show", "key Space", "until Shooting at Deer 5000", "show")).ToArray());
+				Assert.True(HostProcess.shows(output, "label", "Going to Deer"), output);
+				Assert.True(HostProcess.shows(output, "label", "Shooting at Deer"));
+
+				// Where a scenario lets the player lead an animal kind, right clicks order those
+				// animals and no longer the settlers.
+				output = host.run(continueEdited(host, save, Deer, DeerAhead, "<gameplay_flags value=\"None\"/>", "<gameplay_flags value=\"AnimalControl\"/>",
+					"<controllable_animal value=\"\"/>", "<controllable_animal value=\"deer\"/>").Concat(steps("key Space", "wait 20",
+					"click 1200 780", "wait 20", "show", "rclick 960 700", "wait 2", "show", "key Space", "until Idle 5000", "show")).ToArray());
+				string[] screens = output.Split("label [1636,1014 266x48] ");
+				Assert.StartsWith("\"Idle\"", screens[1]);
+				Assert.StartsWith("\"Walking\"", screens[2]);
+				Assert.StartsWith("\"Idle\"", screens[3]);
+			}
+		}
+
+		[Fact]
+		public void AGateOfLogsIsBuiltClosedOpenedAndRepaired()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// Ten logs in the storage instead of the berries; the gate is placed ahead, and its
+				// box is clicked at 874,715.
+				string save = quicksave(host);
+				string berries = "(<resource type=\"DawnOfMan.Resource\">\\s*<id value=\"\\d+\"/>\\s*<entity_type value=\")berries";
+				save = Regex.Replace(save, berries, "${1}log");
+				host.run(continueEdited(host, save).Concat(steps("wait 20", "click Build", "click icon_buildable_category_defensive", "click icon_palisade_gate",
+					"move 960 700", "wait 3", "click 960 700", "wait 5")).Concat(LetThemBuild).Concat(steps("key F9", "wait 30")).ToArray());
+
+				// Worn down to a third of its condition: it shows the repair action, and the settlers repair it.
+				string gate = "(<entity_type value=\"palisade_gate\"/>\\s*<derived_state>\\s*<transform [^>]*>\\s*<stats>\\s*<stat stat_type=\"Condition\" value=\")1\"";
+				string output = host.run(continueEdited(host, latestSave(host), gate, "${1}0.3\"").Concat(steps("wait 20", "click 874 715", "wait 5", "show",
+					// A second toggle while the gate still moves is ignored.
+					"click icon_context_action_open_close", "wait 20", "click icon_context_action_open_close", "wait 5", "key F9", "wait 30")).ToArray());
+				Assert.True(HostProcess.shows(output, "button", "Repair"), output);
+				Assert.Contains("image [1634,968 47x12] \"bar_horizontal\"", output);
+				Assert.Contains("<open value=\"False\"/>", latestSave(host));
+
+				output = host.run(steps("wait 3", "click Continue", "until Press any key to continue", "key Space", "wait 20", "click 874 715", "wait 300",
+					"click icon_context_action_open_close", "wait 100", "key F9", "wait 30", "key Alpha4", "wait 2000", "key Alpha1", "wait 5", "show"));
+				Assert.Contains("<open value=\"True\"/>", latestSave(host));
+				Assert.Contains("image [1634,968 125x12] \"bar_horizontal\"", output);
+			}
+		}
+
+		[Fact]
+		public void FieldsArePlantedOnceCerealDomesticationIsResearched()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// Without the tech the Plant button is disabled.
+				string save = quicksave(host);
+				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>").Concat(steps(
+					"show", "key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2",
+					"click icon_wheat", "drag 900 700 1050 760", "wait 2", "click icon_ok", "wait 70", "key Alpha7", "wait 2", "show", "key Alpha7",
+					// Planted in spring, wheat grows through the summer and is ripe in autumn.
+					"key Alpha4", "wait 17000", "key Alpha1", "wait 70", "key Alpha7", "wait 2", "show")).ToArray());
+
+				string[] screens = output.Split("\"Tasks\"");
+				Assert.True(HostProcess.shows(screens[0], "button", "Action:Plant:cereal_domestication", false), screens[0]);
+				Assert.Equal(4, count(screens[1], "\"icon_plant\" tooltip \"Plant\\nRight click to cancel\""));
+				// Harvesting needs sickles: the ripe field waits.
+				Assert.Equal(4, count(screens[2], "\"icon_harvest\" tooltip \"Harvest\\nRight click to cancel\""));
+			}
 		}
 	}
 }
