@@ -13,8 +13,8 @@ namespace Game.Tests
 	[Collection("Game session")]
 	public class GameSessionTests
 	{
-		private static readonly StringWriter mOutput = new StringWriter();
-		private static readonly Lazy<Player> mProgram = new Lazy<Player>(() => new Player(mOutput));
+		internal static readonly StringWriter mOutput = new StringWriter();
+		internal static readonly Lazy<Player> mProgram = new Lazy<Player>(() => new Player(mOutput));
 
 		private static Player play()
 		{
