@@ -69,23 +69,26 @@ namespace Game.Tests
 		public void TheAutosaveComesAfterFifteenMinutesThatNoMenuHasPaused()
 		{
 			Player player = play();
-			string autosave = Path.Combine(GameUtil.getSavesFolder(), "auto1.sav");
-			if (File.Exists(autosave))
-				File.Delete(autosave);
+			// The autosave clock runs on from earlier games in this process: an autosave starts it
+			// from zero. Autosaves take turns in their slots.
+			Singleton<SavegameManager>.Instance.tick(15 * 60 + 1);
+			player.execute("wait 5");
+			foreach (string file in Directory.GetFiles(GameUtil.getSavesFolder(), "auto*.sav"))
+				File.Delete(file);
 
 			// A menu pauses in real time: its minutes don't count.
 			TimeManager.CurrentInstance.realPause();
 			Singleton<SavegameManager>.Instance.tick(15 * 60 + 1);
 			player.execute("wait 5");
-			Assert.False(File.Exists(autosave));
+			Assert.Empty(Directory.GetFiles(GameUtil.getSavesFolder(), "auto*.sav"));
 
 			TimeManager.CurrentInstance.unpause();
 			Singleton<SavegameManager>.Instance.tick(15 * 60 - 1);
 			player.execute("wait 5");
-			Assert.False(File.Exists(autosave));
+			Assert.Empty(Directory.GetFiles(GameUtil.getSavesFolder(), "auto*.sav"));
 			Singleton<SavegameManager>.Instance.tick(2);
 			player.execute("wait 5");
-			Assert.True(File.Exists(autosave));
+			Assert.NotEmpty(Directory.GetFiles(GameUtil.getSavesFolder(), "auto*.sav"));
 		}
 	}
 }

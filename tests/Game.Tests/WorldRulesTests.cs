@@ -89,6 +89,7 @@ namespace Game.Tests
 			}
 			selection.clear();
 			EntityManager.CurrentInstance.destroyPhysicalEntity(log);
+			player.execute("wait 2");
 		}
 
 		[Fact]
@@ -116,6 +117,7 @@ namespace Game.Tests
 			Assert.Equal(2, outfitter.getContainedAmountWithLockedState(skin, true));
 			Assert.Equal(0, outfitter.getContainedAmountWithLockedState(skin, false));
 			entityManager.destroyPhysicalEntity(outfitter);
+			player.execute("wait 2");
 		}
 	}
 }

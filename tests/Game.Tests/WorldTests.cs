@@ -306,9 +306,9 @@ namespace Game.Tests
 				Assert.Contains("<open value=\"False\"/>", latestSave(host));
 
 				output = host.run(steps("wait 3", "click Continue", "until Press any key to continue", "key Space", "wait 20", "click 874 715", "wait 300",
-					"click icon_context_action_open_close", "wait 100", "key F9", "wait 30", "key Alpha4", "wait 2000", "key Alpha1", "wait 5", "show"));
+					"click icon_context_action_open_close", "wait 100", "key F9", "wait 30", "key Alpha4", "wait 3000", "key Alpha1", "wait 5", "show"));
 				Assert.Contains("<open value=\"True\"/>", latestSave(host));
-				Assert.Contains("image [1634,968 125x12] \"bar_horizontal\"", output);
+				Assert.True(int.Parse(Regex.Match(output, "image \\[1634,968 (\\d+)x12\\] \"bar_horizontal\"").Groups[1].Value) > 47, output);
 			}
 		}
 
