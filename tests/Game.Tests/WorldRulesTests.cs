@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using DawnOfMan;
 using Host;
@@ -7,28 +8,40 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The rules the world's jobs rest on, in the free play's river location played by the host's
-	// frame loop in this process (the program shared with GameSessionTests), where the managers can
-	// be reached. The game is loaded once for these tests.
-	[Collection("Game session")]
-	public class WorldRulesTests
+	// The free play's river location, played by the host's frame loop in this process (the program
+	// shared with GameSessionTests), loaded once for the rules tests and left for the title after
+	// them, so that no later test finds its managers.
+	public sealed class RiverBendGame : IDisposable
 	{
-		private static bool mLoaded;
+		public readonly Player Player = GameSessionTests.mProgram.Value;
 
-		private static Player play()
+		public RiverBendGame()
 		{
-			Player player = GameSessionTests.mProgram.Value;
-			if (!mLoaded || MessageLog.CurrentInstance == null)
-			{
-				GameFlowTests.toTheTitle();
-				foreach (string command in new[] { "wait 1", "click New game", "click No", "click The Valley", "click River Bend", "click Start",
-					"until Press any key to continue", "key Space", "wait 20" })
-					player.execute(command);
-				Assert.NotNull(MessageLog.CurrentInstance);
-				mLoaded = true;
-			}
-			return player;
+			GameFlowTests.toTheTitle();
+			foreach (string command in new[] { "wait 1", "click New game", "click No", "click The Valley", "click River Bend", "click Start",
+				"until Press any key to continue", "key Space", "wait 20" })
+				Player.execute(command);
+			Assert.NotNull(MessageLog.CurrentInstance);
 		}
+
+		public void Dispose()
+		{
+			GameFlowTests.toTheTitle();
+		}
+	}
+
+	// The rules the world's jobs rest on, where the game's managers can be reached.
+	[Collection("Game session")]
+	public class WorldRulesTests : IClassFixture<RiverBendGame>
+	{
+		private readonly Player mPlayer;
+
+		public WorldRulesTests(RiverBendGame game)
+		{
+			mPlayer = game.Player;
+		}
+
+		private Player play() => mPlayer;
 
 		// The ground under a screen point (1920x1080, origin top left), as the camera starts.
 		private static Vector3 ground(float x, float y)
