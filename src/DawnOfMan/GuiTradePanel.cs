@@ -113,7 +113,7 @@ namespace DawnOfMan {
 
 		private void addTitle(GuiGridLayout mainLayout, string id) {
 	
-			GuiLabel label = new GuiLabel(StringList.get(id), GuiElementSize.Medium, GuiFlags.AutoHeight | GuiFlags.HorizontalLeft, float.MaxValue);
+			GuiLabel label = new GuiLabel(StringList.get(id), GuiElementSize.Medium, GuiFlags.AutoHeight | GuiFlags.HorizontalLeft, getLayoutWidth());
 			label.setTextColor(GuiSettings.Instance.TextColorBright);
 			mainLayout.add(label);
 		}

@@ -191,13 +191,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ATraderVisitsWhenThePeriodRunsOut()
+		public void ATraderVisitsWhenThePeriodRunsOutAndTradesWhenBothSidesGiveEnough()
 		{
 			using (HostProcess host = new HostProcess())
 			{
 				string[] start = continueSavedGame(host, "<time_to_trader value=\"4800\"/>", "<time_to_trader value=\"1\"/>");
-				string output = host.run(play(start, "key Alpha4", "until A trader has arrived 30000", "show"));
-				Assert.True(HostProcess.shows(output, "image", "icon_trade"), output);
+				// Paused once the traders stand still. The settlement lies by the camera's bound, so the camera
+				// is turned about before the message focuses it: the trader's head is then at 960,476.
+				string output = host.run(play(start, "key Alpha4", "until A trader has arrived 30000", "key Alpha1", "wait 500", "key Space",
+					"down Q", "wait 75", "up Q", "wait 100", "click A trader has arrived", "wait 300", "click 960 476", "wait 2",
+					// The trader's first goods for nothing: OK stays disabled.
+					"click 646 279", "click OK", "wait 2", "show", "until ---- 1",
+					// Two sticks for goods worth 1, at most 2 with the commission.
+					"click icon_sticks", "click icon_sticks", "wait 1", "show", "until ---- 1", "click OK", "wait 70", "show"));
+				string[] screens = output.Split("not drawn: ----\n");
+				Assert.True(HostProcess.shows(screens[0], "label", "Trader's goods"), output);
+				Assert.True(HostProcess.shows(screens[0], "button", "OK", false));
+				Assert.True(HostProcess.shows(screens[1], "button", "OK"), screens[1]);
+				Assert.DoesNotContain("Trader's goods", screens[2]);
+				// 15 sticks less two, and one more if the trader's goods were sticks.
+				Assert.Matches("label \\[[^]]*\\] \"1[34]\" tooltip \"Sticks\"", screens[2]);
 			}
 		}
 
