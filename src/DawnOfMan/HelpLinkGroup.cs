@@ -30,9 +30,16 @@ namespace DawnOfMan
 			return mName;
 		}
 
+		/// <summary>
+		/// A topic already in the group is not added again: a recipe's outputs may also be listed
+		/// on their own.
+		/// </summary>
 		public void addLink(string topicId)
 		{
-			mLinks.Add(topicId);
+			if (!mLinks.Contains(topicId))
+			{
+				mLinks.Add(topicId);
+			}
 		}
 
 		public string getLink(int index)

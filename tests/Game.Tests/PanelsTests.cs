@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -159,11 +160,14 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				string output = host.run(play(NewGame, "key F1", "wait 1", "show", "click Resource limits", "wait 1", "show",
-					"click Work areas", "wait 1", "show"));
+					"click Work areas", "wait 1", "show", "click Help", "click Technologies", "click Paleolithic", "click Composite Tools", "wait 1", "show"));
 				string main = output.Substring(0, output.IndexOf("Resource limits\"") + 20);
 				Assert.DoesNotContain("\"help_", main);
 				Assert.Contains("Limits set how much", output);
 				Assert.Contains("A work area marks", after(output, "\"Work areas\""));
+				// A tech lists what needs it once, though both the axe and the axe's recipe need it.
+				string tech = after(output, "\"Composite Tools\"");
+				Assert.Single(Regex.Matches(tech, "button [^\n]* \"Flint Axe\""));
 			}
 		}
 
