@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's Time: frame times that the host sets each frame; realtimeSinceStartup is real.
+// Stand-in for UnityEngine's Time: frame times that the host sets each frame; realtimeSinceStartup is real,
+// and as in Unity never behind the frames' time, however fast the host runs them.
 using System.Diagnostics;
 
 namespace UnityEngine
@@ -11,6 +12,6 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; set; }
 		public static float time { get; set; }
 		public static float fixedTime { get; set; }
-		public static float realtimeSinceStartup => (float)mClock.Elapsed.TotalSeconds;
+		public static float realtimeSinceStartup => System.Math.Max((float)mClock.Elapsed.TotalSeconds, time);
 	}
 }
