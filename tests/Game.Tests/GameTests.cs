@@ -17,9 +17,9 @@ namespace Game.Tests
 
 		internal static string[] play(params string[] commands) => NewGame.Concat(commands).ToArray();
 
-		// The names of the people in the activity panel (key 6), whose tooltips read "name (activity)".
+		// The names of the people in the activity panel (key 6), whose tooltips read "name (activity)"; two may bear the same name.
 		private static string[] people(string output) =>
-			Regex.Matches(output, "\"icon_primitive_human_[a-z_]+\" tooltip \"([A-Za-z]+) \\(").Select(m => m.Groups[1].Value).Distinct().OrderBy(name => name).ToArray();
+			Regex.Matches(output, "\"icon_primitive_human_[a-z_]+\" tooltip \"([A-Za-z]+) \\(").Select(m => m.Groups[1].Value).OrderBy(name => name).ToArray();
 
 		[Fact]
 		public void ANewGameLoadsBehindItsLoadingScreenAndIsPlayedOnAKey()
