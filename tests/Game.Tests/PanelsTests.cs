@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -159,11 +160,14 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				string output = host.run(play(NewGame, "key F1", "wait 1", "show", "click Resource limits", "wait 1", "show",
-					"click Work areas", "wait 1", "show"));
+					"click Work areas", "wait 1", "show", "click Help", "click Technologies", "click Paleolithic", "click Composite Tools", "wait 1", "show"));
 				string main = output.Substring(0, output.IndexOf("Resource limits\"") + 20);
 				Assert.DoesNotContain("\"help_", main);
 				Assert.Contains("Limits set how much", output);
 				Assert.Contains("A work area marks", after(output, "\"Work areas\""));
+				// A tech lists what needs it once, though both the axe and the axe's recipe need it.
+				string tech = after(output, "\"Composite Tools\"");
+				Assert.Single(Regex.Matches(tech, "button [^\n]* \"Flint Axe\""));
 			}
 		}
 
@@ -191,27 +195,51 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ATraderVisitsWhenThePeriodRunsOut()
+		public void ATraderVisitsWhenThePeriodRunsOutAndTradesWhenBothSidesGiveEnough()
 		{
 			using (HostProcess host = new HostProcess())
 			{
 				string[] start = continueSavedGame(host, "<time_to_trader value=\"4800\"/>", "<time_to_trader value=\"1\"/>");
-				string output = host.run(play(start, "key Alpha4", "until A trader has arrived 30000", "show"));
-				Assert.True(HostProcess.shows(output, "image", "icon_trade"), output);
+				// Paused once the traders stand still. The settlement lies by the camera's bound, so the camera
+				// is turned about before the message focuses it: the trader's head is then at 960,476.
+				string output = host.run(play(start, "key Alpha4", "until A trader has arrived 30000", "key Alpha1", "wait 500", "key Space",
+					"down Q", "wait 75", "up Q", "wait 100", "click A trader has arrived", "wait 300", "click 960 476", "wait 2",
+					// The trader's first goods for nothing: OK stays disabled.
+					"click 646 279", "click OK", "wait 2", "show", "until ---- 1",
+					// Two sticks for goods worth 1, at most 2 with the commission.
+					"click icon_sticks", "click icon_sticks", "wait 1", "show", "until ---- 1", "click OK", "wait 70", "show"));
+				string[] screens = output.Split("not drawn: ----\n");
+				Assert.True(HostProcess.shows(screens[0], "label", "Trader's goods"), output);
+				Assert.True(HostProcess.shows(screens[0], "button", "OK", false));
+				Assert.True(HostProcess.shows(screens[1], "button", "OK"), screens[1]);
+				Assert.DoesNotContain("Trader's goods", screens[2]);
+				// 15 sticks less two, and one more if the trader's goods were sticks.
+				Assert.Matches("label \\[[^]]*\\] \"1[34]\" tooltip \"Sticks\"", screens[2]);
 			}
 		}
 
 		[Fact]
-		public void TheTutorialLocksTheInterfaceAndMarksEachStep()
+		public void TheTutorialLocksTheInterfaceMarksEachStepAndEndsCompleted()
 		{
 			using (HostProcess host = new HostProcess())
 			{
 				string output = host.run("wait 3", "click Tutorial", "until Press any key to continue 1000000", "key Space", "wait 5", "click OK",
-					"wait 200", "click OK", "wait 2", "show", "click Work areas", "click Gather sticks", "drag 900 500 1100 700", "wait 100", "show");
-				Assert.True(HostProcess.shows(output, "button", "Build", false), output);
-				Assert.True(HostProcess.shows(output, "image", "ui_marker"));
-				// The work area is the condition of the next step.
-				Assert.Contains("\"Shelter\"", output);
+					// The work area is the step: Build is locked and clicking it opens nothing.
+					"until Gathering 1000", "click OK", "click icon_build", "wait 2", "show", "until ---- 1",
+					"click Work areas", "click Gather sticks", "drag 900 500 1100 700", "until Shelter 1000", "click OK", "wait 5",
+					"click icon_build", "click icon_buildable_category_residence", "click icon_tent", "move 960 700", "wait 3", "click 960 700",
+					"key Alpha4", "until Knowledge 30000", "click OK", "wait 70", "show", "until ---- 1",
+					"key F7", "click icon_composite_tools", "key Escape", "until Well done 1000", "click OK", "until New game 1000", "wait 10",
+					"click Achievements", "wait 1", "show");
+				string[] screens = output.Split("not drawn: ----\n");
+				Assert.True(HostProcess.shows(screens[0], "button", "Build", false), screens[0]);
+				Assert.True(HostProcess.shows(screens[0], "image", "ui_marker"));
+				Assert.DoesNotContain("icon_buildable_category_residence", screens[0]);
+				// The tent gives the knowledge that composite tools cost in the tutorial.
+				Assert.Contains("\"First Tent built\\n+2 knowledge\"", screens[1]);
+				// The tutorial's end records it as completed.
+				Assert.True(HostProcess.shows(screens[2], "image", "icon_achievement_tutorial_completed"), screens[2]);
+				Assert.Contains("<scenario_id value=\"tutorial\"/>", File.ReadAllText(Path.Combine(host.FilesFolder, "Profile", "profile.sav")));
 			}
 		}
 	}
