@@ -36,10 +36,7 @@ namespace Game.Tests
 				string playing = output.Substring(output.LastIndexOf("Press any key"));
 				Assert.True(HostProcess.shows(playing, "button", "Build"));
 				Assert.True(HostProcess.shows(playing, "label", "Reach a population of 20"));
-				// The count beside it is refreshed only once 1.392 s of real time have passed since
-				// the program started, which a fast run may not have reached: its tooltip is counted
-				// on the game's tick.
-				Assert.Matches("label \\[[^]]*\\] \"[ 0-9]+\" tooltip \"Population: 8/0", playing);
+				Assert.Matches("label \\[[^]]*\\] \" 8\" tooltip \"Population: 8/0", playing);
 			}
 		}
 
@@ -103,10 +100,8 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				string saved = host.run(play("key Alpha4", "wait 3000", "key Space", "wait 70", "key Alpha6", "show", "key Alpha6", "key F9", "wait 10", "show"));
-				// Paused, a while: the store's counts are refreshed only once 1.392 s of real time have
-				// passed since the program started, which a fast load may not have reached.
-				string continued = host.run("wait 3", "click Continue", "until Press any key to continue", "key Space", "key Space", "wait 7000", "key Alpha6", "show", "key Alpha6", "show");
-				string loaded = host.run("wait 3", "click Load game", "wait 2", "click quick1", "until Press any key to continue", "key Space", "key Space", "wait 7000", "key Alpha6", "show", "key Alpha6", "show");
+				string continued = host.run("wait 3", "click Continue", "until Press any key to continue", "key Space", "key Space", "wait 70", "key Alpha6", "show", "key Alpha6", "show");
+				string loaded = host.run("wait 3", "click Load game", "wait 2", "click quick1", "until Press any key to continue", "key Space", "key Space", "wait 70", "key Alpha6", "show", "key Alpha6", "show");
 
 				string[] settlers = people(saved);
 				Assert.Equal(8, settlers.Length);
