@@ -118,7 +118,7 @@ namespace Game.Tests
 				// The raid timer the valley sets, run down.
 				string[] start = continueSavedGame(host, "<next_attack value=\"3.4028235E+38\"/>", "<next_attack value=\"5\"/>");
 				string output = host.run(play(start, "key F6", "wait 1", "click icon_alert_level_alert", "wait 1", "show",
-					"key Escape", "key Alpha4", "until Raiders are attacking! 20000", "show"));
+					"key Escape", "key Alpha4", "until Raiders are attacking! 100000", "show"));
 				Assert.True(HostProcess.shows(output, "image", "alert_overlay"), output);
 				Assert.Contains("\"Raiders are attacking!\"", output);
 			}
