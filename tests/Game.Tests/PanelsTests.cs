@@ -228,14 +228,15 @@ namespace Game.Tests
 					"until Gathering 1000", "click OK", "click icon_build", "wait 2", "show", "until ---- 1",
 					"click Work areas", "click Gather sticks", "drag 900 500 1100 700", "until Shelter 1000", "click OK", "wait 5",
 					"click icon_build", "click icon_buildable_category_residence", "click icon_tent", "move 960 700", "wait 3", "click 960 700",
-					"key Alpha4", "until Knowledge 30000", "click OK", "wait 70", "show", "until ---- 1",
+					"key Alpha4", "until Knowledge 30000", "click OK", "wait 2", "show", "until ---- 1",
 					"key F7", "click icon_composite_tools", "key Escape", "until Well done 1000", "click OK", "until New game 1000", "wait 10",
 					"click Achievements", "wait 1", "show");
 				string[] screens = output.Split("not drawn: ----\n");
 				Assert.True(HostProcess.shows(screens[0], "button", "Build", false), screens[0]);
 				Assert.True(HostProcess.shows(screens[0], "image", "ui_marker"));
 				Assert.DoesNotContain("icon_buildable_category_residence", screens[0]);
-				// The tent gives the knowledge that composite tools cost in the tutorial.
+				// The tent gives the knowledge that composite tools cost in the tutorial. Read as its message
+				// slides in: a seventh message, such as a random warning, dismisses it.
 				Assert.Contains("\"First Tent built\\n+2 knowledge\"", screens[1]);
 				// The tutorial's end records it as completed.
 				Assert.True(HostProcess.shows(screens[2], "image", "icon_achievement_tutorial_completed"), screens[2]);
