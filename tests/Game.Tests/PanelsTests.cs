@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -26,18 +24,14 @@ namespace Game.Tests
 		private static string[] continueSavedGame(HostProcess host, params string[] replacements)
 		{
 			host.run(play(NewGame, "key F9", "wait 30"));
-			string path = Path.Combine(host.FilesFolder, "Saves", "quick1.sav");
-			string save;
-			using (GZipStream stream = new GZipStream(File.OpenRead(path), CompressionMode.Decompress))
-			using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
-				save = reader.ReadToEnd();
+			string save = WorldTests.latestSave(host);
 			for (int i = 0; i < replacements.Length; i += 2)
 			{
 				Assert.Contains(replacements[i], save);
 				save = save.Replace(replacements[i], replacements[i + 1]);
 			}
 			// The game reads a save that is not compressed as it is.
-			File.WriteAllText(path, save);
+			File.WriteAllText(Path.Combine(host.FilesFolder, "Saves", "quick1.sav"), save);
 			return new[] { "wait 3", "click Continue", "until Press any key to continue 1000000", "key Space", "wait 5" };
 		}
 

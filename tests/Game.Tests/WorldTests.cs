@@ -1,8 +1,8 @@
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using MeldeMex;
 using Xunit;
 
 namespace Game.Tests
@@ -49,15 +49,11 @@ namespace Game.Tests
 			return latestSave(host);
 		}
 
-		static string latestSave(HostProcess host)
+		// The newest save's text, read as the game reads it (compressed or not).
+		internal static string latestSave(HostProcess host)
 		{
 			string path = Directory.GetFiles(Path.Combine(host.FilesFolder, "Saves"), "*.sav").OrderBy(File.GetLastWriteTimeUtc).Last();
-			byte[] data = File.ReadAllBytes(path);
-			if (data[0] != 0x1f)
-				return Encoding.UTF8.GetString(data);
-			using (GZipStream stream = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
-			using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
-				return reader.ReadToEnd();
+			return Encoding.UTF8.GetString(Util.decompressData(File.ReadAllBytes(path)));
 		}
 
 		// The save with what a longer play would have brought (each pattern found once, or as

@@ -243,7 +243,7 @@ namespace UnityEngine
 					text = "";
 				if (current.keyCode == KeyCode.Backspace)
 				{
-					if (text.Length > 0 && !mSelectAll)
+					if (text.Length > 0)
 						text = text.Substring(0, text.Length - 1);
 					mSelectAll = false;
 					current.Use();
