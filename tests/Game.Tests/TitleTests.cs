@@ -46,7 +46,9 @@ namespace Game.Tests
 			{
 				string output = host.run("wait 3", "click New game", "click No", "show", "click The Valley", "show",
 					// A name longer than the 20 characters allowed is cut short.
-					"click 1200 490", "type abcdefghijklmnopqrstuvwxyz", "show", "click Start", "wait 2", "show");
+					"click 1200 490", "type abcdefghijklmnopqrstuvwxyz", "show", "click Start", "wait 2", "show",
+					// The game is let load before the program ends.
+					"until Press any key to continue");
 				Assert.Contains("\"Free play\"", output);
 				Assert.True(HostProcess.shows(output, "label", "The Valley"));
 				// The details: the two locations, a generated settlement name and the game modes.
