@@ -220,7 +220,7 @@ namespace DawnOfMan
 		{
 			var isExtreme = combatState == CombatState.ExtremeTension;
 			
-			// From the Postclassic era on, only human attackers start tension.
+			// Any attacker starts tension in every era up to the Classical, the last.
 			if (isExtreme || KnowledgeManager.CurrentInstance.getEra() <= Era.Classical)
 			{
 				mState.TensionTimeLeft = TensionTime;

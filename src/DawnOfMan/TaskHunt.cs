@@ -172,7 +172,7 @@ namespace DawnOfMan
 
 		private void onHuntFailed()
 		{
-			// The failure message is logged only up to the woodworking era.
+			// The failure message is logged only in the Paleolithic era.
 			if (KnowledgeManager.CurrentInstance.getEra() <= Era.Paleolithic)
 			{
 				Animal animal = getAnimal();

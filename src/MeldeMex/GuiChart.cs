@@ -149,7 +149,7 @@ namespace MeldeMex
                 FontDefinition lFontDefinition = Singleton<GuiManager>.Instance.getSkin().getFontDefinition(SkinFont.Normal);
                 lFontDefinition.applyToStyle(mStyle);
 				// Charts taller than a tenth of the screen get the Small font size, and shorter
-				// ones get the Largest.
+				// ones the Huge.
 				mStyle.fontSize = GuiConstants.getFontSize(mRect.size.y > Screen.height * 0.1f ? GuiElementSize.Small : GuiElementSize.Huge);
                 mStyle.wordWrap = false;
                 mStyle.margin = new RectOffset(0, 0, 0, 0);

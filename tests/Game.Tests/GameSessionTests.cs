@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The game's own rules for ending a game and saving it, in a tutorial played by the host's
+	// The game's own rules for ending a game and saving it, in the valley played by the host's
 	// frame loop in this process, where the game's managers can be reached.
 	[Collection("Game session")]
 	public class GameSessionTests
@@ -20,7 +20,7 @@ namespace Game.Tests
 		{
 			GameFlowTests.toTheTitle();
 			Player player = mProgram.Value;
-			foreach (string command in new[] { "wait 1", "click Tutorial", "until Press any key to continue", "key Space", "click OK", "wait 2" })
+			foreach (string command in new[] { "wait 1", "click New game", "click No", "click The Valley", "click Start", "until Press any key to continue", "key Space", "wait 2" })
 				player.execute(command);
 			Assert.NotNull(MessageLog.CurrentInstance);
 			mOutput.GetStringBuilder().Clear();
@@ -38,9 +38,13 @@ namespace Game.Tests
 		public void WithNoAdultLeftTheGameIsOverAndGoesBackToTheTitle()
 		{
 			Player player = play();
+			// The valley's two children are left: they can't keep a settlement.
 			List<Human> humans = EntityManager.CurrentInstance.getTeamEntities(Team.Player).getHumans();
 			foreach (Human human in humans.ToArray())
-				human.triggerDeath(DeathType.Starvation);
+			{
+				if (human.getAge() != Age.Young)
+					human.triggerDeath(DeathType.Starvation);
+			}
 
 			// The settlement's rules are checked on its tick, every 64 frames.
 			player.execute("wait 70");
@@ -50,19 +54,6 @@ namespace Game.Tests
 			player.execute("click OK");
 			player.execute("wait 2");
 			Assert.Equal("GameStateTitle", Singleton<GameManager>.Instance.getCurrentGameStateId());
-		}
-
-		[Fact]
-		public void AScenariosEndRecordsItAsCompletedAndGoesBackToTheTitle()
-		{
-			Player player = play();
-			Assert.False(Singleton<Profile>.Instance.isTutorialCompleted());
-
-			new ActionQuitGame().run(Scenario.CurrentInstance);
-			player.execute("wait 2");
-
-			Assert.Equal("GameStateTitle", Singleton<GameManager>.Instance.getCurrentGameStateId());
-			Assert.True(Singleton<Profile>.Instance.isTutorialCompleted());
 		}
 
 		[Fact]

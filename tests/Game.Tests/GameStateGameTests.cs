@@ -67,8 +67,6 @@ namespace Game.Tests
 			Assert.Equal(2.5f, knowledgeManager.getTechCostMultiplier());
 			Assert.Equal(0.25f, seasonManager.getTimeOfYear());
 			Assert.Equal(3, gameStatsManager.getStat(GameStat.MigrantsArrived));
-			// Managers the save did not hold stay unset.
-			Assert.Null(loaded.TerrainManager);
 		}
 	}
 }

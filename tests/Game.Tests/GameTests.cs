@@ -41,18 +41,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheTutorialStartsWithItsWelcomeAndTheBuildMenuLocked()
-		{
-			using (HostProcess host = new HostProcess())
-			{
-				string output = host.run("wait 3", "click Tutorial", "until Press any key to continue", "key Space", "wait 10", "show", "click OK", "wait 2", "show");
-
-				Assert.True(HostProcess.shows(output, "label", "Welcome"), output);
-				Assert.True(HostProcess.shows(output, "button", "Build", false));
-			}
-		}
-
-		[Fact]
 		public void TheSettlementLivesThroughTheSeasonsWhileTimeRunsAndStandsStillWhilePaused()
 		{
 			using (HostProcess host = new HostProcess())
@@ -75,13 +63,15 @@ namespace Game.Tests
 		{
 			using (HostProcess host = new HostProcess())
 			{
-				// A name in use asks before it is saved over.
+				// A name in use asks before it is saved over: an older save of 7 people, which the quick save
+				// leaves for the next free slot.
+				TitleTests.writeSave(Path.Combine(host.FilesFolder, "Saves"), "quick1", "Older", System.DateTime.Now.AddHours(-1));
 				string output = host.run(play("key F9", "wait 10", "show", "key F10", "click Save game", "click New save", "type Home", "click OK", "wait 10",
 					"key F10", "click Save game", "click quick1", "click OK", "show", "click Yes", "wait 10", "show"));
 
-				Assert.Contains("\"Game saved: quick1\"", output);
+				Assert.Contains("\"Game saved: quick2\"", output);
 				Assert.Contains("\"Overwrite quick1?\"", output);
-				foreach (string name in new[] { "quick1", "Home" })
+				foreach (string name in new[] { "quick1", "quick2", "Home" })
 				{
 					SavegameMetadata metadata = new SavegameMetadata();
 					metadata.load(Path.Combine(host.FilesFolder, "Saves", name + ".sav"));

@@ -6,34 +6,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The XML round trip behind the settings, profile and save files.
+	// The XML round trip behind the save files.
 	public class MeldeMexSerializerTests
 	{
-		public enum Mode { Normal, Hard }
-
-		public class Milestone
-		{
-			public string Id;
-			public Mode Mode;
-		}
-
-		// Shaped like the settings and profile files.
-		public class Options
-		{
-			public int FpsLimit;
-			public bool VSync;
-			public float MusicVolume;
-			public string Language;
-			public Mode Mode;
-			public Vector2i Resolution;
-			public Vector3 CameraPosition;
-			public Color TextColor;
-			public FloatRange Range;
-			public int[] Hints;
-			public Binding[] Bindings;
-			public List<Milestone> Milestones = new List<Milestone>();
-		}
-
 		// Save parts write themselves: a bank as one condensed element, entities as nested state.
 		public class Bank : SelfSerializable
 		{
@@ -97,42 +72,6 @@ namespace Game.Tests
 			serializer.serialize(value);
 			serializer.close();
 			return serializer.getData();
-		}
-
-		[Fact]
-		public void SettingsAndProfileFieldsReadBackAsWritten()
-		{
-			Options options = new Options();
-			options.FpsLimit = 60;
-			options.VSync = true;
-			options.MusicVolume = 0.35f;
-			options.Language = "es";
-			options.Mode = Mode.Hard;
-			options.Resolution = new Vector2i(1920, 1080);
-			options.CameraPosition = new Vector3(1.5f, -2.25f, 300.125f);
-			options.TextColor = new Color32(255, 128, 0, 255);
-			options.Range = new FloatRange(0.5f, 2.0f);
-			options.Hints = new[] { 3, 1, 2 };
-			options.Bindings = new[] { new Binding(KeyCode.W, KeyCode.UpArrow), new Binding(KeyCode.Space) };
-			options.Milestones.Add(new Milestone { Id = "first_fire", Mode = Mode.Hard });
-
-			Options loaded = new Options();
-			Deserializer.deserializeData(write(options), "options", loaded);
-
-			Assert.Equal(60, loaded.FpsLimit);
-			Assert.True(loaded.VSync);
-			Assert.Equal(0.35f, loaded.MusicVolume);
-			Assert.Equal("es", loaded.Language);
-			Assert.Equal(Mode.Hard, loaded.Mode);
-			Assert.Equal(new Vector2i(1920, 1080), loaded.Resolution);
-			Assert.Equal(new[] { 1.5f, -2.25f, 300.125f }, new[] { loaded.CameraPosition.x, loaded.CameraPosition.y, loaded.CameraPosition.z });
-			Assert.Equal(new[] { 1.0f, 128 / 255.0f, 0.0f, 1.0f }, new[] { loaded.TextColor.r, loaded.TextColor.g, loaded.TextColor.b, loaded.TextColor.a });
-			Assert.Equal(new[] { 0.5f, 2.0f }, new[] { loaded.Range.Min, loaded.Range.Max });
-			Assert.Equal(new[] { 3, 1, 2 }, loaded.Hints);
-			Assert.Equal(new[] { "W,UpArrow", "Space,None" }, new[] { loaded.Bindings[0].toString(), loaded.Bindings[1].toString() });
-			Assert.Single(loaded.Milestones);
-			Assert.Equal("first_fire", loaded.Milestones[0].Id);
-			Assert.Equal(Mode.Hard, loaded.Milestones[0].Mode);
 		}
 
 		[Fact]

@@ -123,11 +123,13 @@ namespace Game.Tests
 		{
 			using (HostProcess host = new HostProcess())
 			{
+				// The charts take a sample every 400 s of game time, and draw once they have two: the
+				// population's scale then tops its 8 people.
 				string output = host.run(play(NewGame, "key F2", "wait 1", "show", "key F3", "wait 1", "show",
-					"key F5", "wait 1", "click icon_humans", "wait 1", "show"));
+					"key Alpha4", "wait 5100", "key Alpha1", "key F5", "wait 1", "click icon_humans", "wait 1", "show"));
 				Assert.Matches("label \\[[^]]*\\] \" 8\" tooltip \"Population\"", after(output, "\"Statistics\""));
 				Assert.Contains("\"Food and drink\"", after(output, "\"Resources\""));
-				Assert.Contains("\"Charts\"", after(output, "\"Charts\""));
+				Assert.Matches("label \\[474,352 108x108\\] \"[1-9]0\"", after(output, "\"Charts\""));
 			}
 		}
 
@@ -137,14 +139,14 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				string output = host.run(play(NewGame, "click Work areas", "click Gather sticks", "drag 900 500 1100 700", "wait 300",
-					"key Space", "key Alpha7", "wait 1", "show", "rclick 577 319", "wait 1", "show", "click icon_sticks", "wait 1", "show"));
+					"key Space", "key Alpha7", "wait 1", "show", "until ---- 1", "rclick 577 319", "wait 1", "show", "until ---- 1", "click icon_sticks", "wait 1", "show"));
+				string[] screens = output.Split("not drawn: ----\n");
 				// Between "Active tasks" and "Pending tasks": before the right click, then after it.
-				string[] active = output.Split("Active tasks");
-				Assert.Equal(3, active.Length);
-				Assert.Contains("Right click to cancel", active[1].Substring(0, active[1].IndexOf("Pending tasks")));
-				Assert.DoesNotContain("Right click to cancel", active[2].Substring(0, active[2].IndexOf("Pending tasks")));
+				string active(string screen) => screen.Substring(screen.IndexOf("Active tasks"), screen.IndexOf("Pending tasks") - screen.IndexOf("Active tasks"));
+				Assert.Contains("Right click to cancel", active(screens[0]));
+				Assert.DoesNotContain("Right click to cancel", active(screens[1]));
 				// Focusing a task's place closes the panel.
-				Assert.DoesNotContain("\"Tasks\"", after(output, "Pending tasks"));
+				Assert.DoesNotContain("\"Tasks\"", screens[2]);
 			}
 		}
 
@@ -181,10 +183,13 @@ namespace Game.Tests
 		{
 			using (HostProcess host = new HostProcess())
 			{
-				string output = host.run(play(NewGame, "until There is no flint 5000", "wait 100", "click There is no flint", "wait 2", "show",
-					"click close_window", "rclick There is no flint", "wait 100", "show"));
-				Assert.Matches("label \\[[^]]*\\] \"Flint\"", output);
-				Assert.DoesNotContain("\"There is no flint\"", after(output, "close_window"));
+				// A warning lasts two minutes, and each comes again a minute of game time later. A dismissed
+				// one slides out in half a second.
+				string output = host.run(play(NewGame, "until There is no flint 5000", "wait 100", "rclick There is no flint", "wait 30", "show", "until ---- 1",
+					"until There is no flint 5000", "wait 100", "click There is no flint", "wait 2", "show"));
+				string[] screens = output.Split("not drawn: ----\n");
+				Assert.DoesNotContain("\"There is no flint\"", screens[0]);
+				Assert.Matches("label \\[[^]]*\\] \"Flint\"", screens[1]);
 			}
 		}
 

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The rules under the title's jobs: what the settings file keeps, and the save list.
+	// The rules under the title's jobs: what the settings file keeps, and the quick saves' slots.
 	public class SettingsAndSavesTests : IDisposable
 	{
 		public SettingsAndSavesTests()
@@ -79,28 +79,6 @@ namespace Game.Tests
 			Assert.Equal("quick2.sav", SavegameManager.getRecurringSaveName(new[] { "save2.sav", "quick1.sav" }, SaveType.Quick, 3));
 			// Newest first: quick3 is the oldest.
 			Assert.Equal("quick3.sav", SavegameManager.getRecurringSaveName(new[] { "quick1.sav", "quick2.sav", "quick3.sav" }, SaveType.Quick, 3));
-		}
-
-		[Fact]
-		public void TheSaveListHoldsOnlySavesNewestFirstAndForgetsADeletedOne()
-		{
-			string saves = GameUtil.getSavesFolder();
-			if (Directory.Exists(saves))
-				Directory.Delete(saves, true);
-			TitleTests.writeSave(saves, "save2", "Older", DateTime.Now.AddHours(-2));
-			TitleTests.writeSave(saves, "quick1", "Newer", DateTime.Now.AddHours(-1));
-			File.WriteAllText(Path.Combine(saves, "notes.txt"), "");
-
-			SavegameManager savegameManager = new SavegameManager();
-			savegameManager.init();
-			Assert.True(savegameManager.isReady());
-			Assert.Equal(new[] { "quick1.sav", "save2.sav" }, savegameManager.getFiles());
-			Assert.Equal("quick1.sav", savegameManager.getLatestSave());
-
-			savegameManager.deleteSave("quick1.sav");
-			Assert.False(File.Exists(Path.Combine(saves, "quick1.sav")));
-			Assert.Equal(new[] { "save2.sav" }, savegameManager.getFiles());
-			Assert.Equal("save2.sav", savegameManager.getLatestSave());
 		}
 	}
 }

@@ -25,6 +25,10 @@ namespace Game.Tests
 		// The settlers build what was placed: a minute of game time at the highest speed.
 		static readonly string[] LetThemBuild = { "key Alpha4", "wait 3000", "key Alpha1", "wait 5" };
 
+		// The settlers work at the highest speed until what their work brings is drawn, however long they
+		// take over other needs first.
+		static string[] letThemWorkUntil(string done) => new[] { "key Alpha4", "until " + done + " 100000", "key Alpha1", "wait 5" };
+
 		// Shows the screen, and ends what it printed with a line of its own (a wait for nothing).
 		static readonly string[] Show = { "show", "until ---- 1" };
 
@@ -100,7 +104,8 @@ namespace Game.Tests
 		[Fact]
 		public void AClickSelectsOneThingADoubleClickItsKindNearbyAndABoxTheSettlers()
 		{
-			string[] screens = play(steps("click 960 540", "wait 5"), Show, steps("wait 20", "click 400 200", "wait 5"), Show,
+			// Paused, so that no settler walks between the camera and what is clicked.
+			string[] screens = play(steps("key Space", "click 960 540", "wait 5"), Show, steps("wait 20", "click 400 200", "wait 5"), Show,
 				steps("wait 20", "drag 250 480 850 1000", "wait 5"), Show, steps("wait 20", "click 960 540", "click 960 540", "wait 5"), Show);
 
 			// One heap of sticks on the ground, inspected, with its order.
@@ -118,9 +123,9 @@ namespace Game.Tests
 		[Fact]
 		public void ARightClickOnAShelterSendsTheSelectedSettlersInside()
 		{
-			string[] screens = play(PlaceTent, LetThemBuild,
+			string[] screens = play(steps("key Space"), PlaceTent, steps("click 931 718"), letThemWorkUntil("Room for 4 people"),
 				// With nothing selected a right click orders nobody.
-				steps("rclick 931 704", "wait 5"), Show,
+				steps("click 400 200", "wait 20", "rclick 931 704", "wait 5"), Show,
 				// The tent is selected again while they are on their way, and shows them once inside. Its
 				// top is clicked: the settlers who built it stand around its foot.
 				steps("drag 100 150 1800 900", "wait 20", "rclick 931 704", "wait 5", "click 400 200", "wait 20", "click 931 704", "wait 600"), Show);
@@ -133,9 +138,10 @@ namespace Game.Tests
 		[Fact]
 		public void TheSelectionsActionsRaiseThePriorityAndDismantle()
 		{
-			// The tent stays selected while it is built and dismantled.
-			string[] screens = play(PlaceTent, steps("click 931 718", "wait 5"), Show, steps("click icon_context_action_priority_up", "wait 5"), Show,
-				LetThemBuild, steps("click icon_context_action_recycle", "wait 5"), Show, LetThemBuild, Show);
+			// Placed paused, so that no builder stands before it when it is clicked; it stays selected
+			// while it is built and dismantled.
+			string[] screens = play(steps("key Space"), PlaceTent, steps("click 931 718", "wait 5"), Show, steps("click icon_context_action_priority_up", "wait 5"), Show,
+				letThemWorkUntil("icon_context_action_recycle"), steps("click icon_context_action_recycle", "wait 5"), Show, letThemWorkUntil("Build"), Show);
 
 			Assert.True(HostProcess.shows(screens[0], "button", "Raise priority"), screens[0]);
 			Assert.True(HostProcess.shows(screens[1], "button", "Lower priority"), screens[1]);
@@ -150,7 +156,7 @@ namespace Game.Tests
 			string[] screens = play(
 				// In the river a tent cannot stand.
 				steps("click Build", "click icon_buildable_category_residence", "click icon_tent", "move 1615 650", "wait 3", "click 1615 650", "wait 2"), Show,
-				PlaceTent, steps("click 931 718", "wait 5"), Show, LetThemBuild, Show);
+				steps("key Space"), PlaceTent, steps("click 931 718", "wait 5"), Show, letThemWorkUntil("Room for 4 people"), Show);
 
 			Assert.True(HostProcess.shows(screens[0], "label", "It cannot be placed there"), screens[0]);
 			Assert.True(HostProcess.shows(screens[1], "button", "Cancel construction"), screens[1]);
@@ -290,7 +296,7 @@ namespace Game.Tests
 				string berries = "(<resource type=\"DawnOfMan.Resource\">\\s*<id value=\"\\d+\"/>\\s*<entity_type value=\")berries";
 				save = Regex.Replace(save, berries, "${1}log");
 				host.run(continueEdited(host, save).Concat(steps("wait 20", "click Build", "click icon_buildable_category_defensive", "click icon_palisade_gate",
-					"move 960 700", "wait 3", "click 960 700", "wait 5")).Concat(LetThemBuild).Concat(steps("key F9", "wait 30")).ToArray());
+					"move 960 700", "wait 3", "click 960 700", "wait 5", "click 874 715")).Concat(letThemWorkUntil("icon_context_action_open_close")).Concat(steps("key F9", "wait 30")).ToArray());
 
 				// Worn down to a third of its condition: it shows the repair action, and the settlers repair it.
 				string gate = "(<entity_type value=\"palisade_gate\"/>\\s*<derived_state>\\s*<transform [^>]*>\\s*<stats>\\s*<stat stat_type=\"Condition\" value=\")1\"";
