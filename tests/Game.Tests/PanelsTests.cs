@@ -237,5 +237,22 @@ namespace Game.Tests
 				Assert.Contains("<scenario_id value=\"tutorial\"/>", File.ReadAllText(Path.Combine(host.FilesFolder, "Profile", "profile.sav")));
 			}
 		}
+
+		[Fact]
+		public void AStormComesToTheValleyWhenItsTimerRunsOutAndPlaysOn()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// The disasters' timers, in the order blizzard, storm, as a year's play leaves them: the storm's
+				// at its last second. Its lightning strikes from its seventh second on.
+				string manager = "<disaster_manager type=\"DawnOfMan.DisasterManager\">";
+				string[] start = continueSavedGame(host, manager, manager + "<next_disasters values=\"9600 1\"/>");
+				string output = host.run(play(start, "until A storm is coming 3000", "show", "wait 1000", "key F9", "wait 30"));
+				Assert.True(HostProcess.shows(output, "label", "A storm is coming"), output);
+				string save = WorldTests.latestSave(host);
+				Assert.Contains("<disaster_index value=\"1\"/>", save);
+				Assert.Contains("<weather value=\"Storm\"/>", save);
+			}
+		}
 	}
 }
