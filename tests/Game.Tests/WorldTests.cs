@@ -197,14 +197,20 @@ namespace Game.Tests
 		{
 			string[] screens = play(steps("click Build", "click icon_buildable_category_production", "click icon_outfitter", "move 960 700", "wait 3", "click 960 700"),
 				steps("wait 5", "click 931 718"), LetThemBuild, steps("click icon_skins_outfit", "click icon_linen_outfit", "wait 5"), Show,
-				steps("key Alpha4", "wait 12000", "key Alpha1", "wait 5"), Show);
+				steps("rclick Making Linen Outfit. Right click to cancel.", "wait 5"), Show,
+				// The queued outfit's bar fills while a settler makes it; the activity panel (key 6) says who.
+				steps("key Alpha4", "until button_bar 20000", "key Alpha6", "wait 2"), Show,
+				steps("key Alpha6", "wait 3000", "key Alpha1", "wait 5"), Show);
 
-			Assert.True(HostProcess.shows(screens[0], "button", "Skins Outfit", false), screens[0]);
-			Assert.True(HostProcess.shows(screens[0], "button", "Linen Outfit", false));
-			// Two raw skins made a seventh skins outfit; there is no linen, so the linen outfit waits.
-			Assert.Matches("label \\[[^]]*\\] \" 7\" tooltip \"Skins Outfit\"", screens[1]);
-			Assert.Matches("label \\[[^]]*\\] \" 2\" tooltip \"Skin\"", screens[1]);
-			Assert.True(HostProcess.shows(screens[1], "button", "Linen Outfit", false), screens[1]);
+			// Outfits are made by hand: a queued one can be called off by a right click.
+			Assert.True(HostProcess.shows(screens[0], "button", "Making Skins Outfit. Right click to cancel."), screens[0]);
+			Assert.True(HostProcess.shows(screens[0], "button", "Making Linen Outfit. Right click to cancel."));
+			Assert.DoesNotContain("Making Linen Outfit", screens[1]);
+			Assert.True(HostProcess.shows(screens[1], "button", "Making Skins Outfit. Right click to cancel."), screens[1]);
+			Assert.Matches("tooltip \"[A-Za-z]+ \\(Making Skins Outfit\\)\"", screens[2]);
+			// Two raw skins made a seventh skins outfit.
+			Assert.Matches("label \\[[^]]*\\] \" 7\" tooltip \"Skins Outfit\"", screens[3]);
+			Assert.Matches("label \\[[^]]*\\] \" 2\" tooltip \"Skin\"", screens[3]);
 		}
 
 		[Fact]
@@ -305,6 +311,32 @@ namespace Game.Tests
 					"click icon_context_action_open_close", "wait 100", "key F9", "wait 30", "key Alpha4", "wait 3000", "key Alpha1", "wait 5", "show"));
 				Assert.Contains("<open value=\"True\"/>", latestSave(host));
 				Assert.True(int.Parse(Regex.Match(output, "image \\[1634,968 (\\d+)x12\\] \"bar_horizontal\"").Groups[1].Value) > 47, output);
+			}
+		}
+
+		[Fact]
+		public void ATentIsUpgradedToAHutByTheSettlers()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// Knowledge to research thatching, which the hut needs, and in the storage what the hut takes
+				// besides sticks: logs and straw instead of the raw meat (so nobody cooks), mud instead of half the berries.
+				string save = quicksave(host);
+				string resource = "(<resource type=\"DawnOfMan.Resource\">\\s*<id value=\"\\d+\"/>\\s*<entity_type value=\")";
+				save = new Regex(resource + "raw_meat").Replace(save, "${1}log", 5);
+				save = Regex.Replace(save, resource + "raw_meat", "${1}straw");
+				save = new Regex(resource + "berries").Replace(save, "${1}mud", 5);
+				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>")
+					.Concat(steps("key F7", "wait 1", "click icon_thatching", "wait 2", "key Escape", "wait 2")).Concat(PlaceTent)
+					.Concat(steps("click 931 718", "wait 5")).Concat(LetThemBuild).Concat(Show).Concat(steps("click Upgrade:hut", "wait 5")).Concat(Show)
+					.Concat(LetThemBuild).Concat(LetThemBuild).Concat(Show).ToArray());
+
+				// The tent, selected while it was placed, is taken down and a hut stands in its place: room for 6 instead of 4.
+				string[] screens = output.Split("not drawn: ----\n");
+				Assert.True(HostProcess.shows(screens[0], "button", "Upgrade:hut"), screens[0]);
+				Assert.Matches("Population: \\d+/4", screens[0]);
+				Assert.Contains("tooltip \"Cancel: Upgrade", screens[1]);
+				Assert.Matches("Population: \\d+/6", screens[2]);
 			}
 		}
 
