@@ -228,8 +228,8 @@ namespace Game.Tests
 					"click Work areas", "click Gather sticks", "drag 900 500 1100 700", "until Shelter 1000", "click OK", "wait 5",
 					"click icon_build", "click icon_buildable_category_residence", "click icon_tent", "move 960 700", "wait 3", "click 960 700",
 					"key Alpha4", "until Knowledge 30000", "click OK", "wait 2", "show", "until ---- 1",
-					"key F7", "click icon_composite_tools", "key Escape", "until Well done 1000", "click OK", "until New game 1000", "wait 10",
-					"click Achievements", "wait 1", "show");
+					// The camera goes to the marker at the water's edge; saved paused once it is there.
+					"key F7", "click icon_composite_tools", "key Escape", "until Animals 1000", "show", "click OK", "key Space", "wait 200", "key F9", "wait 30");
 				string[] screens = output.Split("not drawn: ----\n");
 				Assert.True(HostProcess.shows(screens[0], "button", "Build", false), screens[0]);
 				Assert.True(HostProcess.shows(screens[0], "image", "ui_marker"));
@@ -237,8 +237,24 @@ namespace Game.Tests
 				// The tent gives the knowledge that composite tools cost in the tutorial. Read as its message
 				// slides in: a seventh message, such as a random warning, dismisses it.
 				Assert.Contains("\"First Tent built\\n+2 knowledge\"", screens[1]);
+				Assert.True(HostProcess.shows(screens[2], "label", "Animals"), screens[2]);
+				// Right clicks now order the donkey, and no longer the settlers.
+				string save = WorldTests.latestSave(host);
+				Assert.Contains("<gameplay_flags value=\"AnimalControl\"/>", save);
+				Assert.Contains("<controllable_animal value=\"donkey\"/>", save);
+
+				// The donkey comes on a circle round the settlement, at a place that the count of things there
+				// decides: here it is put where the game once placed it, by the settlement's side of the marker
+				// and out of its reach (clicked at 954,391; the marker at 960,593).
+				string donkey = "(<entity_type value=\"donkey\"/>\\s*<derived_state>\\s*<transform position=\")[^\"]*";
+				Assert.Matches(donkey, save);
+				File.WriteAllText(Path.Combine(host.FilesFolder, "Saves", "quick1.sav"), Regex.Replace(save, donkey, "${1}474.5458,24.880434,517.53265"));
+				output = host.run("wait 3", "click Continue", "until Press any key to continue 1000000", "key Space", "wait 5", "key Space",
+					"wait 2", "click 954 391", "wait 5", "rclick 960 593", "wait 2", "show", "key Space", "until Well done 5000", "click OK",
+					"until New game 1000", "wait 10", "click Achievements", "wait 1", "show");
+				Assert.True(HostProcess.shows(output, "label", "Walking"), output);
 				// The tutorial's end records it as completed.
-				Assert.True(HostProcess.shows(screens[2], "image", "icon_achievement_tutorial_completed"), screens[2]);
+				Assert.True(HostProcess.shows(after(output, "\"Achievements\""), "image", "icon_achievement_tutorial_completed"), output);
 				Assert.Contains("<scenario_id value=\"tutorial\"/>", File.ReadAllText(Path.Combine(host.FilesFolder, "Profile", "profile.sav")));
 			}
 		}
