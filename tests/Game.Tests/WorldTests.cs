@@ -328,5 +328,21 @@ namespace Game.Tests
 				Assert.Equal(4, count(screens[2], "\"icon_harvest\" tooltip \"Harvest\\nRight click to cancel\""));
 			}
 		}
+
+		[Fact]
+		public void ASaveTakenWhileAFireBurnsInATentLoadsAndPlaysOn()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// The tent built ahead, saved with its fire lit (45 s left).
+				host.run(StartGame.Concat(PlaceTent).Concat(LetThemBuild).Concat(steps("key F9", "wait 30")).ToArray());
+				string fire = "(<entity_type value=\"tent\"/>(?:(?!</structure>).)*?<fire_timer value=\")([^\"]*)\"";
+				host.run(continueEdited(host, latestSave(host), fire, "${1}45\"").Concat(steps("wait 100", "key F9", "wait 30")).ToArray());
+
+				// The game went on: the fire burns down (or a settler lit it anew).
+				float timer = float.Parse(Regex.Match(latestSave(host), fire, RegexOptions.Singleline).Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+				Assert.True(timer > 0 && timer != 45, timer.ToString());
+			}
+		}
 	}
 }
