@@ -231,10 +231,11 @@ namespace Game.Tests
 			Assert.True(int.Parse(bars[2]) > int.Parse(bars[1]), string.Join(" ", bars));
 		}
 
-		// A sledge on free ground (clicked at 1100,590) and a log lying ahead (at 960,688), as the
-		// game writes them.
-		const string SledgeAndLog = "<transport type=\"DawnOfMan.Transport\"><id value=\"500\"/><entity_type value=\"sledge\"/><derived_state><transform position=\"382.3,24.87378,303\" rotation=\"0,0,0,1\"/><stats><stat stat_type=\"Condition\" value=\"1\"/></stats><slot_storage><slots><slot></slot><slot></slot><slot></slot><slot></slot></slots></slot_storage><container value=\"none\"/><active value=\"True\"/><status_flags value=\"None\"/><derived_state><build_progress value=\"1\"/><recycle_progress value=\"0\"/><next_prop_update value=\"0\"/><variant value=\"0\"/><wall_model value=\"Count\"/><builder_count value=\"0\"/><derived_state><load_visible value=\"False\"/><producer_structure value=\"0\"/></derived_state></derived_state><high_priority value=\"False\"/></derived_state><destroyed value=\"False\"/><team value=\"Player\"/></transport>"
-			+ "<resource type=\"DawnOfMan.Resource\"><id value=\"501\"/><entity_type value=\"log\"/><derived_state><transform position=\"376,25.283752,294.6\" rotation=\"0,0,0,1\"/><stats><stat stat_type=\"Condition\" value=\"1\"/></stats><container value=\"none\"/><active value=\"True\"/><status_flags value=\"None\"/><derived_state><cooked value=\"False\"/><indestructible value=\"False\"/><locked value=\"False\"/><unstored_time value=\"0\"/></derived_state><high_priority value=\"False\"/></derived_state><destroyed value=\"False\"/><team value=\"Player\"/></resource>";
+		// A sledge on free ground (clicked at 1100,590) with a log on it, and a log lying ahead (at
+		// 960,688), as the game writes them.
+		const string SledgeAndLog = "<transport type=\"DawnOfMan.Transport\"><id value=\"500\"/><entity_type value=\"sledge\"/><derived_state><transform position=\"382.3,24.87378,303\" rotation=\"0,0,0,1\"/><stats><stat stat_type=\"Condition\" value=\"1\"/></stats><slot_storage><slots><slot><entities values=\"502\"/></slot><slot></slot><slot></slot><slot></slot></slots></slot_storage><container value=\"none\"/><active value=\"True\"/><status_flags value=\"None\"/><derived_state><build_progress value=\"1\"/><recycle_progress value=\"0\"/><next_prop_update value=\"0\"/><variant value=\"0\"/><wall_model value=\"Count\"/><builder_count value=\"0\"/><derived_state><load_visible value=\"False\"/><producer_structure value=\"0\"/></derived_state></derived_state><high_priority value=\"False\"/></derived_state><destroyed value=\"False\"/><team value=\"Player\"/></transport>"
+			+ "<resource type=\"DawnOfMan.Resource\"><id value=\"501\"/><entity_type value=\"log\"/><derived_state><transform position=\"376,25.283752,294.6\" rotation=\"0,0,0,1\"/><stats><stat stat_type=\"Condition\" value=\"1\"/></stats><container value=\"none\"/><active value=\"True\"/><status_flags value=\"None\"/><derived_state><cooked value=\"False\"/><indestructible value=\"False\"/><locked value=\"False\"/><unstored_time value=\"0\"/></derived_state><high_priority value=\"False\"/></derived_state><destroyed value=\"False\"/><team value=\"Player\"/></resource>"
+			+ "<resource type=\"DawnOfMan.Resource\"><id value=\"502\"/><entity_type value=\"log\"/><derived_state><transform position=\"382.3,24.87378,303\" rotation=\"0,0,0,0\"/><stats><stat stat_type=\"Condition\" value=\"1\"/></stats><container value=\"500:0\"/><active value=\"False\"/><status_flags value=\"None\"/><derived_state><cooked value=\"False\"/><indestructible value=\"False\"/><locked value=\"False\"/><unstored_time value=\"0\"/></derived_state><high_priority value=\"False\"/></derived_state><destroyed value=\"False\"/><team value=\"Player\"/></resource>";
 
 		[Fact]
 		public void ARightClickSendsASettlerToPickUpALogAndAnotherToPullASledge()
@@ -245,14 +246,18 @@ namespace Game.Tests
 				string output = host.run(continueEdited(host, save, "</entities>", SledgeAndLog + "</entities>").Concat(steps("key Space", "wait 20",
 					// Fishing in the river needs a fishing rod, which nobody has.
 					"click 366 914", "wait 20", "rclick 1615 650", "wait 2", "show", "wait 20", "rclick 960 688", "wait 2", "show",
-					"wait 20", "click 499 737", "wait 20", "rclick 1100 590", "wait 2", "show", "key Space", "key Alpha4", "wait 600", "key F9", "wait 30")).ToArray());
+					"wait 20", "click 499 737", "wait 20", "rclick 1100 590", "wait 2", "show", "key Space", "key Alpha4", "wait 3000", "key F9", "wait 30")).ToArray());
 
 				string[] screens = output.Split("label [650,1038 1246x24] ");
 				Assert.Contains("\"Fish: no tools available\"", screens[1]);
 				Assert.StartsWith("\"Going to get Log\"", screens[2]);
 				Assert.StartsWith("\"Going to Sledge\"", screens[3]);
-				// The sledge was pulled away.
-				Assert.DoesNotContain("<transform position=\"382.3,24.87378,303\"", latestSave(host));
+				// Whoever pulls the sledge (a settler may first leave it to fetch an outfit, and another
+				// take it up) brings its log to the storage (at 364,274), stores it and leaves the sledge there.
+				string sledge = Regex.Match(latestSave(host), "<entity_type value=\"sledge\"/>.*?</transport>", RegexOptions.Singleline).Value;
+				float[] at = Regex.Match(sledge, "position=\"([^\"]*)\"").Groups[1].Value.Split(',').Select(value => float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+				Assert.True(System.Math.Abs(at[0] - 364) < 5 && System.Math.Abs(at[2] - 274) < 5, sledge);
+				Assert.DoesNotContain("<entities", sledge);
 			}
 		}
 
