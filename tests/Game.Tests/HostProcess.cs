@@ -15,9 +15,6 @@ namespace Game.Tests
 	{
 		public readonly string Home = Directory.CreateTempSubdirectory("game-home-").FullName;
 
-		// The script exception that a test means, by its type's name.
-		public string Expected;
-
 		public string FilesFolder => Path.Combine(Home, "Documents", "Game");
 
 		/// <summary>
@@ -42,9 +39,8 @@ namespace Game.Tests
 				process.StandardInput.Close();
 				Assert.True(process.WaitForExit(120000), "the program did not end");
 				Assert.True(process.ExitCode == 0, errors.Result);
-				// As the host logs a script's exception: its type's name first. Only the one the test means may be there.
-				foreach (Match logged in Regex.Matches(errors.Result, @"^(\w+Exception): ", RegexOptions.Multiline))
-					Assert.True(logged.Groups[1].Value == Expected, errors.Result);
+				// No script threw: the host logs an exception by its type's name first.
+				Assert.False(Regex.IsMatch(errors.Result, @"^\w+Exception: ", RegexOptions.Multiline), errors.Result);
 				return output.Result;
 			}
 		}

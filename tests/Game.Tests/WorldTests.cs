@@ -22,9 +22,6 @@ namespace Game.Tests
 
 		static readonly string[] PlaceGatherArea = { "click icon_work_area", "click icon_work_area_gather_sticks", "move 1100 600", "wait 3", "click 1100 600", "wait 20" };
 
-		// The settlers build what was placed: a minute of game time at the highest speed.
-		static readonly string[] LetThemBuild = { "key Alpha4", "wait 3000", "key Alpha1", "wait 5" };
-
 		// The settlers work at the highest speed until what their work brings is drawn, however long they
 		// take over other needs first.
 		static string[] letThemWorkUntil(string done) => new[] { "key Alpha4", "until " + done + " 100000", "key Alpha1", "wait 5" };
@@ -201,8 +198,8 @@ namespace Game.Tests
 		[Fact]
 		public void AWorkshopCraftsWhatItHasTheMaterialsFor()
 		{
-			string[] screens = play(steps("click Build", "click icon_buildable_category_production", "click icon_outfitter", "move 960 700", "wait 3", "click 960 700"),
-				steps("wait 5", "click 931 718"), LetThemBuild, steps("click icon_skins_outfit", "click icon_linen_outfit", "wait 5"), Show,
+			string[] screens = play(steps("key Space", "click Build", "click icon_buildable_category_production", "click icon_outfitter", "move 960 700", "wait 3", "click 960 700"),
+				steps("wait 5", "click 931 718"), letThemWorkUntil("icon_skins_outfit"), steps("click icon_skins_outfit", "click icon_linen_outfit", "wait 5"), Show,
 				steps("rclick Making Linen Outfit. Right click to cancel.", "wait 5"), Show,
 				// The queued outfit's bar fills while a settler makes it; the activity panel (key 6) says who.
 				steps("key Alpha4", "until button_bar 20000", "key Alpha6", "wait 2"), Show,
@@ -330,19 +327,23 @@ namespace Game.Tests
 		{
 			using (HostProcess host = new HostProcess())
 			{
-				// Knowledge to research thatching, which the hut needs, and in the storage what the hut takes
-				// besides sticks: logs and straw instead of the raw meat (so nobody cooks), mud instead of half the berries.
+				// Knowledge to research thatching, which the hut needs, and in the storage more than the hut takes
+				// (what a settler carries off to eat is lost): logs and straw instead of the raw meat, mud instead
+				// of half the berries, and sticks instead of the skins that the tent leaves, whatever the fires of
+				// settlers sheltering burn.
 				string save = quicksave(host);
 				string resource = "(<resource type=\"DawnOfMan.Resource\">\\s*<id value=\"\\d+\"/>\\s*<entity_type value=\")";
 				save = new Regex(resource + "raw_meat").Replace(save, "${1}log", 5);
 				save = Regex.Replace(save, resource + "raw_meat", "${1}straw");
 				save = new Regex(resource + "berries").Replace(save, "${1}mud", 5);
+				save = new Regex(resource + "raw_skin").Replace(save, "${1}sticks", 3);
 				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>")
 					.Concat(steps("key F7", "wait 1", "click icon_thatching", "wait 2", "key Escape", "wait 2")).Concat(PlaceTent)
-					.Concat(steps("click 931 718", "wait 5")).Concat(LetThemBuild).Concat(Show).Concat(steps("click Upgrade:hut", "wait 5")).Concat(Show)
-					.Concat(LetThemBuild).Concat(LetThemBuild).Concat(Show).ToArray());
+					.Concat(steps("click 931 718", "wait 5")).Concat(letThemWorkUntil("Upgrade:hut")).Concat(Show).Concat(steps("click Upgrade:hut", "wait 5")).Concat(Show)
+					.Concat(letThemWorkUntil("Build")).Concat(letThemWorkUntil("icon_hut")).Concat(Show).ToArray());
 
-				// The tent, selected while it was placed, is taken down and a hut stands in its place: room for 6 instead of 4.
+				// The tent, selected while it was placed, is taken down (the selection with it) and a hut stands in
+				// its place, as the message of the first hut built shows: room for 6 instead of 4.
 				string[] screens = output.Split("not drawn: ----\n");
 				Assert.True(HostProcess.shows(screens[0], "button", "Upgrade:hut"), screens[0]);
 				Assert.Matches("Population: \\d+/4", screens[0]);
@@ -378,7 +379,7 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				// The tent built ahead, saved with its fire lit (45 s left).
-				host.run(StartGame.Concat(PlaceTent).Concat(LetThemBuild).Concat(steps("key F9", "wait 30")).ToArray());
+				host.run(StartGame.Concat(steps("key Space")).Concat(PlaceTent).Concat(steps("click 931 718")).Concat(letThemWorkUntil("Room for 4 people")).Concat(steps("key F9", "wait 30")).ToArray());
 				string fire = "(<entity_type value=\"tent\"/>(?:(?!</structure>).)*?<fire_timer value=\")([^\"]*)\"";
 				host.run(continueEdited(host, latestSave(host), fire, "${1}45\"").Concat(steps("wait 100", "key F9", "wait 30")).ToArray());
 
