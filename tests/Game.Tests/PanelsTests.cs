@@ -247,11 +247,9 @@ namespace Game.Tests
 				// decides: here it is put where the game once placed it, by the settlement's side of the marker
 				// and out of its reach (clicked at 954,391; the marker at 960,593).
 				string donkey = "(<entity_type value=\"donkey\"/>\\s*<derived_state>\\s*<transform position=\")[^\"]*";
-				Assert.Matches(donkey, save);
-				File.WriteAllText(Path.Combine(host.FilesFolder, "Saves", "quick1.sav"), Regex.Replace(save, donkey, "${1}474.5458,24.880434,517.53265"));
-				output = host.run("wait 3", "click Continue", "until Press any key to continue 1000000", "key Space", "wait 5", "key Space",
+				output = host.run(play(WorldTests.continueEdited(host, save, donkey, "${1}474.5458,24.880434,517.53265"), "key Space",
 					"wait 2", "click 954 391", "wait 5", "rclick 960 593", "wait 2", "show", "key Space", "until Well done 5000", "click OK",
-					"until New game 1000", "wait 10", "click Achievements", "wait 1", "show");
+					"until New game 1000", "wait 10", "click Achievements", "wait 1", "show"));
 				Assert.True(HostProcess.shows(output, "label", "Walking"), output);
 				// The tutorial's end records it as completed.
 				Assert.True(HostProcess.shows(after(output, "\"Achievements\""), "image", "icon_achievement_tutorial_completed"), output);

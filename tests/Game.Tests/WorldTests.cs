@@ -60,7 +60,7 @@ namespace Game.Tests
 		// The save with what a longer play would have brought (each pattern found once, or as
 		// often as given), continued from the title: the game reads a save that is not compressed
 		// as it is. The save is left as the only one, so that Continue takes it.
-		static string[] continueEdited(HostProcess host, string save, params string[] edits)
+		internal static string[] continueEdited(HostProcess host, string save, params string[] edits)
 		{
 			for (int i = 0; i < edits.Length; i += 2)
 			{
@@ -73,6 +73,9 @@ namespace Game.Tests
 			File.WriteAllText(Path.Combine(folder, "quick1.sav"), save);
 			return new[] { "wait 3", "click Continue", "until Press any key to continue", "key Space", "wait 5" };
 		}
+
+		// A resource as the game writes it, up to its type's name.
+		const string Resource = "(<resource type=\"DawnOfMan.Resource\">\\s*<id value=\"\\d+\"/>\\s*<entity_type value=\")";
 
 		// A deer led to free ground ahead of the settlers (clicked at 1200,780), facing along the axes.
 		const string Deer = "(<entity_type value=\"deer\"/>\\s*<derived_state>\\s*<transform position=\")[^\"]*\" rotation=\"[^\"]*";
@@ -301,8 +304,7 @@ namespace Game.Tests
 				// Ten logs in the storage instead of the berries; the gate is placed ahead, and its
 				// box is clicked at 874,715.
 				string save = quicksave(host);
-				string berries = "(<resource type=\"DawnOfMan.Resource\">\\s*<id value=\"\\d+\"/>\\s*<entity_type value=\")berries";
-				save = Regex.Replace(save, berries, "${1}log");
+				save = Regex.Replace(save, Resource + "berries", "${1}log");
 				host.run(continueEdited(host, save).Concat(steps("wait 20", "click Build", "click icon_buildable_category_defensive", "click icon_palisade_gate",
 					"move 960 700", "wait 3", "click 960 700", "wait 5", "click 874 715")).Concat(letThemWorkUntil("icon_context_action_open_close")).Concat(steps("key F9", "wait 30")).ToArray());
 
@@ -332,11 +334,10 @@ namespace Game.Tests
 				// of half the berries, and sticks instead of the skins that the tent leaves, whatever the fires of
 				// settlers sheltering burn.
 				string save = quicksave(host);
-				string resource = "(<resource type=\"DawnOfMan.Resource\">\\s*<id value=\"\\d+\"/>\\s*<entity_type value=\")";
-				save = new Regex(resource + "raw_meat").Replace(save, "${1}log", 5);
-				save = Regex.Replace(save, resource + "raw_meat", "${1}straw");
-				save = new Regex(resource + "berries").Replace(save, "${1}mud", 5);
-				save = new Regex(resource + "raw_skin").Replace(save, "${1}sticks", 3);
+				save = new Regex(Resource + "raw_meat").Replace(save, "${1}log", 5);
+				save = Regex.Replace(save, Resource + "raw_meat", "${1}straw");
+				save = new Regex(Resource + "berries").Replace(save, "${1}mud", 5);
+				save = new Regex(Resource + "raw_skin").Replace(save, "${1}sticks", 3);
 				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>")
 					.Concat(steps("key F7", "wait 1", "click icon_thatching", "wait 2", "key Escape", "wait 2")).Concat(PlaceTent)
 					.Concat(steps("click 931 718", "wait 5")).Concat(letThemWorkUntil("Upgrade:hut")).Concat(Show).Concat(steps("click Upgrade:hut", "wait 5")).Concat(Show)
