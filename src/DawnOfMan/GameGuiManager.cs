@@ -643,6 +643,14 @@ namespace DawnOfMan
                     }
                 }
             }
+
+            for (int i = 0; i < mManagementSubPanels.Count; i++)
+            {
+                if (mManagementSubPanels[i].isVisible())
+                {
+                    mManagementSubPanels[i].update();
+                }
+            }
         }
 
         /// <summary>

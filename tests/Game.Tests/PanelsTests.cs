@@ -134,6 +134,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheActivityListFollowsTheSettlersWhileItIsOpen()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				string[] start = continueSavedGame(host);
+				// The list reads "name (activity)": opened at the start, it shows the first settler not drinking.
+				string name = Regex.Match(WorldTests.latestSave(host), "<resident .*?<name value=\"([^\"]+)\"", RegexOptions.Singleline).Groups[1].Value;
+				string output = host.run(play(start, "key Alpha6", "wait 1", "show", "until ---- 1", "key Alpha4", "until " + name + " (Drinking) 100000", "show"));
+				string[] screens = output.Split("not drawn: ----\n");
+				Assert.False(HostProcess.shows(screens[0], "button", name + " (Drinking)"), screens[0]);
+				Assert.True(HostProcess.shows(screens[1], "button", name + " (Drinking)"), output);
+			}
+		}
+
+		[Fact]
 		public void ATaskIsCancelledAndItsPlaceFocused()
 		{
 			using (HostProcess host = new HostProcess())
@@ -198,7 +213,7 @@ namespace Game.Tests
 		{
 			using (HostProcess host = new HostProcess())
 			{
-				string[] start = continueSavedGame(host, "<time_to_trader value=\"4800\"/>", "<time_to_trader value=\"1\"/>");
+				string[] start = continueSavedGame(host, "<time_to_trader value=\"4800\"/>", "<time_to_trader value=\"-1\"/>");
 				// Paused once the traders stand still. The settlement lies by the camera's bound, so the camera
 				// is turned about before the message focuses it: the trader's head is then at 960,476.
 				string output = host.run(play(start, "key Alpha4", "until A trader has arrived 30000", "key Alpha1", "wait 500", "key Space",

@@ -33,11 +33,11 @@ namespace Game.Tests
 		static string[] play(params string[][] parts)
 		{
 			using (HostProcess host = new HostProcess())
-			{
-				string output = host.run(StartGame.Concat(parts.SelectMany(part => part)).ToArray());
-				return output.Split("not drawn: ----\n");
-			}
+				return play(host, StartGame, parts);
 		}
+
+		static string[] play(HostProcess host, string[] start, params string[][] parts) =>
+			host.run(start.Concat(parts.SelectMany(part => part)).ToArray()).Split("not drawn: ----\n");
 
 		static string[] steps(params string[] commands) => commands;
 
@@ -201,12 +201,15 @@ namespace Game.Tests
 		[Fact]
 		public void AWorkshopCraftsWhatItHasTheMaterialsFor()
 		{
-			string[] screens = play(steps("key Space", "click Build", "click icon_buildable_category_production", "click icon_outfitter", "move 960 700", "wait 3", "click 960 700"),
+			using HostProcess host = new HostProcess();
+			// From the autumn on, no one hands in a warm outfit, and one without goes to get one.
+			string[] start = continueEdited(host, quicksave(host), "<time_of_year value=\"[^\"]*\"", "<time_of_year value=\"0.5\"");
+			string[] screens = play(host, start, steps("key Space", "click Build", "click icon_buildable_category_production", "click icon_outfitter", "move 960 700", "wait 3", "click 960 700"),
 				steps("wait 5", "click 931 718"), letThemWorkUntil("icon_skins_outfit"), steps("click icon_skins_outfit", "click icon_linen_outfit", "wait 5"), Show,
 				steps("rclick Making Linen Outfit. Right click to cancel.", "wait 5"), Show,
 				// The queued outfit's bar fills while a settler makes it; the activity panel (key 6) says who.
 				steps("key Alpha4", "until button_bar 20000", "key Alpha6", "wait 2"), Show,
-				steps("key Alpha6", "wait 3000", "key Alpha1", "wait 5"), Show);
+				steps("key Alpha6", "wait 3000", "key Alpha1", "wait 5"), Show, steps("key F9", "wait 30"));
 
 			// Outfits are made by hand: a queued one can be called off by a right click.
 			Assert.True(HostProcess.shows(screens[0], "button", "Making Skins Outfit. Right click to cancel."), screens[0]);
@@ -217,6 +220,11 @@ namespace Game.Tests
 			// Two raw skins made a seventh skins outfit.
 			Assert.Matches("label \\[[^]]*\\] \" 7\" tooltip \"Skins Outfit\"", screens[3]);
 			Assert.Matches("label \\[[^]]*\\] \" 2\" tooltip \"Skin\"", screens[3]);
+			// Each adult (2 to 7) wears the outfit given at the start, and a child (14 or 15), given none, wears the new one:
+			// none is carried to the storage.
+			var wearers = Regex.Matches(latestSave(host), "\"skins_outfit\"/>\\s*<derived_state>.*?<container value=\"([^\"]*)\"", RegexOptions.Singleline)
+				.Select(match => match.Groups[1].Value).OrderBy(wearer => wearer, System.StringComparer.Ordinal);
+			Assert.Matches("^1[45]:0 2:2 3:2 4:2 5:2 6:2 7:2$", string.Join(" ", wearers));
 		}
 
 		[Fact]
