@@ -375,6 +375,57 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void LentilsArePlantedOncePulseDomesticationIsResearched()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// With cereals domesticated the Plant panel shows lentils, disabled until pulses are.
+				string output = host.run(continueEdited(host, quicksave(host), "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"30\"/>").Concat(steps(
+					"key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2", "show",
+					"key F7", "wait 1", "click icon_pulse_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2",
+					"click icon_lentil", "drag 900 700 1050 760", "wait 2", "click icon_ok", "wait 70", "key Alpha7", "wait 2", "show")).ToArray());
+
+				string[] screens = output.Split("\"Tasks\"");
+				Assert.True(HostProcess.shows(screens[0], "button", "Action:Lentil:pulse_domestication", false), screens[0]);
+				Assert.Equal(4, count(screens[1], "\"icon_lentil\" tooltip \"Lentil\""));
+			}
+		}
+
+		[Fact]
+		public void TheCollectTanninAreaBringsWillowBarkToTheStorageOnceTanningIsKnown()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// The area over the nearest willows, on the river bank 176 m from the storage; tanning
+				// is researched after cereals (the Neolithic).
+				string area = "<work_areas><work_area><position value=\"529.6,26.5,334.5\"/><radius value=\"25\"/><work_area_type_index value=\"8\"/>"
+					+ "<max_tasks value=\"1\"/><id value=\"1\"/></work_area></work_areas>";
+				host.run(continueEdited(host, quicksave(host), "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"30\"/>", "<work_areas/>", area)
+					.Concat(steps("key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "click icon_tanning", "wait 2", "key Escape", "wait 2"))
+					.Concat(letThemWorkUntil("Tannin")).Concat(steps("key Alpha4", "wait 3000", "key F9", "wait 30")).ToArray());
+
+				string save = latestSave(host);
+				string storage = Regex.Match(save, "<id value=\"(\\d+)\"/>\\s*<entity_type value=\"storage\"/>").Groups[1].Value;
+				Assert.Matches("\"tannin\"/>\\s*<derived_state>\\s*<transform [^>]*>\\s*<stats>\\s*<stat [^>]*>\\s*</stats>\\s*<container value=\"" + storage + ":", save);
+			}
+		}
+
+		[Fact]
+		public void FlaxSownInSpringIsHarvestedForLinenInAutumn()
+		{
+			using (HostProcess host = new HostProcess())
+			{
+				// Cereals domesticated (the Plant button), and sickles in the storage instead of skins.
+				string save = new Regex(Resource + "raw_skin").Replace(quicksave(host), "${1}flint_sickle", 3);
+				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>").Concat(steps(
+					"key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2",
+					"click icon_flax", "drag 900 700 1050 760", "wait 2", "click icon_ok")).Concat(letThemWorkUntil("Linen")).Concat(Show).ToArray());
+
+				Assert.True(HostProcess.shows(output, "label", "Linen"), output);
+			}
+		}
+
+		[Fact]
 		public void ASaveTakenWhileAFireBurnsInATentLoadsAndPlaysOn()
 		{
 			using (HostProcess host = new HostProcess())
