@@ -163,9 +163,7 @@ namespace DawnOfMan
 				}
 			}
 
-			// The upper bound is Count - 1. Whether the last candidate can ever be chosen depends
-			// on whether range excludes its upper bound, as the animal pick above assumes.
-			triggerCropDisease(cultivableHarvestableTreeIndices[Singleton<RandomGenerator>.Instance.range(0, cultivableHarvestableTreeIndices.Count - 1)]);
+			triggerCropDisease(cultivableHarvestableTreeIndices[Singleton<RandomGenerator>.Instance.range(0, cultivableHarvestableTreeIndices.Count)]);
 		}
 
 		//--------------------------------------------------------------------------------

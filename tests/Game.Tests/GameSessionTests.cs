@@ -57,6 +57,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACropDiseaseCanFallOnEachCultivableCrop()
+		{
+			play();
+			// An outbreak a second after the last, on a herd or a crop at even odds; a crop stays
+			// sick for 4800 s, and no outbreak comes meanwhile.
+			DiseaseManager disease = DiseaseManager.CurrentInstance;
+			disease.setDiseaseParameters(1, 0, 0);
+			SortedSet<string> sick = new SortedSet<string>();
+			for (int i = 0; i < 300; i++)
+			{
+				disease.tick(2);
+				if (disease.getDiseasedCropIndex() != -1)
+					sick.Add(TerrainManager.CurrentInstance.getTreePrototype(disease.getDiseasedCropIndex()).Name);
+				disease.tick(4800);
+			}
+			Assert.Equal(new[] { "Flax", "Lentil", "Wheat" }, sick);
+		}
+
+		[Fact]
 		public void TheAutosaveComesAfterFifteenMinutesThatNoMenuHasPaused()
 		{
 			Player player = play();
