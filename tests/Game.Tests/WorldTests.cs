@@ -41,6 +41,13 @@ namespace Game.Tests
 
 		static string[] steps(params string[] commands) => commands;
 
+		// The techs researched in the knowledge panel (F7), which is closed again.
+		static string[] research(params string[] techs) =>
+			new[] { "key F7", "wait 1" }.Concat(techs.SelectMany(tech => steps("click icon_" + tech, "wait 2"))).Concat(steps("key Escape", "wait 2")).ToArray();
+
+		// The plant sown on a field dragged ahead of the settlers, as the Plant button offers it.
+		static string[] sow(string plant) => steps("click Plant", "wait 2", "click icon_" + plant, "drag 900 700 1050 760", "wait 2", "click icon_ok");
+
 		// A new game quicksaved paused after its first frames, as the game writes it: the settlers
 		// still stand where they were placed (an adult without tools clicked at 366,914, one with a
 		// spear at 583,623 and another at 499,737).
@@ -347,7 +354,7 @@ namespace Game.Tests
 				save = new Regex(Resource + "berries").Replace(save, "${1}mud", 5);
 				save = new Regex(Resource + "raw_skin").Replace(save, "${1}sticks", 3);
 				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>")
-					.Concat(steps("key F7", "wait 1", "click icon_thatching", "wait 2", "key Escape", "wait 2")).Concat(PlaceTent)
+					.Concat(research("thatching")).Concat(PlaceTent)
 					.Concat(steps("click 931 718", "wait 5")).Concat(letThemWorkUntil("Upgrade:hut")).Concat(Show).Concat(steps("click Upgrade:hut", "wait 5")).Concat(Show)
 					.Concat(letThemWorkUntil("Build")).Concat(letThemWorkUntil("icon_hut")).Concat(Show).ToArray());
 
@@ -368,9 +375,9 @@ namespace Game.Tests
 			{
 				// Without the tech the Plant button is disabled.
 				string save = quicksave(host);
-				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>").Concat(steps(
-					"show", "key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2",
-					"click icon_wheat", "drag 900 700 1050 760", "wait 2", "click icon_ok", "wait 70", "key Alpha7", "wait 2", "show", "key Alpha7",
+				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>")
+					.Concat(steps("show")).Concat(research("cereal_domestication")).Concat(sow("wheat"))
+					.Concat(steps("wait 70", "key Alpha7", "wait 2", "show", "key Alpha7",
 					// Planted in spring, wheat grows through the summer and is ripe in autumn.
 					"key Alpha4", "wait 17000", "key Alpha1", "wait 70", "key Alpha7", "wait 2", "show")).ToArray());
 
@@ -388,10 +395,10 @@ namespace Game.Tests
 			using (HostProcess host = new HostProcess())
 			{
 				// With cereals domesticated the Plant panel shows lentils, disabled until pulses are.
-				string output = host.run(continueEdited(host, quicksave(host), "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"30\"/>").Concat(steps(
-					"key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2", "show",
-					"key F7", "wait 1", "click icon_pulse_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2",
-					"click icon_lentil", "drag 900 700 1050 760", "wait 2", "click icon_ok", "wait 70", "key Alpha7", "wait 2", "show")).ToArray());
+				string output = host.run(continueEdited(host, quicksave(host), "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"30\"/>")
+					.Concat(research("cereal_domestication"))
+					.Concat(steps("click Plant", "wait 2", "show")).Concat(research("pulse_domestication")).Concat(sow("lentil"))
+					.Concat(steps("wait 70", "key Alpha7", "wait 2", "show")).ToArray());
 
 				string[] screens = output.Split("\"Tasks\"");
 				Assert.True(HostProcess.shows(screens[0], "button", "Action:Lentil:pulse_domestication", false), screens[0]);
@@ -409,7 +416,7 @@ namespace Game.Tests
 				string area = "<work_areas><work_area><position value=\"529.6,26.5,334.5\"/><radius value=\"25\"/><work_area_type_index value=\"8\"/>"
 					+ "<max_tasks value=\"1\"/><id value=\"1\"/></work_area></work_areas>";
 				host.run(continueEdited(host, quicksave(host), "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"30\"/>", "<work_areas/>", area)
-					.Concat(steps("key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "click icon_tanning", "wait 2", "key Escape", "wait 2"))
+					.Concat(research("cereal_domestication", "tanning"))
 					.Concat(letThemWorkUntil("Tannin")).Concat(steps("key Alpha4", "wait 3000", "key F9", "wait 30")).ToArray());
 
 				string save = latestSave(host);
@@ -425,9 +432,8 @@ namespace Game.Tests
 			{
 				// Cereals domesticated (the Plant button), and sickles in the storage instead of skins.
 				string save = new Regex(Resource + "raw_skin").Replace(quicksave(host), "${1}flint_sickle", 3);
-				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>").Concat(steps(
-					"key F7", "wait 1", "click icon_cereal_domestication", "wait 2", "key Escape", "wait 2", "click Plant", "wait 2",
-					"click icon_flax", "drag 900 700 1050 760", "wait 2", "click icon_ok")).Concat(letThemWorkUntil("Linen")).Concat(Show).ToArray());
+				string output = host.run(continueEdited(host, save, "<knowledge_amount value=\"0\"/>", "<knowledge_amount value=\"20\"/>")
+					.Concat(research("cereal_domestication")).Concat(sow("flax")).Concat(letThemWorkUntil("Linen")).Concat(Show).ToArray());
 
 				Assert.True(HostProcess.shows(output, "label", "Linen"), output);
 			}
