@@ -36,7 +36,7 @@ namespace DawnOfMan
                 Vector3 settlementDistance = settlementPosition - gate.getPosition();
                 // The sign flips the gate direction to point away from the settlement, so the
                 // destination is 4.5 units outside the gate.
-                float external = Mathf.Sign(Vector3.Dot(gate.getDirection(), settlementDistance));
+                float external = -Mathf.Sign(Vector3.Dot(gate.getDirection(), settlementDistance));
                 Vector3 destination = gate.getPosition() + external * gate.getDirection() * 4.5f;
                 // Animals already within 4 of the spot stay put; this keeps the rule from sending
                 // them back and forth.
