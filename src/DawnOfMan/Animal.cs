@@ -491,7 +491,7 @@ namespace DawnOfMan
 						}
 
 						// Hunt
-						ContextAction hunt = new ContextAction(ContextActionType.Hunt, ContextActionFlags.RequiresDeadAnimal);
+						ContextAction hunt = new ContextAction(ContextActionType.Hunt, ContextActionFlags.RequiresAliveAnimal);
 						hunt.setRequiredAttributes(ResourceAttribute.Hunting, ResourceAttribute.Count);
 						contextActions.Add(hunt);			
 					}
