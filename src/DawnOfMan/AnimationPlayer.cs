@@ -47,13 +47,18 @@ namespace DawnOfMan
 			mFlags = flags;
 
 			List<AnimationClip> clips = null;
+			mClips = null;
 			AnimationClip[] originalClips = mEntity.getAnimations(animationType);
 			if (originalClips != null && originalClips.Length > 0)
 			{
 				clips = new List<AnimationClip>(mEntity.getAnimations(animationType));
 
                 if (clips != null && secondaryAnimationType != AnimationType.Count)
-				clips.AddRange(mEntity.getAnimations(secondaryAnimationType));
+				{
+					AnimationClip[] secondaryClips = mEntity.getAnimations(secondaryAnimationType);
+					if (secondaryClips != null)
+						clips.AddRange(secondaryClips);
+				}
 
 				mClips = clips.ToArray();
 			}
@@ -68,6 +73,7 @@ namespace DawnOfMan
 			}
 			else
 			{
+				mPendingAnimation = false;
 				Debug.LogWarning("Missing animation '" + animationType + "' for entity: " + mEntity.getName());
 			}
 		}
@@ -129,7 +135,7 @@ namespace DawnOfMan
 			for (int i = 0; i < animations.Length; i++ )
 			{
 				AnimationState animationState = mAnimation[animations[i].name];
-				if ( animationState.length > longestLength )
+				if ( animationState != null && animationState.length > longestLength )
 				{
 					longestLength = animationState.length;
 				}
