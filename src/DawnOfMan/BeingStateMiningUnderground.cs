@@ -151,7 +151,10 @@ namespace DawnOfMan
 
 		private void cancelMining(Human human)
 		{
-			mMiningSaveState.Mine.Value.extractItem(mBeing);
+			if (mMiningSaveState.Mine.Value != null)
+			{
+				mMiningSaveState.Mine.Value.extractItem(mBeing);
+			}
 			human.setIdle(AnimationType.Count);
 		}
 
