@@ -26,9 +26,9 @@ public class ConditionEntityNearMarker: LogicalCondition
             AnimalType animalType = mState.EntityType.Value as AnimalType;
             if (animalType != null) {
                 Animal nearestAnimal = EntityManager.CurrentInstance.findNearestActive<Animal>(markerPosition, animalType);
-                // Squared distances are compared to avoid a square root; the nearest animal is
-                // used without a null check.
-                if ((nearestAnimal.getPosition() - markerPosition).sqrMagnitude < mState.Distance * mState.Distance) {
+                // Squared distances are compared to avoid a square root; a missing nearest animal
+                // yields false.
+                if (nearestAnimal != null && (nearestAnimal.getPosition() - markerPosition).sqrMagnitude < mState.Distance * mState.Distance) {
                     return true;
                 }
             }
