@@ -46,12 +46,11 @@ namespace DawnOfMan
 		{
 			List<ContextAction> list = new List<ContextAction>(1);
 
-			// Task lookup goes through the wrapped terrain ref here, but the cancel target goes
-			// through this entity.
+			// Task lookup and the cancel target both go through the wrapped terrain ref.
 			if (TaskManager.CurrentInstance.anyTasksTargeting(new TaskTarget(this.getWrappedTerrainEntity())))
 			{
 				ContextAction action = new ContextAction(ContextActionType.CancelTask, GameAction.Remove, 0);
-				action.setTargetTask(TaskManager.CurrentInstance.getTaskTargetting(new TaskTarget(this)));
+				action.setTargetTask(TaskManager.CurrentInstance.getTaskTargetting(new TaskTarget(this.getWrappedTerrainEntity())));
 				list.Add(action);
 			}
 			else
