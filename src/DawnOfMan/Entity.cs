@@ -60,7 +60,7 @@ namespace DawnOfMan
 
         public virtual void destroy()
         {
-            // After this call, the type is null. Calls such as getName, getIcon, ToString and
+            // After this call, the type is null. Calls such as getName, getIcon and
             // hasAnyFlag must not be used, and hasAnyFlag throws instead.
             this.mSaveState.Destroyed = true;
             this.mSaveState.EntityType.Value = null;
@@ -132,9 +132,9 @@ namespace DawnOfMan
 
         public override string ToString()
         {
-            // Throws once the entity has been destroyed, because the type is then null, so the "
-            // (Destroyed)" suffix below cannot be reached.
-            string result = getEntityType().getId();
+            // Once the entity has been destroyed the type is null, so the class name is used instead.
+            EntityType entityType = getEntityType();
+            string result = entityType != null ? entityType.getId() : GetType().Name;
 
             if (this.isDestroyed())
             {
