@@ -2484,7 +2484,7 @@ namespace DawnOfMan
         {
             string str = (string)parameter;
             return entity.getEntityType().getId().ToLower() == str
-                || entity.getName().ToLower() == str
+                || (entity.getName() != null && entity.getName().ToLower() == str)
                 || entity.GetType().Name.ToLower() == str;
         }
 
@@ -2492,7 +2492,7 @@ namespace DawnOfMan
         {
             string str = (string)parameter;
             return entity.getEntityType().getId().ToLower().StartsWith(str)
-                || entity.getName().ToLower().StartsWith(str)
+                || (entity.getName() != null && entity.getName().ToLower().StartsWith(str))
                 || entity.GetType().Name.ToLower().StartsWith(str);
         }
 
