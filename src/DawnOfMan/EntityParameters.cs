@@ -179,7 +179,7 @@ namespace DawnOfMan {
                 mPosition = GameUtil.floorPosition(mPosition, out normal);
                 // The cross product of the rotated right axis and the normal gives a forward
                 // direction lying in the floor plane. If the two are parallel, it is zero.
-                mRotation = UnityEngine.Quaternion.LookRotation(Vector3.Cross(up, normal));
+                mRotation = UnityEngine.Quaternion.LookRotation(Vector3.Cross(up, normal), normal);
             } else {
                 mPosition = GameUtil.floorPosition(mPosition);
             }
