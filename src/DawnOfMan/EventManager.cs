@@ -69,9 +69,9 @@ namespace DawnOfMan
             if (events != null)
             {
                 // Add/Remove new events
-                int numSavedEvents = mSaveState.EventData.Length;
+                int numSavedEvents = mSaveState.EventData != null ? mSaveState.EventData.Length : 0;
 
-                if (events.Length != mSaveState.EventData.Length)
+                if (events.Length != numSavedEvents)
                 {
                     System.Array.Resize(ref mSaveState.EventData, events.Length);
                 }
