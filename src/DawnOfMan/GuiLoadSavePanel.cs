@@ -63,6 +63,14 @@ namespace DawnOfMan
 			loadLayout.setOuterMargin(0);
 			loadLayout.setInnerMargin(GuiConstants.getAdjustedSize(EntryMargin));
 
+			if(mEntries != null)
+			{
+				for(int i = 0; i < mEntries.Length; i++)
+				{
+					mEntries[i].destroy();
+				}
+			}
+
 			// Save mode hides files whose name contains "hardcore"; load mode lists every file.
 			var files = filterFiles(MeldeMex.Singleton<SavegameManager>.Instance.getFiles());
 			if(files != null)
