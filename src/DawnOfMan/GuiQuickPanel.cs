@@ -477,12 +477,17 @@ namespace DawnOfMan
                 GuiGridLayout layout = new GuiGridLayout(elementsPerRow);
                 layout.setOuterMargin(innerMargin);
                 layout.setInnerMargin(outerMargin);
+                if (elementsPerRow == 0)
+                {
+                    return layout;
+                }
+
                 layout.addElements(layout1);
                 // Pads each group to the end of its row so the next group starts on a fresh row.
                 // When a group's count is an exact multiple of elementsPerRow the modulo is 0 and
                 // a full row of blanks is added; for example 8 items with 8 columns gives 8 - 0 =
-                // 8 spacers. If every group is empty, elementsPerRow is 0 and the modulo divides
-                // by zero.
+                // 8 spacers. If every group is empty, the empty grid is returned before any
+                // padding.
                 addBlanks(layout, elementsPerRow - layout1.getElementCount() % elementsPerRow);
                 layout.addElements(layout2);
                 addBlanks(layout, elementsPerRow - layout2.getElementCount() % elementsPerRow);
