@@ -135,10 +135,11 @@ public class GuiSlot : GuiControl {
 		GUI.color = Constants.ColorBlack;
 		GUI.Label(mRect, new GUIContent(text, null, tooltip), mTextStyle);
 		GUI.color = oldColor;
-		// This shifts mRect itself, and nothing in the code shown moves it back, so it keeps its
-		// new position after the frame.
+		// This shifts mRect itself for the second label and then moves it back, so it keeps its
+		// original position after the frame.
 		mRect.position -= mShadowOffset;
 		GUI.Label(mRect, new GUIContent(text, null, tooltip), mTextStyle);
+		mRect.position += mShadowOffset;
 	}
 
 	public override void onEvent() {
