@@ -807,7 +807,7 @@ namespace DawnOfMan
           Slot slot = mPhysicalEntitySaveState.SlotStorage.getSlot(i);
           if (slot.getSlotType() == slotType || slotType == SlotType.Count)
           {
-            for (int j = 0; j < slot.getAmount(); j++)
+            for (int j = slot.getAmount() - 1; j >= 0; j--)
             {
               transferItemTo(storage, slot.getEntity(j), SlotType.Count);
             }
@@ -825,7 +825,7 @@ namespace DawnOfMan
         {
           Slot slot = mPhysicalEntitySaveState.SlotStorage.getSlot(i);
 
-          for (int j = 0; j < slot.getAmount(); j++)
+          for (int j = slot.getAmount() - 1; j >= 0; j--)
           {
             PhysicalEntity item = slot.getEntity(j);
             if (item.hasAnyFlag(entityFlags))

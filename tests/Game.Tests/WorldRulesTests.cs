@@ -106,6 +106,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASettlerStoresAllThatHeCarriesInOneGo()
+		{
+			play();
+			EntityManager entityManager = EntityManager.CurrentInstance;
+			Resident settler = entityManager.getFirstEntity<Resident>();
+			Structure storage = entityManager.getFirstEntity<Structure>();
+			ResourceType sticks = EntityTypeManager.CurrentInstance.findById<ResourceType>("sticks");
+			int stored = storage.getContainedAmount(sticks);
+			for (int i = 0; i < 4; i++)
+				Assert.True(settler.storeItem(entityManager.createEntityOnFloor<Resource>(sticks, new EntityParameters(settler.getPosition(), default(Quaternion), Team.Player)), SlotType.Resource));
+
+			settler.storeAllResources(storage, SlotType.Resource);
+			Assert.Equal(0, settler.getContainedAmount(sticks));
+			Assert.Equal(stored + 4, storage.getContainedAmount(sticks));
+		}
+
+		[Fact]
 		public void ARecipeIsReadyOnlyWithAllItsInputsAndReservesThem()
 		{
 			Player player = play();
