@@ -50,10 +50,10 @@ namespace DawnOfMan
             PhysicalEntityType reuseAnimations = mState.ReuseAnimations.Value;
             if (reuseAnimations != null)
             {
-                // The animation id is set to the source type's id, so callers of getAnimationId
-                // look up the source type's clip names. The array is shared with the source, not
-                // copied.
-                mAnimationId = reuseAnimations.getId();
+                // The animation id is set to the source type's animation id, so callers of
+                // getAnimationId look up the source type's clip names. The array is shared with the
+                // source, not copied.
+                mAnimationId = reuseAnimations.getAnimationId();
                 mAnimations = reuseAnimations.mAnimations;
             }
             else
