@@ -78,8 +78,8 @@ namespace DawnOfMan
 
                     // set up color of perimeter
                     WorkAreaType workAreaType = TaskManager.CurrentInstance.getWorkAreaType(mWorkAreaTypeIndex);
-                    // Validity depends on the radius at the current spot, yet modify does not
-                    // recompute it, so a resize keeps the last result until the node changes.
+                    // Validity depends on the radius at the current spot, so modify also
+                    // recomputes it after a resize.
                     mValid = EntityManager.CurrentInstance.isValidWorkAreaLocation(workAreaType, mObject.transform.position, mRadius);
 
                     // force the destruction of this object, to avoid a tree population
@@ -113,6 +113,7 @@ namespace DawnOfMan
                 // Each modifier unit changes the radius by 5 units, e.g. a modifier of 1 takes 20
                 // to 25, clamped to the type's range.
                 mRadius = Mathf.Clamp(mRadius + modifier * 5.0f, minRadius, maxRadius);
+                mValid = EntityManager.CurrentInstance.isValidWorkAreaLocation(workAreaType, mObject.transform.position, mRadius);
                 updatePerimeter();
                 Singleton<SfxPlayer>.Instance.play2D(AudioList<AudioListGameUi>.Instance.StructureModify, AudioFlags.None, 1.0f);
             }
