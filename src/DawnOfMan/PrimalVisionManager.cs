@@ -276,6 +276,10 @@ namespace DawnOfMan {
                         // All original shared materials are saved before the single shared
                         // material replaces them.
                         mMaterials.Add(new KeyValuePair<Renderer, Material[]>(renderer,renderer.sharedMaterials));
+                        Texture normalAlbedo = null;
+                        if((renderer.sharedMaterial != null) && renderer.sharedMaterial.HasProperty(ShaderId.Albedo)) {
+                            normalAlbedo = renderer.sharedMaterial.mainTexture;
+                        }
                         renderer.sharedMaterial = mEntititesMaterial;
                         // Colour is set through a property block, so the one shared entity
                         // material can show different tints per renderer.
@@ -283,9 +287,9 @@ namespace DawnOfMan {
                         materialProperties.SetColor(ShaderId.Color,color);
                         materialProperties.SetFloat(ShaderId.CullDistance,CullDistance);
                         if(renderer.sharedMaterial.HasProperty(ShaderId.Albedo)) {
-                            // This reads the replacement shared material, so with no replacement
-                            // texture the tint material's own main texture is used.
-                            Texture albedo = (replacementTexture != null) ? replacementTexture : renderer.sharedMaterial.mainTexture;
+                            // With no replacement texture, the renderer's own albedo read before the
+                            // swap is used.
+                            Texture albedo = (replacementTexture != null) ? replacementTexture : normalAlbedo;
                             if(albedo != null) {
                                 materialProperties.SetTexture(ShaderId.Albedo,albedo);
                             }
