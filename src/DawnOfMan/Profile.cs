@@ -138,7 +138,14 @@ namespace DawnOfMan
 			}
 
 			if( !isMilestoneUnlocked( scenarioId, milestoneId, gameModeType ) )
-				scenarioData.Milestones.Add( new MilestoneData( milestoneId, gameModeType ) );
+			{
+				// An entry from a lower mode is raised to the new mode rather than duplicated.
+				var existing = scenarioData.Milestones.Find( m => m.Id == milestoneId );
+				if( existing != null )
+					existing.GameModeType = gameModeType;
+				else
+					scenarioData.Milestones.Add( new MilestoneData( milestoneId, gameModeType ) );
+			}
 		}
 
 		public bool isMilestoneUnlocked( string scenarioId, string milestoneId, GameModeType gameModeType )
