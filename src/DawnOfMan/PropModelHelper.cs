@@ -517,8 +517,8 @@ namespace DawnOfMan
                 var modelsExhausted = depositParameters.Prototypes[a].ExhaustedModels;
 
                 modelPool[a] = new GameObject[models.Length];
-                // Sized by the normal model count, so each prototype needs at least as many
-                // ExhaustedModels as Models, or the lookup below goes out of range.
+                // Sized by the normal model count, so each prototype with ExhaustedModels needs at
+                // least as many of them as Models, or the lookup below goes out of range.
                 modelPoolExahausted[a] = new GameObject[models.Length];
 
                 for (int i = 0; i < models.Length; i++)
@@ -526,7 +526,10 @@ namespace DawnOfMan
                     var protoName = depositParameters.Prototypes[a].Name;
 
                     modelPool[a][i] = addModel(models[i], protoName);
-                    modelPoolExahausted[a][i] = addModel(modelsExhausted[i], protoName + "Exhausted");
+                    if (modelsExhausted != null && modelsExhausted.Length > 0)
+                    {
+                        modelPoolExahausted[a][i] = addModel(modelsExhausted[i], protoName + "Exhausted");
+                    }
                 }
             }
 
