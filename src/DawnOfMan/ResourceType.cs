@@ -185,10 +185,14 @@ namespace DawnOfMan
         public bool isBetterThan(ResourceType resourceType)
         {
             // The comparison uses the other resource's primary attribute. If that is Count,
-            // because the other resource has no attributes, getAttribute indexes out of range.
+            // because the other resource has no attributes, any attribute of this one is better.
             if (resourceType != this && resourceType.getSubCategory() == mState.SubCategory)
             {
                 ResourceAttribute primaryAttribute = resourceType.getPrimaryAttribute();
+                if (primaryAttribute == ResourceAttribute.Count)
+                {
+                    return getMaxAttribute() > 0;
+                }
                 return getAttribute(primaryAttribute) > resourceType.getAttribute(primaryAttribute);
             }
             return false;
