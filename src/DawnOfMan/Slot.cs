@@ -268,6 +268,17 @@ namespace DawnOfMan
 
 		public void clear()
 		{
+			if (mSaveState.Entities == null)
+			{
+				return;
+			}
+
+			int count = mSaveState.Entities.Count;
+			for (int i = 0 ; i != count ; ++i)
+			{
+				mSaveState.Entities[i].setContainer(null);
+			}
+
 			mSaveState.Entities.clear();
 		}
 
