@@ -416,6 +416,12 @@ namespace DawnOfMan
             stopCraftingParticles();
             
             stopFireParticles();
+
+            if (mFireSoundId != -1)
+            {
+                Singleton<SfxPlayer>.Instance.stop(mFireSoundId, AudioFlags.Fade, 1f);
+                mFireSoundId = -1;
+            }
             
             mResourceAnchors = null;
 
@@ -954,7 +960,7 @@ namespace DawnOfMan
             {
                 mStructureSaveState.GateEffectTime -= timeStep;
 
-                if (mStructureSaveState.GateEffectTime < 0)
+                if (mStructureSaveState.GateEffectTime <= 0)
                 {
                     mStructureSaveState.GateEffectTime = 0;
 
