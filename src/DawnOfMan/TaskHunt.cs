@@ -138,6 +138,8 @@ namespace DawnOfMan
 					for (int i = 0; i < performerCount; i++)
 					{
 						Human performer = mTaskSaveState.Performers[i];
+						if (performer == null)
+							continue;
 						// This compares the plain distance against the tool range times 3. With a
 						// range of 10, a performer counts as close under 30 units.
 						float sqrDistance = Vector3.Distance(animal.getPosition(), performer.getPosition());
