@@ -33,12 +33,12 @@ public class TaskRepair : TaskEntity
 
     public override bool isDone()
     {
-        // Unlike the other entity tasks, a missing structure returns not done here.
+        // Like the other entity tasks, a missing structure counts as done.
         Structure structure = getStructure();
         if (structure != null) {
             return !structure.needsRepair();
         }
-        return false;
+        return true;
     }
 
     public override MaterialPurpose getMaterialPurpose()
