@@ -42,8 +42,11 @@ namespace DawnOfMan
 
 				// Subclasses of Human are also filed under Human itself, so
 				// getTypeEntities<Human>() finds them; if the runtime type is exactly Human the
-				// entity is added to that list twice.
-				addToTypeList(typeof(Human), entity);
+				// runtime type entry below covers it.
+				if (entity.GetType() != typeof(Human))
+				{
+					addToTypeList(typeof(Human), entity);
+				}
 			}
 
 			Animal animal = entity as Animal;
