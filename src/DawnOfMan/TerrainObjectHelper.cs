@@ -1045,7 +1045,7 @@ namespace DawnOfMan
         public List<SerializableLayer> getDetailLayers(TerrainParameters parameters)
         {
             int layerCount = parameters.Details.DetailPrototypes.Length;
-            int layerSize = parameters.getDetailSize();
+            int chunkSize = parameters.Details.getChunkSize();
             List<SerializableLayer> serializableLayers = new List<SerializableLayer>();
             int length = mTerrainComponents.GetLength(0);
             for (int i = 0; i < length; i++)
@@ -1056,9 +1056,9 @@ namespace DawnOfMan
                     {
                         if (parameters.Details.DetailPrototypes[k].ProducedResources.Length > 0)
                         {
-                            // The layer size comes from getDetailSize, the size of the whole map,
-                            // while each chunk's detail resolution is the per-chunk size.
-                            byte[] bytes = detailLayerToData(parameters, mTerrainComponents[i, j].terrainData.GetDetailLayer(0, 0, layerSize, layerSize, k));
+                            // The chunk's own detail resolution is read; the saved layer keeps
+                            // the size of the whole map's detail layer, as saves hold it.
+                            byte[] bytes = detailLayerToData(parameters, mTerrainComponents[i, j].terrainData.GetDetailLayer(0, 0, chunkSize, chunkSize, k));
                             serializableLayers.Add(new SerializableLayer(bytes, new Vector2i(i, j), k));
                         }
                     }
@@ -1074,10 +1074,11 @@ namespace DawnOfMan
         private byte[] detailLayerToData(TerrainParameters parameters, int[,] layer)
         {
             int layerSize = parameters.getDetailSize();
+            int chunkSize = parameters.Details.getChunkSize();
             byte[] data = new byte[layerSize * layerSize];
-            for (int x = 0; x < layerSize; x++)
+            for (int x = 0; x < chunkSize; x++)
             {
-                for (int y = 0; y < layerSize; y++)
+                for (int y = 0; y < chunkSize; y++)
                 {
                     data[y * layerSize + x] = (byte)layer[x, y];
                 }
@@ -1091,10 +1092,11 @@ namespace DawnOfMan
         private int[,] dataToDetailLayer(byte[] data)
         {
             int layerSize = mParameters.getDetailSize();
-            int[,] layer = new int[layerSize, layerSize];
-            for (int x = 0; x < layerSize; x++)
+            int chunkSize = mParameters.Details.getChunkSize();
+            int[,] layer = new int[chunkSize, chunkSize];
+            for (int x = 0; x < chunkSize; x++)
             {
-                for (int y = 0; y < layerSize; y++)
+                for (int y = 0; y < chunkSize; y++)
                 {
                     layer[x, y] = data[y * layerSize + x];
                 }
