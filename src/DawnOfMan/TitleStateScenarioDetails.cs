@@ -141,7 +141,7 @@ namespace DawnOfMan
 			gridLayout.setMargin(0.0f);
 			// A single location shows the plain details title. Several locations turn the page
 			// into a location picker.
-			string titleId = mScenarioMetadata.Locations.Length <= 1 ? "scenario_details" : "select_location";
+			string titleId = mScenarioMetadata.Locations == null || mScenarioMetadata.Locations.Length <= 1 ? "scenario_details" : "select_location";
 			gridLayout.add(GuiUtil.createMenuTitle(StringList.get(titleId), GuiFlags.AutoSize));
 
 			GuiGridLayout layout = new GuiGridLayout(1);
@@ -172,7 +172,7 @@ namespace DawnOfMan
 			mLocationLayout.add(imageFrameLayout);
 			mLocationLayout.setBackground(GlobalResources.getUiImage(UiImage.ImageFrame), BackgroundType.Mosaic);
 			
-			if (mScenarioMetadata.Locations.Length > 1) {
+			if (mScenarioMetadata.Locations != null && mScenarioMetadata.Locations.Length > 1) {
 				
 				for(int i = 0; i < mScenarioMetadata.Locations.Length; i++) {
 					
