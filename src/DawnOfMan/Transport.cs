@@ -112,7 +112,7 @@ namespace DawnOfMan
             {
                 // The anchor's z position is used as the rope length the puller keeps ahead of the
                 // transport.
-                this.mPullDistance = humanAnchor.transform.position.z;
+                this.mPullDistance = humanAnchor.transform.localPosition.z;
             }
 
             this.mRopeAnchor = Util.getObjectWithTextTag(this.mChildObject, "RopeAnchor");
