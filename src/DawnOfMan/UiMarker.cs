@@ -137,8 +137,8 @@ namespace DawnOfMan
 
         /// <summary>
         /// Keeps the goal manager's hint in sync with this marker. The hint is set only when no
-        /// other hint is active, and it is cleared when the marker becomes invalid. Clearing does
-        /// not check which hint is active.
+        /// other hint is active, and it is cleared when the marker becomes invalid. Clearing only
+        /// happens while the active hint is the speed hint.
         /// </summary>
         private void updateSpeedHint()
         {
@@ -154,7 +154,7 @@ namespace DawnOfMan
                 }
                 else
                 {
-                    if (!isValid())
+                    if (hintId == "speed_hint" && !isValid())
                     {
                         TransientSingleton<GoalManager>.CurrentInstance.setHintId(null);
                     }
