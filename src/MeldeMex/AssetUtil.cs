@@ -86,7 +86,7 @@ public static class AssetUtil {
 
     /// <summary>
     /// Example: "Assets/Resources/Props/Crate.prefab" becomes "Props/Crate". The cut happens at the
-    /// first dot, so "a.b/c.png" becomes "a".
+    /// last dot of the file name, so "a.b/c.png" becomes "a.b/c".
     /// </summary>
     private static string cleanObjectPath(UnityEngine.Object value) {
         string result = EditorUtil.getAssetPath(value);
@@ -97,8 +97,8 @@ public static class AssetUtil {
         }
 
         // Remove the extension
-        i = result.IndexOf( "." );
-        if (i != -1) {
+        i = result.LastIndexOf( "." );
+        if (i > result.LastIndexOf( "/" )) {
             result = result.Substring( 0, i ); 
         }
         
