@@ -64,7 +64,7 @@ namespace MeldeMex
 			float y1 = direction.y*t1 + origin.y;
 
 			// for the sphere:
-			if (y1 >= 0.0f)
+			if (y1 >= 0.0f && t1 >= 0.0f)
 			{
 				// hit the front half:
 				Vector3 hit3 = direction*t1;
@@ -78,7 +78,7 @@ namespace MeldeMex
 			// we've hit the front half at the earlier intersection point:
 			float t2 = (-b + d) / c;
 			float y2 = direction.y*t2 + origin.y;
-			if (y2 >= 0.0f)
+			if (y2 >= 0.0f && t2 >= 0.0f)
 			{
 				// hitting the back half is the same as hitting the front half
 				// so long as we're within the sphere:
