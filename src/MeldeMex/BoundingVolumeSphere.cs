@@ -31,7 +31,7 @@ namespace MeldeMex
 		float c = Vector3.Dot(origin, origin);
 		float temp = b*b - a*(c - mRadius*mRadius);
 
-		if (temp >= 0.0)
+		if (temp >= 0.0 && (-b + Mathf.Sqrt(temp))/a >= 0.0)
 		{
 			// two solutions are t1 = (-b - sqrt(temp))/a and t2 = (-b + sqrt(temp))/a, but t1 is the closer one, so:
 			float t = (-b - Mathf.Sqrt(temp))/a;
