@@ -53,9 +53,9 @@ namespace MeldeMex
                 Texture2D horizontalTexture = guiSkin.getTexture(SkinTexture.ArrowHorizontal);
                 float height = horizontalTexture.height;
 
-                // Offset uses the start element's width, not its height, so the arrow sits at
-                // mid-height only for square start elements.
-                float y = mStart.getPosition().y + (startWidth * 0.5f) - (height * 0.5f);
+                // Offset uses the start element's height, so the arrow sits at
+                // the start element's mid-height.
+                float y = mStart.getPosition().y + (mStart.getSize().y * 0.5f) - (height * 0.5f);
 
                 // Spans from the right edge of the start element to the left edge of the end
                 // element.
