@@ -41,8 +41,8 @@ public class GuiButton : GuiControl
 		
 		if (width > 0.0f)
 		{
-			// This overload applies the width argument to the height instead.
-			mRect.height = width;
+			// An explicit width replaces the default width of five times the height.
+			mRect.width = width;
 		}
 		
 		mSkinFont = GuiConstants.getSkinFont(mElementSize);
@@ -281,10 +281,9 @@ public class GuiButton : GuiControl
 			
 			if (mCallback != null)
 			{
-				// The callback type is inferred from the tag: a tag that is not null means a
-				// VoidParameterCallback was stored, so a null tag with a parameter callback would
-				// throw on the cast.
-				if (mTag != null)
+				// The callback type is checked directly, so a parameter callback is called even
+				// when its tag is null.
+				if (mCallback is VoidParameterCallback)
 				{
 					((VoidParameterCallback)mCallback)(mTag);
 				}
@@ -304,7 +303,7 @@ public class GuiButton : GuiControl
 					SfxPlayer.Instance.play2D(mClickSound);
 				}
 				
-				if (mRightClickTag != null)
+				if (mRightClickCallback is VoidParameterCallback)
 				{
 					((VoidParameterCallback)mRightClickCallback)(mRightClickTag);
 				}
