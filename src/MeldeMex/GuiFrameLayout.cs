@@ -59,7 +59,7 @@ namespace MeldeMex {
 				// right edge.
 				if (element.hasAnyFlag(GuiFlags.CenterHorizontally))
 				{
-					elementPosition.x += (getWidth() - element.getWidth()) * 0.5f;
+					elementPosition.x += (getWidth() - element.getWidth()) * 0.5f - mMargin;
 				}
 				
 				element.setPosition(elementPosition);
