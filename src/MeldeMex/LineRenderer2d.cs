@@ -90,8 +90,8 @@ public class LineRenderer2D
 				// First point - start
 				Vector2 normal = (mPoints[1] - mPoints[0]).normalized;
 				mNormals[0] = new Vector2(-normal.y, normal.x);
-				// The end points both take the offset alone, so in Strip mode the texture
-				// coordinate rises toward 1 and falls back to the offset on the last segment.
+				// The first point takes the offset alone and the last point the offset plus 1,
+				// so the texture coordinate rises steadily along the whole line.
 				mTexCoords[0] = mTexCoordOffset;
 				
 				// Middle Points - average the segment before and after
@@ -112,7 +112,7 @@ public class LineRenderer2D
 				int lastPointIndex = mPoints.Length - 1;
 				Vector2 tangentFinal = (mPoints[lastPointIndex] - mPoints[lastPointIndex - 1]).normalized;
 				mNormals[lastPointIndex] = new Vector2(-tangentFinal.y, tangentFinal.x);
-				mTexCoords[lastPointIndex] = mTexCoordOffset;
+				mTexCoords[lastPointIndex] = mTexCoordOffset + 1.0f;
 			}
 			break;
 			
