@@ -18,6 +18,7 @@ namespace MeldeMex
 		float mVolume = 1f;
 		Dictionary<int, Playlist> mPlaylists = new Dictionary<int, Playlist>();
 		List<MusicDefinition> mUnplayedTracks = null;
+		Playlist mUnplayedPlaylist = null;
 
 		public MusicPlayer() { }
 
@@ -69,9 +70,10 @@ namespace MeldeMex
 			if (playlist.getTracks().Count > 1)
 			{
 				// Shuffle without repeats: the pool refills only once every track has been played.
-				if (mUnplayedTracks == null || mUnplayedTracks.Count == 0)
+				if (mUnplayedTracks == null || mUnplayedTracks.Count == 0 || mUnplayedPlaylist != playlist)
 				{
 					mUnplayedTracks = new List<MusicDefinition>(playlist.getTracks());
+					mUnplayedPlaylist = playlist;
 				}
 				// RandomGenerator.range(n) here returns an index into the pool of unplayed tracks.
 				int index = RandomGenerator.Instance.range(mUnplayedTracks.Count);
@@ -108,7 +110,7 @@ namespace MeldeMex
 		public void stop()
 		{
 			// Fades out in update; clearing the next track stops it from starting after the fade.
-			mStopping = true;
+			mStopping = mAudioSource != null;
 			mResuming = false;
 			mNextTrack = null;
 		}
@@ -122,7 +124,7 @@ namespace MeldeMex
 				float decrease = (float)timeStep;
 				if (mStopping)
 				{
-					// Assumes a source exists; calling stop before play would fail here.
+					// A source exists here, since stop only starts a fade once play has created it.
 					if (mAudioSource.volume >= decrease)
 					{
 						mAudioSource.volume -= decrease;
