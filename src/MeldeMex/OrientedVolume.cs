@@ -145,9 +145,12 @@ namespace MeldeMex
 
 		public Vector3 getCenter()
 		{
-			// Uses only the first volume, and ignores the matrix when no Transform is set.
+			// Uses only the first volume.
 			if (mTransform != null)
 				return mTransform.TransformPoint(mVolumes[0].getCenter());
+
+			if (mMatrix != null)
+				return mMatrix.Value.MultiplyPoint(mVolumes[0].getCenter());
 
 			return mVolumes[0].getCenter();
 		}
