@@ -178,6 +178,8 @@ namespace MeldeMex
 			// without it.
 			mAudioSource.volume = definition.Volume * variationVolume * volume;
 
+			mFadeIn = 0;
+			mFadeOut = 0;
 			if ((flags & AudioFlags.Fade) != 0)
 			{
 				mFadeIn = 1;
@@ -209,8 +211,13 @@ namespace MeldeMex
 		//-------------------------------------------------------------------------
 		public void stop (AudioFlags flags, float fadeTime = 1)
 		{
-			// A stop during a pending delay does nothing, so the sound still starts later.
-			if (mAudioSource.isPlaying)
+			// A stop during a pending delay cancels the sound before it starts.
+			if (mDelay > 0)
+			{
+				mDelay = 0;
+				stopPlaying();
+			}
+			else if (mAudioSource.isPlaying)
 			{
 				if ((flags & AudioFlags.Fade) != 0)
 				{
