@@ -72,7 +72,7 @@ public static class Util
         Color32[] pixels = originalTexture.GetPixels32();
         for (int i = 0; i < pixels.Length; ++i)
         {
-            pixels[i] = Constants.ColorRed;
+            pixels[i] = (Color32)((Color)pixels[i] * color);
         }
         tintedTexture.SetPixels32(pixels);
         tintedTexture.Apply();
@@ -122,6 +122,8 @@ public static class Util
         byte[] bytes = texture.EncodeToPNG();
         string filePath = getScreenshotPath("Cubemaps", "cubemap");
         System.IO.File.WriteAllBytes(filePath, bytes);
+        Object.Destroy(cubemap);
+        Object.Destroy(texture);
         GuiManager.Instance.showToast(StringList.get("screenshot_taken") + ": " + Path.GetFileName(filePath), 3.0f, 0.0f);
     }
 
