@@ -999,6 +999,8 @@ namespace MeldeMex
     {
         private int mDelay;
         private bool mIsInitialised = false;
+        private System.Threading.Timer mInitTimer;
+        private readonly List<System.Threading.Timer> mTimers = new List<System.Threading.Timer>();
 
         /// <summary>
         /// Each call runs the real operation on a timer thread after the delay, so callbacks arrive
@@ -1007,7 +1009,7 @@ namespace MeldeMex
         public FileHelperGenericEmulateAsync(string[] registeredFolders, int asyncDelayMs = 1000) : base(registeredFolders)
         {
             mDelay = asyncDelayMs;
-            new System.Threading.Timer(obj => { mIsInitialised = true; }, null, mDelay,
+            mInitTimer = new System.Threading.Timer(obj => { mIsInitialised = true; }, null, mDelay,
                 System.Threading.Timeout.Infinite);
         }
 
@@ -1018,20 +1020,44 @@ namespace MeldeMex
 
         public override void listFiles(string folder, ListFilesCallback callback)
         {
-            new System.Threading.Timer(obj => ListFilesNext(folder, callback), null, mDelay,
-                System.Threading.Timeout.Infinite);
+            startTimer(() => ListFilesNext(folder, callback));
         }
 
         public override void load(string folder, string filename, LoadCallback callback)
         {
-            new System.Threading.Timer(obj => LoadNext(folder, filename, callback), null, mDelay,
-                System.Threading.Timeout.Infinite);
+            startTimer(() => LoadNext(folder, filename, callback));
         }
 
         public override void write(string folder, FileOp[] ops, WriteCallback callback)
         {
-            new System.Threading.Timer(obj => WriteNext(folder, ops, callback), null, mDelay,
-                System.Threading.Timeout.Infinite);
+            startTimer(() => WriteNext(folder, ops, callback));
+        }
+
+        /// <summary>
+        /// The timer is kept in mTimers until it fires, so the garbage collector cannot take it
+        /// before the delay has passed.
+        /// </summary>
+        private void startTimer(System.Action operation)
+        {
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer(obj => { releaseTimer(timer); operation(); }, null,
+                System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            lock (mTimers)
+            {
+                mTimers.Add(timer);
+            }
+
+            timer.Change(mDelay, System.Threading.Timeout.Infinite);
+        }
+
+        private void releaseTimer(System.Threading.Timer timer)
+        {
+            lock (mTimers)
+            {
+                mTimers.Remove(timer);
+            }
+
+            timer.Dispose();
         }
 
         private void ListFilesNext(string folder, ListFilesCallback callback)
