@@ -62,7 +62,7 @@ namespace DawnOfMan
 					// A faster tool raises the speed factor and shortens the cycle, for example
 					// factor 2 gives one chunk every 15 seconds.
 					mButcheringSaveState.Time += timeStep * tool.getResourceType().getSpeedFactor(ResourceAttribute.Butchering);
-					if (mButcheringSaveState.Time > 30.0f)
+					if (mButcheringSaveState.Time > GameplayConstants.ButcherTime)
 					{
 						mButcheringSaveState.Time = 0.0f;
 						int emptySlots = mBeing.countEmptySlots(SlotType.Resource);

@@ -24,7 +24,7 @@ namespace DawnOfMan
 		{
 			mCollectingSaveState.Plant.Value = plant;
 			// 30 seconds is the base duration handed to the tree action.
-			initState(treeRef, 30.0f, gameplayParameters);
+			initState(treeRef, GameplayConstants.CollectionTime, gameplayParameters);
 		}
 
 		public override void onInit()

@@ -28,7 +28,7 @@ namespace DawnOfMan
 		
 		public void initState(TreeRef tree, TreeRef originalTree, GameplayParameters gameplayParameters)
 		{
-			initState(tree, 120.0f, gameplayParameters);
+			initState(tree, GameplayConstants.CuttingDownTime, gameplayParameters);
 			mCuttingDownSaveState.FallProgress = 0.0f;
 			mCuttingDownSaveState.OriginalTree = originalTree;
 		}
@@ -40,7 +40,7 @@ namespace DawnOfMan
 			Human human = (Human)mBeing;
 			// Time at 120 or more means the tree was already falling when saved, so only the
 			// falling tree is restored.
-			if (mTreeActionSaveState.Time >= 120.0f)
+			if (mTreeActionSaveState.Time >= GameplayConstants.CuttingDownTime)
 			{
 				TerrainManager terrainManager = TerrainManager.CurrentInstance;
            		mFallingTree = GameObject.Instantiate(terrainManager.getTreePrototype(mTreeActionSaveState.Tree).Prefab);
@@ -90,13 +90,13 @@ namespace DawnOfMan
 			mBeing.playAnimation(AnimationType.Idle, WrapMode.Loop);
 			
 			// Marks the terrain tree as cut down with 14400 as its timer.
-			TerrainManager.CurrentInstance.cutDownTree(mTreeActionSaveState.Tree, 14400.0f);
+			TerrainManager.CurrentInstance.cutDownTree(mTreeActionSaveState.Tree, GameplayConstants.TreeRegrowthCooldown);
 			Selection.CurrentInstance.deselect(mTreeActionSaveState.Tree);
 			
 			Resource axe = mBeing.findTool(ResourceAttribute.Woodcutting);
 			// Chopping costs the axe 3 uses.
 			if (axe != null)
-				axe.onUsage(3);
+				axe.onUsage(GameplayConstants.WoodcuttingToolDecay);
 		}
 
 		public override void update(float timeStep)

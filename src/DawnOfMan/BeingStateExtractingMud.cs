@@ -61,7 +61,7 @@ namespace DawnOfMan
                 human.storeItem(resource, SlotType.Count);
 
                 // Later cycles are longer than the first one, which was set in initState.
-                mCollectingSaveState.TimeLeft = 50.0f;
+                mCollectingSaveState.TimeLeft = GameplayConstants.MudExtractionTime;
 
                 // Decrease mud of the bank.
                 Bank bank = mCollectingSaveState.BankRef.getBank();

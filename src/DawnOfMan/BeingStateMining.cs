@@ -29,7 +29,7 @@ namespace DawnOfMan
 		{
 			// Work units per mined item; the timer is reduced by elapsed time scaled by tool speed
 			// and efficiency.
-			mMiningSaveState.TimeLeft = 90.0f;
+			mMiningSaveState.TimeLeft = GameplayConstants.MiningTime;
 			mMiningSaveState.MinableRef = minableRef;
 			mMiningSaveState.ResourceType = new EntityTypeRef<ResourceType>(resourceType);
 		}
@@ -58,7 +58,7 @@ namespace DawnOfMan
 			mMiningSaveState.TimeLeft -= (timeStep * mMiningSaveState.SpeedFactor * human.getEfficiencyRatio());
 			if (mMiningSaveState.TimeLeft <= 0)
 			{
-				mMiningSaveState.TimeLeft = 90.0f;
+				mMiningSaveState.TimeLeft = GameplayConstants.MiningTime;
 				Minable minable = mMiningSaveState.MinableRef.getMinable();
 				Resource tool = mBeing.findTool(ResourceAttribute.Mining);
 				if (tool != null)
@@ -88,7 +88,7 @@ namespace DawnOfMan
 					// The tool is used even when the deposit yielded nothing, and mining ends
 					// after three items, a broken tool, an empty deposit, full resource slots or
 					// any urgent need.
-					if (tool.onUsage(2) || mMiningSaveState.MinedResources >= 3 ||
+					if (tool.onUsage(GameplayConstants.MiningToolDecay) || mMiningSaveState.MinedResources >= GameplayConstants.MiningResourcesPerState ||
 						minable.getAmount() <= 0 || !human.anySpaceLeft(SlotType.Resource) || human.hasToDrink() || human.hasToEat() || human.hasToRest() || human.hasToShelter())
 					{
 						human.setIdle(AnimationType.Count);

@@ -28,7 +28,7 @@ namespace DawnOfMan
 
 		private void initState(Structure mine)
 		{
-			mMiningSaveState.TimeLeft = 90.0f;
+			mMiningSaveState.TimeLeft = GameplayConstants.MiningTime;
 			mMiningSaveState.Mine = new EntityRef<Structure>(mine);
 		}
 
@@ -60,7 +60,7 @@ namespace DawnOfMan
 			mMiningSaveState.TimeLeft -= (timeStep * mMiningSaveState.SpeedFactor * human.getEfficiencyRatio());
 			if (mMiningSaveState.TimeLeft <= 0)
 			{
-				mMiningSaveState.TimeLeft = 90.0f;
+				mMiningSaveState.TimeLeft = GameplayConstants.MiningTime;
 				Resource tool = mBeing.findTool(ResourceAttribute.Mining);
 				if (tool != null && mine != null && mine.isOperational())
 				{
@@ -83,7 +83,7 @@ namespace DawnOfMan
 
 					// Ends after three produced items, a broken tool, full mine storage or an
 					// exhausted mine; a null list means nothing has been produced yet.
-					if (tool.onUsage(2) || (mMiningSaveState.ProducedResources != null && mMiningSaveState.ProducedResources.Count >= 3) ||
+					if (tool.onUsage(GameplayConstants.MiningToolDecay) || (mMiningSaveState.ProducedResources != null && mMiningSaveState.ProducedResources.Count >= GameplayConstants.MiningResourcesPerState) ||
 						!mine.anySpaceLeft(SlotType.Resource) || mine.getResourcesLeft() <= 0)
 					{
 						mustCancelMining = true;

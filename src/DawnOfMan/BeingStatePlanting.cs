@@ -37,7 +37,7 @@ namespace DawnOfMan
 		{
 			var human = (Human) mBeing;
 			// Morale decays at timeStep·0.002. For example, 50 seconds costs 0.1.
-			human.getMorale().decay(timeStep * 0.1f / 50.0f);
+			human.getMorale().decay(timeStep * GameplayConstants.MoralePlantingDecay / GameplayConstants.PlantingTime);
 
 			mPlantingSaveState.Time += timeStep;
 		
@@ -47,7 +47,7 @@ namespace DawnOfMan
 			{
 				// Progress grows by timeStep/50, so planting takes about 50 seconds if progress
 				// runs to 1.
-				if (plant.increasePlantingProgress(timeStep / 50.0f))
+				if (plant.increasePlantingProgress(timeStep / GameplayConstants.PlantingTime))
 				{				
 					// Create tree
 					var treeRef = TerrainManager.CurrentInstance.plantTree(plant.getPosition(), plant.getPlantType().getTreePrototypeIndex(), 0.0f, RandomGenerator.Instance.range(0.0f, 2.0f * Mathf.PI));

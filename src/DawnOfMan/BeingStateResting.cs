@@ -92,7 +92,7 @@ namespace DawnOfMan
                 Human human = (Human)mBeing;
 
                 // Rest is gained at 1/180 per second, so a full bar from empty takes 180 seconds.
-                if (human.getRest().increase(timeStep / 180.0f))
+                if (human.getRest().increase(timeStep / GameplayConstants.RestRecoveryTime))
 
                 {
 
