@@ -108,7 +108,7 @@ namespace DawnOfMan
 				{
 					// Any bottomed-out need drains the full health range over 300 seconds,
 					// assuming decay takes a fraction of the range.
-					mHealth.decay(timeStep / 300.0f);
+					mHealth.decay(timeStep / GameplayConstants.HealthDecayTime);
 				}
 
 				TaskManager taskManager = TransientSingleton<TaskManager>.CurrentInstance;
@@ -181,7 +181,7 @@ namespace DawnOfMan
 					isStatOptimal(mHydration) &&
 					isStatOptimal(mTemperature))
 				{
-					mHealth.increase(timeStep / 1200.0f);
+					mHealth.increase(timeStep / GameplayConstants.HealthRecoveryTime);
 				}
 			}
 
@@ -873,7 +873,7 @@ namespace DawnOfMan
 
 		public float getProductionRatio()
 		{
-			return Mathf.Clamp01(mAnimalSaveState.ProductionTimer / 960.0f);
+			return Mathf.Clamp01(mAnimalSaveState.ProductionTimer / GameplayConstants.DomesticAnimalProductionTime);
 		}
 
 		//--------------------------------------------------------------------------------
@@ -882,7 +882,7 @@ namespace DawnOfMan
 		{
 			// 960 must match getProductionRatio so the production meter reaches full exactly when
 			// the animal is ready.
-			return isAlive() && isActive() && mAnimalSaveState.ProductionTimer >= 960.0f; // 960 seconds at normal game speed.
+			return isAlive() && isActive() && mAnimalSaveState.ProductionTimer >= GameplayConstants.DomesticAnimalProductionTime; // 960 seconds at normal game speed.
 		}
 
 		//--------------------------------------------------------------------------------

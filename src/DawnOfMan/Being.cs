@@ -335,7 +335,7 @@ namespace DawnOfMan
             }
 
             mBeingSaveState.Condition = condition;
-            mBeingSaveState.ConditionTimer = Singleton<RandomGenerator>.Instance.range(180f, 420f);
+            mBeingSaveState.ConditionTimer = Singleton<RandomGenerator>.Instance.range(GameplayConstants.ConditionTime - GameplayConstants.ConditionTimeVariance, GameplayConstants.ConditionTime + GameplayConstants.ConditionTimeVariance);
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace DawnOfMan
         public void setDelayedCondition(Condition condition)
         {
             mBeingSaveState.DelayedCondition = condition;
-            mBeingSaveState.ConditionDelay = 300f;
+            mBeingSaveState.ConditionDelay = GameplayConstants.ConditionDelay;
         }
 
         public bool hasCondition()
@@ -443,7 +443,7 @@ namespace DawnOfMan
                 if (mBeingSaveState.YearsOld > beingType.getDeathYearsOld())
                 {
                     if (random.randomBool(beingType.getOldDeathChance()))
-                        mBeingSaveState.TimeToDeath = random.range(0f, 4800f);
+                        mBeingSaveState.TimeToDeath = random.range(0f, GameplayConstants.YearTime);
                 }
             }
         }
@@ -508,7 +508,7 @@ namespace DawnOfMan
             if (mStamina != null && mStamina.isEnabled())
             {
                 if (!isSprinting())
-                    mStamina.increase(timeStep / 300f);
+                    mStamina.increase(timeStep / GameplayConstants.StaminaRecoveryTime);
             }
 
             // The target temperature is the weather plus 7.5 per cold protection, plus 15 in

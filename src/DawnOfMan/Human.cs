@@ -222,7 +222,7 @@ namespace DawnOfMan {
                     }
 
                     // At factor 1, a full Rest stat of 1.0 drains in 1500 seconds.
-                    mRest.decay(restFactor * timeStep / 1500f);
+                    mRest.decay(restFactor * timeStep / GameplayConstants.RestDecayTime);
                 }
             }
 
@@ -250,14 +250,14 @@ namespace DawnOfMan {
                     // that, the chance is 1 in 8 (range 0..8 hitting 0).
                     bool wasHealthy = (mHealth.getValue() >= 0.75f);
                     
-                    mHealth.decay(factor * timeStep / 300f);
-                    mMorale.decay(factor * timeStep / 120f);
+                    mHealth.decay(factor * timeStep / GameplayConstants.HealthDecayTime);
+                    mMorale.decay(factor * timeStep / GameplayConstants.MoraleLowStatsDecayTime);
 
                     bool becameUnhealthy = (wasHealthy && mHealth.getValue() < 0.75f);
 
 
                     if (becameUnhealthy) {
-                        if (RandomGenerator.Instance.range(0, 8) == 0) {
+                        if (RandomGenerator.Instance.range(0, GameplayConstants.LowStatsDiseaseChance) == 0) {
                             this.setDelayedCondition(Condition.Disease);
                         }
                     }
@@ -269,7 +269,7 @@ namespace DawnOfMan {
                 // Health regenerates only with no condition and all three survival stats optimal:
                 // a full bar in 1200 seconds.
                 if (noCondition && optimalStats) {
-                    mHealth.increase(timeStep / 1200f);
+                    mHealth.increase(timeStep / GameplayConstants.HealthRecoveryTime);
                 }
             }
 
