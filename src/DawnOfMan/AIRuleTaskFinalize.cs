@@ -28,7 +28,7 @@ namespace DawnOfMan {
 								if (human.getAttachedEntity() == null) {
 									// Looks for an empty transport within 75 units between the
 									// human and the task position.
-									Transport transport = EntityManager.CurrentInstance.findEmptyTransport(human, human.getPosition(), task.getPosition(), 75f);
+									Transport transport = EntityManager.CurrentInstance.findEmptyTransport(human, human.getPosition(), task.getPosition(), GameplayConstants.TansportSearchRadius);
 									if (transport != null) {
 										human.goTo(transport, this, task);
 										return true;

@@ -54,7 +54,7 @@ namespace DawnOfMan {
 								Transport transport = human.getCurrentTransport();
 								// When no transport, go one by one..
 								if (transport == null && human.getAge() >= Age.Adult) {
-									transport = entityManager.findEmptyTransport(human, human.getPosition(), closestResource.getPosition(), 75);
+									transport = entityManager.findEmptyTransport(human, human.getPosition(), closestResource.getPosition(), GameplayConstants.TansportSearchRadius);
 								}
 								int availableSpace = human.countEmptySlots(SlotType.Resource);
 								// Minus 1 since the closest resource takes one slot; e.g. 4 empty

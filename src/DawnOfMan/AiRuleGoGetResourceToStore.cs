@@ -38,7 +38,7 @@ namespace DawnOfMan
 						
 						if (transport == null && human.getAge() >= Age.Adult)
 						{
-							transport = em.findFreeTransport(human, human.getPosition(), resource.getPosition(), 75f);
+							transport = em.findFreeTransport(human, human.getPosition(), resource.getPosition(), GameplayConstants.TansportSearchRadius);
 						}
 
 						int numSlots = human.countEmptySlots(SlotType.Resource);

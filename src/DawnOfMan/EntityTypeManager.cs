@@ -227,7 +227,7 @@ namespace DawnOfMan
 			{
 				string typeName = Util.lowerCaseToCamelCase(doc.Name);
 				
-				Type type = Type.GetType("DawnOfMan." + typeName);
+				Type type = Type.GetType(GameConstants.NamespaceName + "." + typeName);
 				
 				if(type == null)
 				{

@@ -260,7 +260,7 @@ namespace DawnOfMan
 			{
 				// The divisor 4800 converts the stored value to the years shown with the "y"
 				// suffix, so 9600 shows as "2y".
-				string value = (decayTimeValue.Value / 4800f).ToString("g");
+				string value = (decayTimeValue.Value / GameplayConstants.YearTime).ToString("g");
 				statsLayout.add(createStat(Icon.Decay, value + "y", StringList.get("tooltip_decay_time", value)));
 			}
 
@@ -291,7 +291,7 @@ namespace DawnOfMan
 			float conditionDecayTime = structureType.getConditionDecayTime();
 			if (conditionDecayTime > 0)
 			{
-				string value = (conditionDecayTime / 4800f).ToString("g");
+				string value = (conditionDecayTime / GameplayConstants.YearTime).ToString("g");
 				statsLayout.add(createStat(Icon.Repair, value + "y", StringList.get("tooltip_condition_decay_time", value)));
 			}
 

@@ -331,7 +331,7 @@ namespace DawnOfMan
                 }
                 else
                 {
-                    tm.growCutTree(i, timeStep / 14400);
+                    tm.growCutTree(i, timeStep / GameplayConstants.TreeRegrowthTime);
                 }
             }
         }

@@ -933,7 +933,7 @@ namespace DawnOfMan
 
             if (isFireActive())
             {
-                mFuel.decay(timeStep / 600f);
+                mFuel.decay(timeStep / GameplayConstants.FuelDecayTime);
             }
             
             // If the cached nearest node has been deactivated (for example by a new building), it

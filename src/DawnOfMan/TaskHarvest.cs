@@ -94,7 +94,7 @@ namespace DawnOfMan
 
 		public override float getTargetDistance(Human human)
 		{
-			return 2.0f;
+			return GameplayConstants.HarvestDistance;
 		}
 	}
 }

@@ -111,7 +111,7 @@ namespace DawnOfMan
                 mTraderSaveState.IdleTime += timeStep;
                 // After 240 seconds of total idling (the time adds up and never resets), the
                 // trader gives up and is marked done.
-                if(mTraderSaveState.IdleTime > 240)
+                if(mTraderSaveState.IdleTime > GameplayConstants.TraderWaitTime)
                 {
                     done();
                 }

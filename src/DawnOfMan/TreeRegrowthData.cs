@@ -42,7 +42,7 @@ namespace DawnOfMan
         /// </summary>
         public void resetGrowthData()
         {
-            mState.Timer = 14400.0f;
+            mState.Timer = GameplayConstants.TreeRegrowthCooldown;
             mState.YoungTreeRef = null;
         }
 
