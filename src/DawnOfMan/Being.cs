@@ -437,7 +437,7 @@ namespace DawnOfMan
             {
                 RandomGenerator random = Singleton<RandomGenerator>.Instance;
 
-                mBeingSaveState.YearsOld += 5;
+                mBeingSaveState.YearsOld += GameplayConstants.BiologicalYearsPerYear;
 
                 BeingType beingType = getBeingType();
                 if (mBeingSaveState.YearsOld > beingType.getDeathYearsOld())
@@ -1107,7 +1107,7 @@ namespace DawnOfMan
                 {
                     if (overHalf && mHealth.getValue() < 0.75f)
                     {
-                        if (Singleton<RandomGenerator>.Instance.range(0, 8) == 0)
+                        if (Singleton<RandomGenerator>.Instance.range(0, GameplayConstants.CombatInfectionChance) == 0)
                             setDelayedCondition(Condition.Infection);
                     }
                 }
