@@ -3219,16 +3219,16 @@ namespace DawnOfMan
         }
 
         /// <summary>
-        /// Looks within 75 units of the start, then of the end, then of the midpoint, in that
+        /// Looks within maxDistance of the start, then of the end, then of the midpoint, in that
         /// order.
         /// </summary>
         public Transport findFreeTransport(Being being, Vector3 initialPosition, Vector3 endPosition, float maxDistance)
         {
-            Transport transport = findFreeTransportNearby(being, initialPosition, 75);
+            Transport transport = findFreeTransportNearby(being, initialPosition, maxDistance);
             if (transport == null)
-                transport = findFreeTransportNearby(being, endPosition, 75);
+                transport = findFreeTransportNearby(being, endPosition, maxDistance);
             if (transport == null)
-                transport = findFreeTransportNearby(being, (endPosition + initialPosition) * 0.5f, 75);
+                transport = findFreeTransportNearby(being, (endPosition + initialPosition) * 0.5f, maxDistance);
 
             return transport;
         }
@@ -3244,11 +3244,11 @@ namespace DawnOfMan
 
         public Transport findEmptyTransport(Being being, Vector3 initialPosition, Vector3 endPosition, float maxDistance)
         {
-            Transport transport = findEmptyTransportNearby(being, initialPosition, 75);
+            Transport transport = findEmptyTransportNearby(being, initialPosition, maxDistance);
             if (transport == null)
-                transport = findEmptyTransportNearby(being, endPosition, 75);
+                transport = findEmptyTransportNearby(being, endPosition, maxDistance);
             if (transport == null)
-                transport = findEmptyTransportNearby(being, (endPosition + initialPosition) * 0.5f, 75);
+                transport = findEmptyTransportNearby(being, (endPosition + initialPosition) * 0.5f, maxDistance);
 
             return transport;
         }
