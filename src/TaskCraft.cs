@@ -207,7 +207,7 @@ namespace DawnOfMan
 			if (craftRecipe != null)
 			{
 				bool containsOutputFood = false;
-				bool containsOutputWithMinLevel0 = true;
+				bool allOutputsExist = true;
 				EntityAmounts outputs = craftRecipe.getRecipe().getOutputs();
 				if (outputs.hasAnyWithFlags(EntityFlags.Food))
 				{
@@ -218,18 +218,18 @@ namespace DawnOfMan
 				{
 					if (TransientSingleton<EntityManager>.CurrentInstance.getEntityCount(outputs.getEntry(i).getResourceType()) == 0)
 					{
-						containsOutputWithMinLevel0 = false;
+						allOutputsExist = false;
 					}
 				}
 				if (containsOutputFood)
 				{
-					if (containsOutputWithMinLevel0)
+					if (allOutputsExist)
 						return TaskPriorityGroup.ProcessFood;
 					return TaskPriorityGroup.HighPriority;
 				}
 				else
 				{
-					if (!containsOutputWithMinLevel0)
+					if (!allOutputsExist)
 					{
 						return TaskPriorityGroup.CraftPriority;
 					}
