@@ -105,7 +105,7 @@ namespace DawnOfMan
 
 		public override float getTargetDistance(Human human)
 		{
-			return 2.0f;
+			return GameplayConstants.CollectionDistance;
 		}
 
 		/// <summary>
