@@ -35,11 +35,11 @@ namespace DawnOfMan
 					
 					if (danger != null)
 					{
-						Vector3		csqrt = being.getPosition() - danger.getPosition();
+						Vector3		fromDanger = being.getPosition() - danger.getPosition();
 						// Concealed dangers are noticed only at half range, 10 instead of 20
 						// units.
 						float		escapeDistance = danger.isConcealed() ? EscapeDistance / 2f : EscapeDistance;
-						float		distanceToDanger = csqrt.magnitude;
+						float		distanceToDanger = fromDanger.magnitude;
 						
 
 						if (distanceToDanger < escapeDistance)

@@ -80,7 +80,7 @@ namespace DawnOfMan
 			// Compared squared to skip square roots; the query bank itself is excluded.
 			float radiusSqr = radius * radius;
 			
-			List<BankRef> rtn = new List<BankRef>();
+			List<BankRef> result = new List<BankRef>();
 
 			Vector3 bankRefPosition = bankRef.getBank().getPosition();
 			for(int i = 0; i < bankCount; i++)
@@ -89,17 +89,17 @@ namespace DawnOfMan
 				{
 					float distance = (mBanks[i].getPosition() - bankRefPosition).sqrMagnitude;
 					if(distance < radiusSqr)
-						rtn.Add(new BankRef(i));
+						result.Add(new BankRef(i));
 				}
 			}
 
-			return rtn;
+			return result;
 		}
 
 		public BankRef findNearest(Vector3 position)
 		{
 			float minDist = float.MaxValue;
-			BankRef rtn = null;
+			BankRef result = null;
 			int count = mBanks.Count;
 			for(int i = 0; i < count; ++i)
 			{
@@ -107,11 +107,11 @@ namespace DawnOfMan
 				if(dist < minDist)
 				{
 					minDist = dist;
-					rtn = new BankRef(i);
+					result = new BankRef(i);
 				}
 			}
 
-			return rtn;
+			return result;
 		}
 
 		public List<BankRef> findFishableBanks(Vector3 position, float radius)
@@ -135,7 +135,7 @@ namespace DawnOfMan
 		/// </summary>
 		public List<BankRef> findBanks(Vector3 position, float radius, BankResourcePredicate predicate = null)
 		{
-			List<BankRef> rtn = new List<BankRef>();
+			List<BankRef> result = new List<BankRef>();
 
 			int count = mBanks.Count;
 			for(int i = 0; i < count; ++i)
@@ -151,23 +151,23 @@ namespace DawnOfMan
 
 					bool sortedInsert = false;
 
-					for(int j = 0; j < rtn.Count; ++j)
+					for(int j = 0; j < result.Count; ++j)
 					{
-						float existingDist = rtn[j].getBank().calculateDistance(position);
+						float existingDist = result[j].getBank().calculateDistance(position);
 						if(dist < existingDist)
 						{
-							rtn.Insert(j, bankRef);
+							result.Insert(j, bankRef);
 							sortedInsert = true;
 							break;
 						}
 					}
 
 					if(!sortedInsert)
-						rtn.Add(bankRef);
+						result.Add(bankRef);
 				}
 			}
 
-			return rtn;
+			return result;
 		}		
 
 		bool bankHasFish(Bank bank)
@@ -219,7 +219,7 @@ namespace DawnOfMan
 
 		public List<Bank> getModifiedBanks()
 		{
-			List<Bank> rtn = new List<Bank>();
+			List<Bank> result = new List<Bank>();
 
 			int bankCount = mBanks.Count;
 
@@ -227,10 +227,10 @@ namespace DawnOfMan
 			{
 				Bank bank = mBanks[i];
 				if(bank.isModified())
-					rtn.Add(bank);
+					result.Add(bank);
 			}
 
-			return rtn;
+			return result;
 		}
 	}
 }

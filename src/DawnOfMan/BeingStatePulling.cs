@@ -110,9 +110,9 @@ namespace DawnOfMan
 
                 // A sideways vector perpendicular to the travel direction; the 0.05 offset keeps
                 // the follow point slightly off the human's line.
-                Vector3 dir2 = Vector3.Cross(dir, Constants.Vector3Up).normalized;
+                Vector3 side = Vector3.Cross(dir, Constants.Vector3Up).normalized;
 
-                Vector3 followPos = GameUtil.floorPosition(human.getPosition() - dir * followDistance + dir2 * 0.05f);
+                Vector3 followPos = GameUtil.floorPosition(human.getPosition() - dir * followDistance + side * 0.05f);
 
 
 
@@ -133,18 +133,18 @@ namespace DawnOfMan
 
                     mBeing.setPosition(mBeing.getPosition() + toFollow.normalized * movement);
 
-                    Vector3 o = toFollow.normalized;
+                    Vector3 followDirection = toFollow.normalized;
 
                     Vector3 forward = mBeing.getDirection();
 
                     // Turns gradually while the target lies ahead, but snaps at once when it is
                     // behind, since MoveTowards through a reversed vector would pass near zero
                     // length.
-                    if (Vector3.Dot(o, forward) > 0f)
+                    if (Vector3.Dot(followDirection, forward) > 0f)
 
                     {
 
-                        mBeing.setDirection(Vector3.MoveTowards(forward, o, timeStep));
+                        mBeing.setDirection(Vector3.MoveTowards(forward, followDirection, timeStep));
 
                     }
 
@@ -152,7 +152,7 @@ namespace DawnOfMan
 
                     {
 
-                        mBeing.setDirection(o);
+                        mBeing.setDirection(followDirection);
 
                     }
 

@@ -72,13 +72,13 @@ namespace DawnOfMan
 
                 // Progress per tick is the build time scaled by efficiency; at ratio 1 and a build
                 // time of 20, a full recycle takes 20 seconds.
-                float num = human.getEfficiencyRatio() * timeStep / structure.getStructureType().getBuildTime();
+                float recycleStep = human.getEfficiencyRatio() * timeStep / structure.getStructureType().getBuildTime();
 
                 List<Resource> materials = null;
 
 
 
-                if (structure.increaseRecycleProgress(num, ref materials))
+                if (structure.increaseRecycleProgress(recycleStep, ref materials))
 
                 {
 

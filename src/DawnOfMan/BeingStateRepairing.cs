@@ -47,13 +47,13 @@ namespace DawnOfMan
             {
 
                 // Repair runs at the same rate as building: efficiency times time over build time.
-                float num1 = human.getEfficiencyRatio() * timeStep / structure.getStructureType().getBuildTime();
+                float repairStep = human.getEfficiencyRatio() * timeStep / structure.getStructureType().getBuildTime();
 
-                mRepairingSaveState.RepairAmount += num1;
+                mRepairingSaveState.RepairAmount += repairStep;
 
                 // RepairAmount caps a single visit at half a build; e.g. a build time of 10 at
                 // ratio 1 stops after 5 seconds.
-                if (structure.increaseCondition(num1) || (double)mRepairingSaveState.RepairAmount > 0.5)
+                if (structure.increaseCondition(repairStep) || (double)mRepairingSaveState.RepairAmount > 0.5)
 
                 {
 

@@ -95,11 +95,11 @@ namespace DawnOfMan
 
                     // morphBeing returns a new entity; the result, not the old animal, is passed
                     // to the knowledge manager.
-                    Animal animal2 = (Animal)TransientSingleton<EntityManager>.CurrentInstance.morphBeing(animal, animal.getAnimalType().getDomesticatedVariant());
+                    Animal domesticAnimal = (Animal)TransientSingleton<EntityManager>.CurrentInstance.morphBeing(animal, animal.getAnimalType().getDomesticatedVariant());
 
                     mBeing.setIdle(AnimationType.Count);
 
-                    TransientSingleton<KnowledgeManager>.CurrentInstance.onNewResidentAnimal(animal2);
+                    TransientSingleton<KnowledgeManager>.CurrentInstance.onNewResidentAnimal(domesticAnimal);
 
                 }
 

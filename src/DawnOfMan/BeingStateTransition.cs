@@ -19,11 +19,11 @@ namespace DawnOfMan
 
         {
 
-            BeingStateTransition transitionState2 = new BeingStateTransition();
+            BeingStateTransition state = new BeingStateTransition();
 
-            transitionState2.initState(animationType, time, transitionState);
+            state.initState(animationType, time, transitionState);
 
-            return transitionState2;
+            return state;
 
         }
 

@@ -243,10 +243,10 @@ namespace DawnOfMan
             }
             else
             {
-                float _t = totalTime - fadeTime;
-                if (time > _t)
+                float fadeOutStart = totalTime - fadeTime;
+                if (time > fadeOutStart)
                 {
-                    return 1.0f - ((time - _t) / fadeTime);
+                    return 1.0f - ((time - fadeOutStart) / fadeTime);
                 }
                 return 1;
             }

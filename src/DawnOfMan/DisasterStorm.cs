@@ -86,8 +86,8 @@ namespace DawnOfMan
 
         public void spawnThunder(Vector3 target)
         {
-            GameObject _go = GameObject.Instantiate(mThunderPrefab);
-            _go.transform.parent = mThunderParent.transform;
+            GameObject thunder = GameObject.Instantiate(mThunderPrefab);
+            thunder.transform.parent = mThunderParent.transform;
 			// The point is moved to ground height before the target search and placement.
 			target = GameUtil.floorPosition(target);
 			
@@ -97,24 +97,24 @@ namespace DawnOfMan
 				_target.thunderKill();
 			}
 			
-			_go.transform.position = target;
+			thunder.transform.position = target;
 
-            _go.name = "Thunder " + mIndex;
+            thunder.name = "Thunder " + mIndex;
 			
-            LightningBoltPrefabScript _script = _go.GetComponentInChildren<LightningBoltPrefabScript>();
+            LightningBoltPrefabScript _script = thunder.GetComponentInChildren<LightningBoltPrefabScript>();
             // The bolt runs from a source about 100 units above the strike, shifted up to 50 units
             // sideways, down to the strike object.
-            _script.Destination = _go;
+            _script.Destination = thunder;
             GameObject _thunderOrigin = new GameObject();
             _thunderOrigin.name = "ThunderSource";
-            _thunderOrigin.transform.parent = _go.transform;
-            _thunderOrigin.transform.position = _go.transform.position + 
+            _thunderOrigin.transform.parent = thunder.transform;
+            _thunderOrigin.transform.position = thunder.transform.position + 
 				Vector3.up * 100 + mRandom.rangeFlatVector(50);
 
 			_script.Source = _thunderOrigin;
 
-            mThunders.Add(_go);
-            Singleton<SfxPlayer>.Instance.play3D(AudioList<AudioListGameAmbient>.Instance.Thunder, _go.transform.position);
+            mThunders.Add(thunder);
+            Singleton<SfxPlayer>.Instance.play3D(AudioList<AudioListGameAmbient>.Instance.Thunder, thunder.transform.position);
         }
 
         public void remove(GameObject thunder)

@@ -21,14 +21,14 @@ namespace DawnOfMan
 		/// </summary>
 		public int villageDistance(TerrainRef a, TerrainRef b)
 		{
-			Structure sa = EntityManager.CurrentInstance.findNearestStructure(mPosition, EntityFlags.Storage);
-			if(sa == null) sa = EntityManager.CurrentInstance.findNearestRegularStructure(mPosition);
-			if(sa != null)
+			Structure referenceStructure = EntityManager.CurrentInstance.findNearestStructure(mPosition, EntityFlags.Storage);
+			if(referenceStructure == null) referenceStructure = EntityManager.CurrentInstance.findNearestRegularStructure(mPosition);
+			if(referenceStructure != null)
 			{
 				// Distances are scaled by 100 and rounded so the sign of the difference keeps
 				// centimetre precision; 1.234 vs 1.2 gives 123 - 120 = 3.
-				int daInt = Mathf.RoundToInt(100.0f * Vector3.Distance(sa.getPosition(), a.getPosition()));
-				int dbInt = Mathf.RoundToInt(100.0f * Vector3.Distance(sa.getPosition(), b.getPosition()));
+				int daInt = Mathf.RoundToInt(100.0f * Vector3.Distance(referenceStructure.getPosition(), a.getPosition()));
+				int dbInt = Mathf.RoundToInt(100.0f * Vector3.Distance(referenceStructure.getPosition(), b.getPosition()));
 				return daInt - dbInt;
 			}
 			// With no structure at all every pair compares equal, leaving the order to the sort.

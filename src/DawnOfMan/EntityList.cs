@@ -110,13 +110,13 @@ namespace DawnOfMan
 		
 		public void serialize(Serializer serializer, SerializerState serializerState)
 		{
-			EntityRef<T>[] ary = null;
+			EntityRef<T>[] copy = null;
 			// An empty list writes nothing at all.
 			if(mEntities != null && mCount > 0)
 			{
-				ary = new EntityRef<T>[mCount];
-				Array.Copy(mEntities, ary, mCount);
-				serializer.serializeBaseTypeArray(serializerState.getPropertyName(), ary, serializerState.getIndentation());
+				copy = new EntityRef<T>[mCount];
+				Array.Copy(mEntities, copy, mCount);
+				serializer.serializeBaseTypeArray(serializerState.getPropertyName(), copy, serializerState.getIndentation());
 			}
 		}
 

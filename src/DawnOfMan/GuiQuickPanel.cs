@@ -445,56 +445,56 @@ namespace DawnOfMan
 
         private GuiGridLayout createResourceLayout(bool mergeItems)
         {
-            float innerMargin = 0f;
-            float outerMargin = GuiConstants.getMargin() * 0.334f;
-            GuiGridLayout layout1 = createResourceLayout(EntityFlags.Food | EntityFlags.Drink, ResourceType.FoodSubCategories);
-            GuiGridLayout layout2 = createResourceLayout(EntityFlags.Material, null);
-            GuiGridLayout layout3 = createResourceLayout(EntityFlags.Tool, ResourceType.ToolSubCategories);
-            GuiGridLayout layout4 = createResourceLayout(EntityFlags.Clothing, null);
+            float outerMargin = 0f;
+            float innerMargin = GuiConstants.getMargin() * 0.334f;
+            GuiGridLayout foodLayout = createResourceLayout(EntityFlags.Food | EntityFlags.Drink, ResourceType.FoodSubCategories);
+            GuiGridLayout materialLayout = createResourceLayout(EntityFlags.Material, null);
+            GuiGridLayout toolLayout = createResourceLayout(EntityFlags.Tool, ResourceType.ToolSubCategories);
+            GuiGridLayout clothingLayout = createResourceLayout(EntityFlags.Clothing, null);
             if (mergeItems)
             {
-                int total = layout1.getElementCount() + layout2.getElementCount() + layout3.getElementCount() +
-                            layout4.getElementCount();
+                int total = foodLayout.getElementCount() + materialLayout.getElementCount() + toolLayout.getElementCount() +
+                            clothingLayout.getElementCount();
                 // The row is capped at 8 columns; with 11 stocked items this gives 8 columns, so
                 // the grid wraps after 8. If nothing is in stock the total is 0 and the grid is
                 // built with 0 columns.
                 int elementsPerRow  = Mathf.Min(total, 8);
                 GuiGridLayout allLayout = new GuiGridLayout(elementsPerRow);
-                allLayout.setOuterMargin(innerMargin);
-                allLayout.setInnerMargin(outerMargin);
-                allLayout.addElements(layout1);
-                allLayout.addElements(layout2);
-                allLayout.addElements(layout3);
-                allLayout.addElements(layout4);
+                allLayout.setOuterMargin(outerMargin);
+                allLayout.setInnerMargin(innerMargin);
+                allLayout.addElements(foodLayout);
+                allLayout.addElements(materialLayout);
+                allLayout.addElements(toolLayout);
+                allLayout.addElements(clothingLayout);
                 return allLayout;
             }
             else
             {
                 // In grouped mode the widest group sets the column count, again capped at 8, so
                 // every group lines up in the same columns.
-                int count = Mathf.Max(layout1.getElementCount(), layout2.getElementCount(), layout3.getElementCount(), layout4.getElementCount());
+                int count = Mathf.Max(foodLayout.getElementCount(), materialLayout.getElementCount(), toolLayout.getElementCount(), clothingLayout.getElementCount());
                 int elementsPerRow = Mathf.Min(count, 8);
                 GuiGridLayout layout = new GuiGridLayout(elementsPerRow);
-                layout.setOuterMargin(innerMargin);
-                layout.setInnerMargin(outerMargin);
+                layout.setOuterMargin(outerMargin);
+                layout.setInnerMargin(innerMargin);
                 if (elementsPerRow == 0)
                 {
                     return layout;
                 }
 
-                layout.addElements(layout1);
+                layout.addElements(foodLayout);
                 // Pads each group to the end of its row so the next group starts on a fresh row.
                 // When a group's count is an exact multiple of elementsPerRow the modulo is 0 and
                 // a full row of blanks is added; for example 8 items with 8 columns gives 8 - 0 =
                 // 8 spacers. If every group is empty, the empty grid is returned before any
                 // padding.
-                addBlanks(layout, elementsPerRow - layout1.getElementCount() % elementsPerRow);
-                layout.addElements(layout2);
-                addBlanks(layout, elementsPerRow - layout2.getElementCount() % elementsPerRow);
-                layout.addElements(layout3);
-                addBlanks(layout, elementsPerRow - layout3.getElementCount() % elementsPerRow);
-                layout.addElements(layout4);
-                addBlanks(layout, elementsPerRow - layout4.getElementCount() % elementsPerRow);
+                addBlanks(layout, elementsPerRow - foodLayout.getElementCount() % elementsPerRow);
+                layout.addElements(materialLayout);
+                addBlanks(layout, elementsPerRow - materialLayout.getElementCount() % elementsPerRow);
+                layout.addElements(toolLayout);
+                addBlanks(layout, elementsPerRow - toolLayout.getElementCount() % elementsPerRow);
+                layout.addElements(clothingLayout);
+                addBlanks(layout, elementsPerRow - clothingLayout.getElementCount() % elementsPerRow);
                 return layout;
             }
         }

@@ -58,8 +58,8 @@ namespace DawnOfMan {
 			mMainLayout.add(new GuiModifier(new GuiLabel(mTrader.getIcon(), mTrader.getName(), GuiElementSize.Medium, GuiFlags.AutoSize), col, ColorModifierType.Color));
 			// The string key is built from the commission enum name converted from camel case, so
 			// every commission value needs a matching "commission_" entry.
-			string comm = StringList.get("trade_commission") + ": " + StringList.get("commission_" + Util.camelCaseToLowerCase(mTrader.getCommission().ToString()));
-			mMainLayout.add(new GuiModifier(new GuiLabel(comm, GuiElementSize.Small, GuiFlags.AutoSize), col, ColorModifierType.Color));
+			string commissionText = StringList.get("trade_commission") + ": " + StringList.get("commission_" + Util.camelCaseToLowerCase(mTrader.getCommission().ToString()));
+			mMainLayout.add(new GuiModifier(new GuiLabel(commissionText, GuiElementSize.Small, GuiFlags.AutoSize), col, ColorModifierType.Color));
 
 			// Add trader stock.
 			addTitle(mMainLayout, "trader_stock");
@@ -73,8 +73,8 @@ namespace DawnOfMan {
 			// Goods taken from the trader are valued with the commission added; for example 100 in
 			// base value at a commission value of 0.25 gives 125.
 			int valueForTrader = calculateTradeValue(mTraderTrade, mTrader.getCommissionValue());
-			string tadeValueForTrader = StringList.get("trade_value") + ": " + valueForTrader;
-			mMainLayout.add(createTradeValueLabel(tadeValueForTrader, StringList.get("trade_including_commission")));
+			string tradeValueText = StringList.get("trade_value") + ": " + valueForTrader;
+			mMainLayout.add(createTradeValueLabel(tradeValueText, StringList.get("trade_including_commission")));
 
 			// Add trade for settlement.
 			addTitle(mMainLayout, "settlement_trade");
@@ -265,13 +265,13 @@ namespace DawnOfMan {
 		/// and rounds to the nearest integer.
 		/// </summary>
 		private int calculateTradeValue(EntityAmounts amounts, float commission) {
-			int return_value = 0;
+			int total = 0;
 			int count = amounts.getEntryCount();
 			for (int i = 0; i < count; i++) {
 				EntityAmount amount = amounts.getEntry(i);
-				return_value += getTradeValue(amount.getEntityType()) * amount.getAmount();
+				total += getTradeValue(amount.getEntityType()) * amount.getAmount();
 			}
-			return Mathf.RoundToInt(return_value * (1.0f + commission));
+			return Mathf.RoundToInt(total * (1.0f + commission));
 		}
 
 		private int getTradeValue(EntityType entityType) {

@@ -1246,10 +1246,10 @@ namespace DawnOfMan
         {
             for (int i = 0; i < mEntries.Count; i++)
             {
-                TerrainRef ref1 = mEntries[i].getEntity().getWrappedTerrainEntity();
-                if (ref1 != null)
+                TerrainRef wrappedRef = mEntries[i].getEntity().getWrappedTerrainEntity();
+                if (wrappedRef != null)
                 {
-                    if (ref1.isEquivalent(terrainRef))
+                    if (wrappedRef.isEquivalent(terrainRef))
                     {
                         mEntries[i].destroy();
                         mEntries.RemoveAt(i);
@@ -1342,8 +1342,8 @@ namespace DawnOfMan
                 // calculateSelectedEntity.
                 if (entity.isTemporary())
                 {
-                    TerrainRef ref1 = entity.getWrappedTerrainEntity();
-                    if (ref1 != null && ref1.isEquivalent(terrainRef))
+                    TerrainRef wrappedRef = entity.getWrappedTerrainEntity();
+                    if (wrappedRef != null && wrappedRef.isEquivalent(terrainRef))
                     {
                         return true;
                     }

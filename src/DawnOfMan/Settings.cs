@@ -333,13 +333,13 @@ namespace DawnOfMan
 			checkReady();
 			for(int i = 0; i < (int) GameAction.Count; i++)
 			{
-				Binding binb = mState.Bindings[i];
+				Binding binding = mState.Bindings[i];
 				// The Binding is changed through a copy of the array element. That change reaches
 				// the array only if Binding is a reference type.
-				if(binb.getKeyCode() == keyCode)
-					binb.setKeyCode(KeyCode.None);
-				if(binb.getAltKeyCode() == keyCode)
-					binb.setAltKeyCode(KeyCode.None);
+				if(binding.getKeyCode() == keyCode)
+					binding.setKeyCode(KeyCode.None);
+				if(binding.getAltKeyCode() == keyCode)
+					binding.setAltKeyCode(KeyCode.None);
 
 			}
 		}

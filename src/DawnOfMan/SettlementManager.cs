@@ -487,27 +487,27 @@ namespace DawnOfMan
             HumanType humanType = EntityTypeManager.CurrentInstance.findAnyOfType<HumanType>();
 
             Vector3 position2 = position;
-            EntityParameters entityParamaters = new EntityParameters(position2, default(Quaternion), Age.Adult,
+            EntityParameters traderParameters = new EntityParameters(position2, default(Quaternion), Age.Adult,
                 RandomGenerator.Instance.randomBool() ? Gender.Male : Gender.Female, null);
-            Trader trader = em.createEntityOnFloor<Trader>(humanType, entityParamaters);
+            Trader trader = em.createEntityOnFloor<Trader>(humanType, traderParameters);
 
             if (era >= Era.Bronze && era <= Era.Iron)
             {
-                EntityParameters ep = new EntityParameters(position, default(Quaternion), Team.Neutral);
-                Transport sledge = em.createEntityOnFloor<Transport>(EntityTypeConstants.CurrentInstance.getSledgeType(), ep);
+                EntityParameters transportParameters = new EntityParameters(position, default(Quaternion), Team.Neutral);
+                Transport sledge = em.createEntityOnFloor<Transport>(EntityTypeConstants.CurrentInstance.getSledgeType(), transportParameters);
                 sledge.setLoadVisible(true);
                 trader.attach(sledge);
             }
             else if (era >= Era.Classical)
             {
-                EntityParameters ep = new EntityParameters(position, default(Quaternion), Team.Neutral);
-                Transport cart = em.createEntityOnFloor<Transport>(EntityTypeConstants.CurrentInstance.getCartType(), ep);
+                EntityParameters transportParameters = new EntityParameters(position, default(Quaternion), Team.Neutral);
+                Transport cart = em.createEntityOnFloor<Transport>(EntityTypeConstants.CurrentInstance.getCartType(), transportParameters);
                 List<AnimalType> draughts = EntityTypeManager.CurrentInstance.findTagged<AnimalType>(EntityFlags.Draught);
                 // Throws if no animal type is tagged Draught.
                 AnimalType animalType = draughts[RandomGenerator.Instance.range(0, draughts.Count)];
-                EntityParameters ep2 = new EntityParameters(position, default(Quaternion), Team.Neutral);
-                ep2.setAge(RandomGenerator.Instance.randomBool() ? Age.Adult : Age.Old);
-                Animal draught = em.createEntityOnFloor<Animal>(animalType, ep2);
+                EntityParameters draughtParameters = new EntityParameters(position, default(Quaternion), Team.Neutral);
+                draughtParameters.setAge(RandomGenerator.Instance.randomBool() ? Age.Adult : Age.Old);
+                Animal draught = em.createEntityOnFloor<Animal>(animalType, draughtParameters);
                 cart.setLoadVisible(true);
                 trader.attach(draught);
                 draught.attach(cart);
@@ -515,9 +515,9 @@ namespace DawnOfMan
 
             if (RandomGenerator.Instance.randomBool())
             {
-                entityParamaters.setPosition(entityParamaters.getPosition() + RandomGenerator.Instance.rangeFlatVector(2.0f));
-                Trader trader2 = em.createEntityOnFloor<Trader>(humanType, entityParamaters);
-                trader2.setParentTrader(trader);
+                traderParameters.setPosition(traderParameters.getPosition() + RandomGenerator.Instance.rangeFlatVector(2.0f));
+                Trader followerTrader = em.createEntityOnFloor<Trader>(humanType, traderParameters);
+                followerTrader.setParentTrader(trader);
             }
         }
 

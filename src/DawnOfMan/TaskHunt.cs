@@ -142,13 +142,13 @@ namespace DawnOfMan
 							continue;
 						// This compares the plain distance against the tool range times 3. With a
 						// range of 10, a performer counts as close under 30 units.
-						float sqrDistance = Vector3.Distance(animal.getPosition(), performer.getPosition());
+						float distance = Vector3.Distance(animal.getPosition(), performer.getPosition());
 						ResourceType toolType = performer.findToolType(ResourceAttribute.Hunting);
 						// Performers without a hunting tool never count as close.
 						if (toolType != null)
 						{
-							const float sqrToolRangeMultiplier = 3.0f;
-							if (sqrDistance < toolType.getRange(ResourceAttribute.Hunting) * sqrToolRangeMultiplier)
+							const float toolRangeMultiplier = 3.0f;
+							if (distance < toolType.getRange(ResourceAttribute.Hunting) * toolRangeMultiplier)
 								anyPerformerCloseToAnimal = true;
 						}
 					}

@@ -468,9 +468,9 @@ public static class Util
                 return go;
             else if (go.transform.childCount > 0)
             {
-                GameObject rgo = getObjectWithTextTag(go, objectId);
-                if (rgo != null)
-                    return rgo;
+                GameObject found = getObjectWithTextTag(go, objectId);
+                if (found != null)
+                    return found;
             }
         }
         return null;
