@@ -62,7 +62,7 @@ namespace DawnOfMan
             {
 
                 // Slots are emptied only on the first tick, when recycle progress is still zero.
-                if ((double)structure.getRecycleProgress() == 0)
+                if (structure.getRecycleProgress() == 0)
 
                 {
 

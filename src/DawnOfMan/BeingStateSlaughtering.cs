@@ -37,7 +37,7 @@ namespace DawnOfMan
         {
             base.update(timeStep);
             mSlaughteringSaveState.TimeLeft -= timeStep;
-            if ((double)mSlaughteringSaveState.TimeLeft <= 0.0)
+            if (mSlaughteringSaveState.TimeLeft <= 0.0)
             {
                 Being slaughteredBeing = mSlaughteringSaveState.SlaughteredBeing.Value;
                 // The target may have died, despawned or been deactivated during the swing; the

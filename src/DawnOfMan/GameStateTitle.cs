@@ -41,7 +41,7 @@ namespace DawnOfMan {
 			mCamera = cameraObject.GetComponent<Camera>();
 			mCamera.transform.rotation = UnityEngine.Quaternion.Euler(0.0f, 0.0f, 0.0f);
 			// Scene
-			mTitleScene = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Main/Title/PrefabTitleScene"));
+			mTitleScene = GameObject.Instantiate(Resources.Load<GameObject>("Main/Title/PrefabTitleScene"));
 			mTitleScene.name = "Title Scene";
 			// Create camera view and set views
 			setTitleState(new TitleStateMain());
@@ -157,7 +157,7 @@ namespace DawnOfMan {
 		}
 		private GameObject createPrefab(Model model) {
 			// Instantiate model prefab
-			GameObject gameObject = (GameObject)GameObject.Instantiate(model.Prefab);
+			GameObject gameObject = GameObject.Instantiate(model.Prefab);
 			// Add animations
 			Animation animation = gameObject.AddComponent<Animation>();
 			if (model.Clip != null) {

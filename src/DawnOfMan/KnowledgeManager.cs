@@ -104,7 +104,7 @@ namespace DawnOfMan
 
 		public void onBuildableBuilt( Buildable buildable )
 		{
-			var entityType = (BuildableType)buildable.getBuildableType();
+			var entityType = buildable.getBuildableType();
 			// The count is incremented before the knowledge check, so types with zero knowledge
 			// still advance their count.
 			int structuresBuilt = addEntityKnown( entityType );
@@ -120,7 +120,7 @@ namespace DawnOfMan
 
 		public void onRaiderKilled( Raider raider )
 		{
-			var entityType = (HumanType)raider.getHumanType();
+			var entityType = raider.getHumanType();
 			int raidersKilled = addEntityKnown( entityType );
 			if( isRelevantCount( raidersKilled, RaiderCounts ) )
 			{
@@ -156,7 +156,7 @@ namespace DawnOfMan
 
 		public void onAnimalHunted( Animal animal )
 		{
-			var entityType = (AnimalType)animal.getAnimalType();
+			var entityType = animal.getAnimalType();
 			// Counts hunts even when the animal gives no knowledge, so getHuntedAnimalCount stays
 			// accurate.
 			int huntedCount = addEntityKnown( animal.getAnimalType() );

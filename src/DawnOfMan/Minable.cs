@@ -167,7 +167,7 @@ public class Minable : SelfSerializable {
 		var lOldGameObject = mObject ;
 
 		if( mExhaustedPrefab != null ) {
-			mObject = ( GameObject )UnityEngine.Object.Instantiate( mExhaustedPrefab ) ;
+			mObject = UnityEngine.Object.Instantiate( mExhaustedPrefab ) ;
 
 			// The new model takes over parent, pose and layer so picking and placement match the
 			// old one.

@@ -656,8 +656,8 @@ namespace DawnOfMan
                                 Vector2 tangentB = (shoreC - shoreB) * 2;
                                 // The outer bank line is offset 10 world units landward, along the
                                 // line from the probe start to the shore point.
-                                Vector2 externalBank1 = (getWorldPosition(pointA) - (Vector2)shoreA).normalized;
-                                Vector2 externalBank2 = (getWorldPosition(pointC) - (Vector2)shoreC).normalized;
+                                Vector2 externalBank1 = (getWorldPosition(pointA) - shoreA).normalized;
+                                Vector2 externalBank2 = (getWorldPosition(pointC) - shoreC).normalized;
 
                                 Vector3 fishablePosition = (Vector3)getWorldPosition(lakeInfo.getPosition());
                                 mBanks.Add(new BankDefinition(createSpline(shoreA, shoreC, tangentA, tangentB),

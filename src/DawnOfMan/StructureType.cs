@@ -241,7 +241,7 @@ namespace DawnOfMan
 			var startPosition = -(BridgeTileSize * (bridgeModelCount - 1) - length) * 0.5f;
 			
 			// seed needs to be length so we always get the same bridge
-			var random = new RandomGenerator((int) Mathf.RoundToInt(length));
+			var random = new RandomGenerator(Mathf.RoundToInt(length));
 			
 			for (int i = 0; i < bridgeModelCount; ++i)
 			{

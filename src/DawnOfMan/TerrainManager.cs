@@ -1677,7 +1677,7 @@ namespace DawnOfMan
 			{
 				// The effect is built from the current save-state weather, not from the weather
 				// argument.
-				GameObject weatherEffect = (GameObject)UnityEngine.Object.Instantiate(effectPrefab);
+				GameObject weatherEffect = UnityEngine.Object.Instantiate(effectPrefab);
 				weatherEffect.name = WeatherEffectObjectName + " " + mSaveState.Weather;
 				weatherEffect.transform.parent = mTerrainObject.transform;
 				updateWeatherEffectPosition(weatherEffect);

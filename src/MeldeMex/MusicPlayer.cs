@@ -121,7 +121,7 @@ namespace MeldeMex
 			{
 				// Fades move at one volume unit per second, so a fade from 0.5 takes half a
 				// second.
-				float decrease = (float)timeStep;
+				float decrease = timeStep;
 				if (mStopping)
 				{
 					// A source exists here, since stop only starts a fade once play has created it.
