@@ -486,8 +486,7 @@ namespace DawnOfMan
             EntityManager em = EntityManager.CurrentInstance;
             HumanType humanType = EntityTypeManager.CurrentInstance.findAnyOfType<HumanType>();
 
-            Vector3 position2 = position;
-            EntityParameters traderParameters = new EntityParameters(position2, default(Quaternion), Age.Adult,
+            EntityParameters traderParameters = new EntityParameters(position, default(Quaternion), Age.Adult,
                 RandomGenerator.Instance.randomBool() ? Gender.Male : Gender.Female, null);
             Trader trader = em.createEntityOnFloor<Trader>(humanType, traderParameters);
 

@@ -1592,9 +1592,8 @@ namespace DawnOfMan
             if (hited)
             {
                 OrientedVolume orientedVolume = new OrientedVolume();
-                float selectionDistance = SelectionDistance;
-                Vector2i min = getChunk(hit.point - new Vector3(selectionDistance, 0.0f, selectionDistance));
-                Vector2i max = getChunk(hit.point + new Vector3(selectionDistance, 0.0f, selectionDistance));
+                Vector2i min = getChunk(hit.point - new Vector3(SelectionDistance, 0.0f, SelectionDistance));
+                Vector2i max = getChunk(hit.point + new Vector3(SelectionDistance, 0.0f, SelectionDistance));
                 Transform cameraTransform = TransientSingleton<GameCamera>.CurrentInstance.getTransform();
                 float minDistance = Single.MaxValue;
                 Vector3 terrainSize = mParameters.Main.ChunkSize;

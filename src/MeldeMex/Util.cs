@@ -458,13 +458,12 @@ public static class Util
     public static GameObject getObjectWithTextTag(this GameObject gameObject, string objectId)
     {
         int c = gameObject.transform.childCount;
-        string oid = objectId;
         // This is a depth-first search that does not check the root itself, unlike
         // addObjectsWithTextTag. The first substring match in child order wins.
         for (int i = 0; i < c; ++i)
         {
             GameObject go = gameObject.transform.GetChild(i).gameObject;
-            if (go.name.Contains(oid))
+            if (go.name.Contains(objectId))
                 return go;
             else if (go.transform.childCount > 0)
             {
