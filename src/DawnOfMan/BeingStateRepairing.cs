@@ -53,7 +53,7 @@ namespace DawnOfMan
 
                 // RepairAmount caps a single visit at half a build; e.g. a build time of 10 at
                 // ratio 1 stops after 5 seconds.
-                if (structure.increaseCondition(repairStep) || mRepairingSaveState.RepairAmount > 0.5)
+                if (structure.increaseCondition(repairStep) || mRepairingSaveState.RepairAmount > MaxRepairAmount)
 
                 {
 

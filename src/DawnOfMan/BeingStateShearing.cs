@@ -45,7 +45,7 @@ namespace DawnOfMan
             {
                 this.mShrearingSaveState.Time += timeStep;
                 // Shearing finishes after 50 seconds of work.
-                if (this.mShrearingSaveState.Time > 50)
+                if (this.mShrearingSaveState.Time > GameplayConstants.ShearingTime)
                 {
                     animal.produce(mBeing);
                     // Shearing wears the butchering tool, if one is carried, by one use.

@@ -89,7 +89,7 @@ namespace DawnOfMan
             {
 
                 // Taming takes 60 seconds; a missing animal ends the state early.
-                if (mTamingSaveState.Time > 60.0f)
+                if (mTamingSaveState.Time > GameplayConstants.TamingTime)
 
                 {
 

@@ -89,13 +89,13 @@ namespace DawnOfMan
 
 			// 16 is the queue cap for continuous production. Once it is reached, nothing new is
 			// queued until entries finish or are cancelled.
-			if (mState.CraftRecipes.Count >= 16)
+			if (mState.CraftRecipes.Count >= GameplayConstants.MaxQueuedCraftingItems)
 			{
 				// skip if there's recipes waiting (can't start new ones while this happen)
 				return;
 			}
 			
-			if (mState.CraftRecipes.Count < 16)
+			if (mState.CraftRecipes.Count < GameplayConstants.MaxQueuedCraftingItems)
 			{
 				if (mState.ContinousRecipes != null)
 				{
@@ -132,7 +132,7 @@ namespace DawnOfMan
 
 												// Stop as soon as the cap is reached, because
 												// craft() can push the count to 16 inside this loop.
-												if (mState.CraftRecipes.Count >= 16)
+												if (mState.CraftRecipes.Count >= GameplayConstants.MaxQueuedCraftingItems)
 												{
 													break;
 												}

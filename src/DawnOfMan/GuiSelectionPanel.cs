@@ -932,7 +932,7 @@ namespace DawnOfMan
           GuiGridLayout recipesLayout = new GuiGridLayout( columnCount );
           recipesLayout.setOuterMargin(0f);
           // The limit is inclusive: a queue of exactly 16 already blocks adding more.
-          bool limitReached = recipeSize >= 16;
+          bool limitReached = recipeSize >= GameplayConstants.MaxQueuedCraftingItems;
           addRecipes(structure, recipesLayout, limitReached);
           addProducedTransports(structure, recipesLayout, limitReached);
           gridLayout.add(recipesLayout);

@@ -100,7 +100,7 @@ namespace DawnOfMan
 
 		public override float getActionDistance()
 		{
-			return 20.0f;
+			return GameplayConstants.HuntSprintDistance;
 		}
 
 		/// <summary>
