@@ -89,17 +89,17 @@ namespace DawnOfMan
             {
 
                 // Taming takes 60 seconds; a missing animal ends the state early.
-                if (mTamingSaveState.Time > 60.0f)
+                if (mTamingSaveState.Time > GameplayConstants.TamingTime)
 
                 {
 
                     // morphBeing returns a new entity; the result, not the old animal, is passed
                     // to the knowledge manager.
-                    Animal animal2 = (Animal)TransientSingleton<EntityManager>.CurrentInstance.morphBeing(animal, animal.getAnimalType().getDomesticatedVariant());
+                    Animal domesticAnimal = (Animal)TransientSingleton<EntityManager>.CurrentInstance.morphBeing(animal, animal.getAnimalType().getDomesticatedVariant());
 
                     mBeing.setIdle(AnimationType.Count);
 
-                    TransientSingleton<KnowledgeManager>.CurrentInstance.onNewResidentAnimal(animal2);
+                    TransientSingleton<KnowledgeManager>.CurrentInstance.onNewResidentAnimal(domesticAnimal);
 
                 }
 
