@@ -216,7 +216,7 @@ namespace Game.Tests
 				steps("rclick Making Linen Outfit. Right click to cancel.", "wait 5"), Show,
 				// The queued outfit's bar fills while a settler makes it; the activity panel (key 6) says who.
 				steps("key Alpha4", "until button_bar 20000", "key Alpha6", "wait 2"), Show,
-				steps("key Alpha6", "wait 3000", "key Alpha1", "wait 5"), Show, steps("key F9", "wait 30"));
+				steps("key Alpha6", "wait 1500", "key Alpha1", "wait 5"), Show, steps("key F9", "wait 30"));
 
 			// Outfits are made by hand: a queued one can be called off by a right click.
 			Assert.True(HostProcess.shows(screens[0], "button", "Making Skins Outfit. Right click to cancel."), screens[0]);
@@ -227,12 +227,20 @@ namespace Game.Tests
 			// Two raw skins made a seventh skins outfit.
 			Assert.Matches("label \\[[^]]*\\] \" 7\" tooltip \"Skins Outfit\"", screens[3]);
 			Assert.Matches("label \\[[^]]*\\] \" 2\" tooltip \"Skin\"", screens[3]);
-			// Each adult (2 to 7) wears the outfit given at the start, and a child (14 or 15), given none, wears the new one:
-			// none is carried to the storage.
-			var wearers = Regex.Matches(latestSave(host), "\"skins_outfit\"/>\\s*<derived_state>.*?<container value=\"([^\"]*)\"", RegexOptions.Singleline)
-				.Select(match => match.Groups[1].Value).OrderBy(wearer => wearer, System.StringComparer.Ordinal);
-			Assert.Matches("^1[45]:0 2:2 3:2 4:2 5:2 6:2 7:2$", string.Join(" ", wearers));
+			// A child (14 or 15), given none at the start, comes for the new one and wears it, however long the
+			// settlers' other needs keep it; each adult (2 to 7) still wears the outfit given at the start.
+			string wearers = outfitContainers(latestSave(host));
+			for (int i = 0; i < 8 && !Regex.IsMatch(wearers, "^1[45]:0 "); i++)
+			{
+				host.run(continueEdited(host, latestSave(host)).Concat(steps("key Alpha4", "wait 500", "key Alpha1", "key F9", "wait 30")).ToArray());
+				wearers = outfitContainers(latestSave(host));
+			}
+			Assert.Matches("^1[45]:0 2:2 3:2 4:2 5:2 6:2 7:2$", wearers);
 		}
+
+		// Where each skins outfit is: a wearer's id and slot, or none.
+		static string outfitContainers(string save) => string.Join(" ", Regex.Matches(save, "\"skins_outfit\"/>\\s*<derived_state>.*?<container value=\"([^\"]*)\"", RegexOptions.Singleline)
+			.Select(match => match.Groups[1].Value).OrderBy(wearer => wearer, System.StringComparer.Ordinal));
 
 		[Fact]
 		public void TheSpeedKeysAndButtonsSetTheSpeedAndSpacePauses()
