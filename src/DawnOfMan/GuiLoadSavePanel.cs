@@ -63,13 +63,7 @@ namespace DawnOfMan
 			loadLayout.setOuterMargin(0);
 			loadLayout.setInnerMargin(GuiConstants.getAdjustedSize(EntryMargin));
 
-			if(mEntries != null)
-			{
-				for(int i = 0; i < mEntries.Length; i++)
-				{
-					mEntries[i].destroy();
-				}
-			}
+			destroyEntries();
 
 			// Save mode hides files whose name contains "hardcore"; load mode lists every file.
 			var files = filterFiles(MeldeMex.Singleton<SavegameManager>.Instance.getFiles());
@@ -356,6 +350,14 @@ namespace DawnOfMan
 
 			mOnBackCallback();
 
+			destroyEntries();
+
+			mEntries = null;
+			mRunLoadThread = false;
+		}
+
+		private void destroyEntries()
+		{
 			if(mEntries != null)
 			{
 				for(int i = 0; i < mEntries.Length; i++)
@@ -363,9 +365,6 @@ namespace DawnOfMan
 					mEntries[i].destroy();
 				}
 			}
-
-			mEntries = null;
-			mRunLoadThread = false;
 		}
 
 		private bool isOverlappingDeleteButton(Vector2 position)
