@@ -567,15 +567,15 @@ namespace DawnOfMan
 						return false;
 					}
 				}
-				
-				if (hasMoveFlag(MoveFlags.AbortWhenDehydrated))
+			}
+			
+			if (hasMoveFlag(MoveFlags.AbortWhenDehydrated))
+			{
+				// Hydration at or below 0.1 ends the move.
+				if (mHydration.getValue() <= TargetDistance)
 				{
-					// Hydration at or below 0.1 ends the move.
-					if (mHydration.getValue() <= TargetDistance)
-					{
-						mBeing.setIdle(AnimationType.Count);
-						return false;
-					}
+					mBeing.setIdle(AnimationType.Count);
+					return false;
 				}
 			}
 			
