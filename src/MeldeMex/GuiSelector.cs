@@ -104,10 +104,8 @@ namespace MeldeMex
                 if (mCallback != null)
                 {
                     mCallback(this, mTag, mSelectedOption);
-                    // The displayed text changes only when a callback is set; without one, the
-                    // index still moves but the label keeps showing the old option.
-                    mMainContent.text = mOptions[mSelectedOption];
                 }
+                mMainContent.text = mOptions[mSelectedOption];
             }
             
             // draw and check the right arrow button
@@ -120,8 +118,8 @@ namespace MeldeMex
                 if (mCallback != null)
                 {
                     mCallback(this, mTag, mSelectedOption);
-                    mMainContent.text = mOptions[mSelectedOption];
                 }
+                mMainContent.text = mOptions[mSelectedOption];
             }
 			// The content color is restored so later controls are not tinted.
 			GUI.contentColor = lOriginalColor;
