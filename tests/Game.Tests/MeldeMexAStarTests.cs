@@ -109,5 +109,33 @@ namespace Game.Tests
 			Assert.Equal(NavigationPath.Status.Blocked, path.getStatus());
 			Assert.False(path.anyNodes());
 		}
+
+		[Fact]
+		public void AGraphOverFlatGroundWiderThanItIsDeepHasEveryNodeLinkedAndAccessible()
+		{
+			GameObject ground = new GameObject("ground");
+			ground.layer = 29;
+			ground.transform.position = new Vector3(0, -0.5f, 0);
+			ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+			NavigationGraph graph = new NavigationGraph();
+			graph.init(Vector2.zero, new Vector2(6, 3), 1, 29, 30, position => false);
+			while (!graph.isLoaded())
+			{
+				graph.updateLoad();
+			}
+			graph.deleteInnaccesible(Vector3.zero);
+			Object.Destroy(ground);
+			Object.ProcessDestroyed();
+
+			Assert.Equal(3, graph.getNodeCountY());
+			Assert.Contains(graph.getNode(4, 2), graph.getNode(5, 2).getLinks());
+			for (int i = 0; i < 6; i++)
+			{
+				for (int j = 0; j < 3; j++)
+				{
+					Assert.True(graph.getNode(i, j).isActive());
+				}
+			}
+		}
 	}
 }
