@@ -57,18 +57,23 @@ public static class BaseTypeUtil {
     public static void serializeBaseTypeCollection(SerializationWriter writer, string name, IList values) {
         string valueList = "";
         for (int i = 0; i < values.Count - 1; i++) {
-            // Elements are separated by spaces, so any value whose text contains a space, such as
-            // a string, breaks apart on load.
-            valueList += valueToString(values[i]) + " ";
+            // Elements are separated by spaces, so a string's spaces (and its percent signs) are
+            // escaped, and stringToValueCollection unescapes them.
+            valueList += elementToString(values[i]) + " ";
         }
 
         if (values.Count > 0) {
-            valueList += valueToString(values[values.Count - 1]);
+            valueList += elementToString(values[values.Count - 1]);
         }
 
         writer.writeElementStart(name);
         writer.writeAttribute( "values", valueList );
         writer.writeElementEnd();
+    }
+
+    private static string elementToString(object value) {
+        string text = valueToString(value);
+        return value is string ? text.Replace("%", "%25").Replace(" ", "%20") : text;
     }
 
     public static object deserializeBaseType(XmlNode node, Type type) {
@@ -105,6 +110,11 @@ public static class BaseTypeUtil {
         // Splitting "" would give one empty token, so an empty value is turned into zero elements
         // instead.
         string[] values = value.Length > 0 ? value.Split(' ') : new string[] {};
+        if (elementType == typeof(string)) {
+            for (int i = 0; i < values.Length; i++) {
+                values[i] = Uri.UnescapeDataString(values[i]);
+            }
+        }
         IList result = null;
 
         if (type.IsArray) {

@@ -59,6 +59,7 @@ namespace Game.Tests
 		{
 			public Bank Bank = new Bank();
 			public List<Entity> Entities = new List<Entity>();
+			public List<string> ShownHints = new List<string>();
 		}
 
 		public MeldeMexSerializerTests()
@@ -86,6 +87,8 @@ namespace Game.Tests
 			animal.Saved.Position = new Vector3(4.0f, 0.5f, -8.0f);
 			save.Entities.Add(entity);
 			save.Entities.Add(animal);
+			save.ShownHints.Add("first hint");
+			save.ShownHints.Add("storage");
 
 			Savegame loaded = new Savegame();
 			Deserializer deserializer = new Deserializer(Util.compressData(write(save)), "save");
@@ -100,6 +103,7 @@ namespace Game.Tests
 			Assert.IsType<Animal>(loaded.Entities[1]);
 			Assert.Equal("Deer", loaded.Entities[1].Saved.Name);
 			Assert.Equal(-8.0f, loaded.Entities[1].Saved.Position.z);
+			Assert.Equal(new[] { "first hint", "storage" }, loaded.ShownHints);
 		}
 	}
 }
