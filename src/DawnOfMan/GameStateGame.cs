@@ -263,13 +263,19 @@ namespace DawnOfMan
 				s.GameModeManager.initState(mGameParameters.getGameModeType());
 			}
 			s.GameModeManager.init();
+			if (launchMode == LaunchMode.NewGame)
+			{
+				s.SettlementManager.initState(mGameParameters.getSettlementName());
+			}
+			// The ground the start location cannot reach is switched off before the entities block
+			// their nodes, so no one is placed or sent there.
+			mNavigationGraph.deleteInnaccesible(s.SettlementManager.getStartLocation());
 			// Before anything queries or creates entities.
 			s.EntityManager.init();
 
 			if (launchMode == LaunchMode.NewGame)
 			{
 				StartingConditions startingConditions = mScenario.getStartingConditions();
-				s.SettlementManager.initState(mGameParameters.getSettlementName());
 				s.GameCamera.initState(s.SettlementManager.getStartLocation());
 				s.KnowledgeManager.initState();
 				s.EventManager.initState();

@@ -106,6 +106,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheGroundThatTheStartLocationCannotReachIsLeftOutOfTheNavigation()
+		{
+			// River Bend has a ravine by the graph's edge that nothing links to the rest: a trader
+			// sent from there never arrived.
+			play();
+			NavigationGraph graph = EntityManager.CurrentInstance.getNavigationGraph();
+			NavigationNode start = graph.findNearestActiveNode(SettlementManager.CurrentInstance.getStartLocation());
+			HashSet<NavigationNode> reached = new HashSet<NavigationNode> { start };
+			Queue<NavigationNode> open = new Queue<NavigationNode>(reached);
+			while (open.Count > 0)
+				foreach (NavigationNode node in open.Dequeue().getLinks())
+					if (node.isActive() && reached.Add(node))
+						open.Enqueue(node);
+			int active = 0;
+			for (int i = 0; i < graph.getNodeCountX(); i++)
+				for (int j = 0; j < graph.getNodeCountY(); j++)
+					if (graph.getNode(i, j) != null && graph.getNode(i, j).isActive())
+						active++;
+			Assert.Equal(active, reached.Count);
+		}
+
+		[Fact]
 		public void ASettlerStoresAllThatHeCarriesInOneGo()
 		{
 			play();
